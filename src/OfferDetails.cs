@@ -135,12 +135,12 @@ public class OfferDetails : CommonMenu
 		gameObject.transform.localPosition = Vector3.zero;
 		ArsenalCard card = gameObject.GetComponent<ArsenalCard>();
 		Weapon weapon = Singleton<WeaponsNew>.Instance.Get(type);
-		card.Init(weapon, showPressed: false);
+		card.Init(weapon, false);
 		card.touchable = false;
 		// A count badge appears only for more than one weapon.
 		if (count > 1)
 		{
-			RoundWithCount.CreateRound(gameObject.transform, new Vector2(15f, -10f), 1f, small: false).SetText(count.ToString());
+			RoundWithCount.CreateRound(gameObject.transform, new Vector2(15f, -10f), 1f).SetText(count.ToString());
 			card.extra = true;
 		}
 		card.compact = true;

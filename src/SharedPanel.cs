@@ -93,7 +93,7 @@ public class SharedPanel : MonoBehaviour
             .SetTarget( moneyBarsGroup );
     }
 
-    public void setVisibleForArsenalButton( bool value, bool animated = true, float delay = 0, float time = 0.05f, bool interactableAfterShow = true ) {
+    public void setVisibleForArsenalButton( bool value = true, bool animated = true, float delay = 0, float time = 0.05f, bool interactableAfterShow = true ) {
 
         float to = value ? 1 : 0;
         // Compares with interactableAfterShow, so a hidden button whose group is non-interactable

@@ -182,9 +182,9 @@ namespace AlvoRo
         public static string targetIconPathForWeapon(Weapon weapon)
         {
             string path = "icon_target";
-            // Only cover levels above Medium get a numbered icon, for example "icon_target_<n>".
-            // Lower levels share the plain one.
-            if (weapon.Cover > Cover.Medium)
+            // Only multi-target covers get a numbered icon, for example "icon_target_<n>".
+            // Single-target weapons share the plain one.
+            if (weapon.Cover > Weapon.CoverType.Single)
                 path += "_" + ((int)weapon.Cover).ToString();
 
             return path;

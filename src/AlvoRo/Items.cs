@@ -110,7 +110,7 @@ namespace AlvoRo
             return null;
         }
 
-        public IngameItem GetRandomItem(bool forExploration)
+        public IngameItem GetRandomItem(bool forExploration = false)
         {
             var pairList = new List<Pair<float, IngameItem>>();
 

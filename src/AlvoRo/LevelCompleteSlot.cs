@@ -66,7 +66,7 @@ namespace AlvoRo
         /// the centre to y -25. Each step lasts 0.125 s, and the loop ends on the first step begun
         /// after rotateTime has passed.
         /// </summary>
-        public IEnumerator ProcessRotateIcons(float rotateTime, IngameItem.ItType finalItem, string[] exceptSpritesNames)
+        public IEnumerator ProcessRotateIcons(float rotateTime, IngameItem.ItType finalItem, string[] exceptSpritesNames = null)
         {
             resetScale();
             // Uses Time.fixedTime, which moves in fixed-step increments, so the stop test is only

@@ -410,7 +410,7 @@ namespace AlvoRo
 		private IEnumerator WaitForCloudIntegrationStatus ()
 		{
 			setLoadingStatus (Time.time + " " + "Waiting cloud integration status " + PlayerProfile.accountName, "EEFF58");
-			if (Integration.cloudIntegrationStatus != Integration.CloudIntegrationStatus.notChecked) {
+			if (Integration.cloudIntegrationStatus != Integration.CloudIntegrationStatus.unknown) {
 				Debug.Log ("Integration status changed " + Integration.cloudIntegrationStatus);
 
 				// A new player who clears progress has local keys and cloud data wiped, then the
@@ -454,7 +454,7 @@ namespace AlvoRo
 					CloudSaver.Instance.Load (false);
 				}
 			} else {
-				// Polls every 0.45 s while the status is still notChecked.
+				// Polls every 0.45 s while the status is still unknown.
 				yield return new WaitForSeconds (0.45f);
 				yield return StartCoroutine (WaitForCloudIntegrationStatus ());
 			}

@@ -43,7 +43,7 @@ namespace AlvoRo
 
             // This runs after this menu is closed, so the event popup opens on top of the started
             // session rather than under the loading overlay.
-            if (raidData.CurrentMapEvent != MapEvent.None)
+            if (raidData.CurrentMapEvent != MapEvent.NONE)
             {
                 (this.menuManager.OpenMenu<MapEventMenu>() as MapEventMenu).SetEvent(raidData.CurrentMapEvent);
             }

@@ -254,13 +254,13 @@ namespace AlvoRo {
         private int GetStartAmmoForMercType(Mercenarie.MercType mercType)
         {
             switch (mercType) { 
-                case Mercenarie.MercType.Agent:
+                case Mercenarie.MercType.Commandos:
                     return 200;
-                case Mercenarie.MercType.Ghost:
+                case Mercenarie.MercType.HellStriker:
                     return 200;
-                case Mercenarie.MercType.Combat:
+                case Mercenarie.MercType.Deltasquad:
                     return 200;
-                case Mercenarie.MercType.Engi:
+                case Mercenarie.MercType.DeltaScout:
                     return 200;
                 case Mercenarie.MercType.Medic:
                     return 200;

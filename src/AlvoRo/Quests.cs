@@ -62,14 +62,14 @@ namespace AlvoRo {
         {
             foreach (var quest in ActualQuests)
             {
-                if ((quest.Type==Quest.QtType.GatherMonster) && (quest.TargetType == (int)monsterType) && !quest.IsCompleted) return true;
+                if ((quest.Type==Quest.QtType.KillMonster) && (quest.TargetType == (int)monsterType) && !quest.IsCompleted) return true;
             }
             return false;
         }
 
         public void RegisterMonsterKill(Monster.MnType monsterType) {
             foreach (var quest in ActualQuests) {
-                if (quest.Type == Quest.QtType.GatherMonster && !quest.IsCompleted && quest.TargetType == (int)monsterType)
+                if (quest.Type == Quest.QtType.KillMonster && !quest.IsCompleted && quest.TargetType == (int)monsterType)
                 {
                     quest.IncreaseProgress(1);
                     if (quest.IsCompleted)
@@ -191,7 +191,7 @@ namespace AlvoRo {
 
         private Quest checkMonsterQuest(Quest quest)
         {
-            if (quest.Type == Quest.QtType.GatherMonster && !quest.IsCompleted && !Singleton<Monsters>.Instance.GetAllUnlocked().Contains((Monster.MnType)quest.TargetType))
+            if (quest.Type == Quest.QtType.KillMonster && !quest.IsCompleted && !Singleton<Monsters>.Instance.GetAllUnlocked().Contains((Monster.MnType)quest.TargetType))
             {
                 var newMonster = Singleton<Monsters>.Instance.GetRandomUnlockedMonsterTypeConsideringWeight(Singleton<PlayerProgressManager>.Instance.CurrentRaidId, GetExceptMonsters(true));
                 Debug.LogWarning("Change Monster Quest from " + quest.TargetType + " " + newMonster);
@@ -229,7 +229,7 @@ namespace AlvoRo {
             foreach (var pair in questInfo) {
                 if (!isMonsterQuest) {
                     foreach (var quest in ActualQuests) {
-                        if (quest.Type == Quest.QtType.GatherMonster) {
+                        if (quest.Type == Quest.QtType.KillMonster) {
                             currentMonsterQuest = quest.TargetType;
 
                             isMonsterQuest = true;
@@ -261,7 +261,7 @@ namespace AlvoRo {
             // the reward stays 4 * RewardPerProgressPt.
             if (questType == Quest.QtType.GatherCredits) progress *= 100;
 
-            if (questType == Quest.QtType.GatherMonster)
+            if (questType == Quest.QtType.KillMonster)
             {
                 targetValue = (int)Singleton<Monsters>.Instance.GetRandomUnlockedMonsterTypeConsideringWeight(Singleton<PlayerProgressManager>.Instance.CurrentRaidId, GetExceptMonsters(true));
                 if (targetValue == currentMonsterQuest) return GenerateQuest();
@@ -286,7 +286,7 @@ namespace AlvoRo {
             List<Monster.MnType> result = new List<Monster.MnType>();
             foreach (var quest in ActualQuests)
             {
-                if ((quest.Type== Quest.QtType.GatherMonster)) result.Add((Monster.MnType)quest.TargetType);
+                if ((quest.Type== Quest.QtType.KillMonster)) result.Add((Monster.MnType)quest.TargetType);
             }
             if (includingOlderMonsters)
             {

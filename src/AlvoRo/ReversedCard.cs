@@ -32,7 +32,7 @@ namespace AlvoRo
             button.onClick.RemoveListener(OnButtonClicked);
             // Blocks repeated taps while the flip runs.
             button.interactable = false;
-            if (cardRarity == Card.Rarity.Gold)
+            if (cardRarity == Card.Rarity.Rare)
                 SoundManager.Instance.GoldcardTouched();
             else
                 SoundManager.Instance.CardTouched();

@@ -71,9 +71,9 @@ namespace AlvoRo.Analytics
 
 			foreach (var item in Enum.GetValues(typeof(IngameItem.AmmoType)))
 			{
-				// A value equal to exactly one of INVALID or Melee is skipped. All other ammo
+				// A value equal to exactly one of None or Melee is skipped. All other ammo
 				// types are reported.
-				if (!((IngameItem.AmmoType)item == IngameItem.AmmoType.INVALID ^ (IngameItem.AmmoType)item == IngameItem.AmmoType.Melee))
+				if (!((IngameItem.AmmoType)item == IngameItem.AmmoType.None ^ (IngameItem.AmmoType)item == IngameItem.AmmoType.Melee))
 				{
 					Amplitude.Instance.setUserProperty("round_" + item,
 						Singleton<GlobalInventory>.Instance.GetAmmo((IngameItem.AmmoType)item));

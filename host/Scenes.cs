@@ -1,0 +1,171 @@
+// The three scenes the game loads by name ("initial", "loader", "alvoro") and the prefabs it loads or
+// instantiates, composed in code from the game's own MonoBehaviours with blank placeholders for the art.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using static AlvoRo.Host.Placeholders;
+
+namespace AlvoRo.Host
+{
+	public static class Scenes
+	{
+		static readonly Type[] menuTypes = {
+			typeof(MainMenu), typeof(DebugMenu), typeof(QuestMenu), typeof(SettingsMenu), typeof(CreditsMenu),
+			typeof(TotalProgressMenu), typeof(RateGameMenu), typeof(DailyRewardMenu), typeof(UpdateScreen),
+			typeof(OpenGoldboxMenu), typeof(ShopMenu), typeof(SpaceshipMenu), typeof(ArsenalMenu), typeof(RaidMenu),
+			typeof(MonsterInfoMenu), typeof(LoadingMapMenu), typeof(MapEventMenu), typeof(TerminalMenu),
+			typeof(LoadingBattleMenu), typeof(SecondLifeMenu), typeof(LevelCompleteMenu), typeof(GameOverMenu),
+			typeof(LoadingAdMenu), typeof(MercenarieMenu),
+		};
+		static readonly Type[] screenTypes = { typeof(WorldMapScreen), typeof(MapViewer), typeof(BattleViewer) };
+
+		static List<CommonMenu> menus;
+		static List<CommonScreen> screens;
+		static GameObject analyticsPrefab;
+
+		public static void Register()
+		{
+			AllSprites = SpriteNames.All().Select(n => new Sprite { name = n }).ToList();
+			Shared.Clear();
+			EngineHost.Build(BuildPrefabs);
+			EngineHost.RegisterScene("initial", Initial);
+			EngineHost.RegisterScene("loader", LoaderScene);
+			EngineHost.RegisterScene("alvoro", Alvoro);
+		}
+
+		static T Prefab<T>(string path) where T : Component
+		{
+			var c = Make<T>(null, path.Split('/').Last());
+			EngineHost.RegisterPrefab(path, c.gameObject);
+			return c;
+		}
+
+		static void BuildPrefabs()
+		{
+			var popup = Prefab<DSPopup>("Prefabs/DSPopup");
+			popup.parent = null;
+			popup.messageText.gameObject.AddComponent<CanvasGroup>();
+			foreach (var answer in new[] { "yes", "no" })
+			{
+				var rect = GetField<RectTransform>(popup, answer + "Button");
+				rect.gameObject.AddComponent<Image>();
+				rect.gameObject.AddComponent<Button>().onClick.AddPersistentListener(popup, "onPopUpCallBack", answer);
+			}
+
+			Prefab<ShopItem>("Prefabs/ShopItem");
+			Prefab<ShopOffer>("Prefabs/ShopOffer");
+			Handler(Prefab<OfferDetails>("Prefabs/OfferDetails"), "buyClicked");
+			Handler(Prefab<ArsenalCard>("Prefabs/ArsenalCard"), "infoClicked");
+			var cardBack = Prefab<ArsenalCardBack>("Prefabs/ArsenalCardBack");
+			Handler(cardBack, "UpgradeButtonPressed");
+			var mercBack = cardBack.gameObject.AddComponent<MercenarieCardBack>();
+			Fill(mercBack, 0);
+			Handler(mercBack, "UpgradeButtonPressed", "MercUpgradeButtonPressed");
+			var mercCard = Prefab<MercenarieCard>("Prefabs/MercenarieCard");
+			foreach (var m in new[] { "FightPressed", "HealPressed", "DoubleExpPressed", "SpeedUpPressed", "infoClicked", "KillPressed" })
+				Handler(mercCard, m);
+			Prefab<PerkLine>("Prefabs/PerkLine");
+			var capsule = Prefab<Animator>("Prefabs/Capsule");
+			Make<Text>(capsule.transform, "Text");
+			Prefab<SpriteHolder>("Prefabs/ReloadAmmo");
+			Prefab<MonsterAnimation>("Prefabs/MonsterAnimation");
+			Prefab<ParticleSystem>("Prefabs/ParticleSystem");
+			var round = Prefab<RoundWithCount>("Prefabs/Round");
+			round.gameObject.AddComponent<Animator>();
+			if (round.GetComponentInChildren<Text>(true) == null) Make<Text>(round.transform, "Text");
+
+			analyticsPrefab = Prefab<AlvoRo.Analytics.AnalyticsManager>("Prefabs/AnalyticsPrefab").gameObject;
+
+			menus = new List<CommonMenu>();
+			foreach (var type in menuTypes)
+			{
+				var menu = (CommonMenu)Make(type, null, type.Name);
+				EngineHost.RegisterPrefab("Menus/" + type.Name, menu.gameObject);
+				menus.Add(menu);
+			}
+			var levelComplete = menus.OfType<LevelCompleteMenu>().Single();
+			Handler(levelComplete, "OnContinueButtonClicked");
+			Handler(levelComplete, "OnRerollButtonClicked");
+			Handler(menus.OfType<SecondLifeMenu>().Single(), "OnHealButtonClicked");
+			Handler(menus.OfType<UpdateScreen>().Single(), "Next");
+			var credits = menus.OfType<CreditsMenu>().Single();
+			Handler(credits, "TalrinixClicked");
+			Handler(credits, "SupportClicked");
+
+			screens = new List<CommonScreen>();
+			foreach (var type in screenTypes)
+			{
+				var screen = (CommonScreen)Make(type, null, type.Name);
+				EngineHost.RegisterPrefab("Screens/" + type.Name, screen.gameObject);
+				screens.Add(screen);
+			}
+		}
+
+		static Canvas Root()
+		{
+			var canvas = Obj("Canvas").AddComponent<Canvas>();
+			canvas.worldCamera = Camera.main;
+			return canvas;
+		}
+
+		static void Initial()
+		{
+			Shared.Clear();
+			var canvas = Root();
+			Make<InitialLoader>(canvas.transform);
+			Make<StartupBorders>(canvas.transform);
+		}
+
+		static void LoaderScene()
+		{
+			Shared.Clear();
+			var canvas = Root();
+			Make<Integration>(canvas.transform);
+			var loader = Make<Loader>(canvas.transform);
+			SetField(loader, "AnalyticsPrefab", analyticsPrefab);
+			var intro = GetField<Transform>(loader, "introTransform");
+			intro.gameObject.AddComponent<Animator>();
+			intro.gameObject.AddComponent<Image>();
+			intro.gameObject.AddComponent<Button>();
+		}
+
+		static T SharedMake<T>(Transform parent, string name = null) where T : Component
+		{
+			var c = Make<T>(parent, name);
+			Shared[typeof(T)] = c;
+			return c;
+		}
+
+		static void Alvoro()
+		{
+			Shared.Clear();
+			var canvas = Root();
+			var root = canvas.transform;
+			var blackboard = SharedMake<Blackboard>(root);
+			var ads = SharedMake<AdsManager>(root, "AdsManager");
+			SharedMake<UnityAdsController>(root);
+			SharedMake<SoundManager>(root);
+			SharedMake<Integration>(root);
+			SharedMake<InternetChecker>(root);
+			SharedMake<CloudSaveStatus>(root);
+			var screenRoot = Obj("screenRoot", root);
+			var menuRoot = Obj("menuRoot", root);
+			var menuManager = Make<MenuManager>(root);
+			SetField(menuManager, "menuRoot", menuRoot.transform);
+			SetField(menuManager, "menuPrefabs", menus.ToArray());
+			Shared[typeof(MenuManager)] = menuManager;
+			var screenManager = Make<ScreenManager>(root);
+			SetField(screenManager, "screenRoot", screenRoot.transform);
+			SetField(screenManager, "screenPrefabs", screens.ToArray());
+			Shared[typeof(ScreenManager)] = screenManager;
+			SetField(blackboard, "objects", new[] { ads.gameObject, screenManager.gameObject });
+			SharedMake<SharedPanel>(root);
+			SharedMake<FlyingObjsManager>(root);
+			SharedMake<FxLabelManager>(root);
+			SharedMake<QuestCompleteNotification>(root);
+			Make<GameManager>(root);
+		}
+	}
+}
