@@ -46,7 +46,6 @@ namespace AlvoRo.Host
 		{
 			var popup = Prefab<DSPopup>("Prefabs/DSPopup");
 			popup.parent = null;
-			popup.messageText.gameObject.AddComponent<CanvasGroup>();
 			foreach (var answer in new[] { "yes", "no" })
 			{
 				var rect = GetField<RectTransform>(popup, answer + "Button");
@@ -161,7 +160,10 @@ namespace AlvoRo.Host
 			SetField(screenManager, "screenPrefabs", screens.ToArray());
 			Shared[typeof(ScreenManager)] = screenManager;
 			SetField(blackboard, "objects", new[] { ads.gameObject, screenManager.gameObject });
-			SharedMake<SharedPanel>(root);
+			var shared = SharedMake<SharedPanel>(root);
+			var bars = GetField<RectTransform>(shared, "moneyBars");
+			Make<CreditsBar>(bars, "MoneyBar");
+			Make<DnasBar>(bars, "DnaBar");
 			SharedMake<FlyingObjsManager>(root);
 			SharedMake<FxLabelManager>(root);
 			SharedMake<QuestCompleteNotification>(root);

@@ -20,6 +20,8 @@ namespace AlvoRo.Host
 				"upgrade_button_i", "inactive_button", "information_pay_button", "upgrade_information_button",
 				"red_wide_button", "arrow_green", "arrow_blue", "progress_bar_green", "progress_bar_blue",
 			};
+			names.AddRange(Lower<ExplorableType>());
+			names.AddRange(new[] { "start", "finish", "box0", "box1", "box2", "ammoterminal", "healterminal", "label_quest", "label_monsters" });
 			foreach (var b in new[] { "ammo", "corpse", "credits", "medkit", "monster", "poisonmonster", "freezemonster",
 				"ressurectmonster", "doubleshellmonster", "minionspawnermonster" })
 				names.Add("battlepanel_" + b);

@@ -48,7 +48,9 @@ namespace DG.Tweening.Core
                 }
                 catch (Exception e)
                 {
+                    // As DOTween's safe mode: a tween whose target or callback fails is logged and killed.
                     Debug.LogException(e);
+                    t.KillSilently();
                 }
             }
         }

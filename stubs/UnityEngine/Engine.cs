@@ -116,7 +116,9 @@ namespace UnityEngine
 
 		internal static Component NewComponent(Type type, GameObject go)
 		{
-			var c = (Component)Activator.CreateInstance(type, true);
+			var ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)
+				?? type.GetConstructors().First(k => k.GetParameters().All(p => p.IsOptional));
+			var c = (Component)ctor.Invoke(ctor.GetParameters().Select(p => p.DefaultValue).ToArray());
 			c.go = go;
 			return c;
 		}
