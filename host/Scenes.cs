@@ -84,6 +84,8 @@ namespace AlvoRo.Host
 				EngineHost.RegisterPrefab("Menus/" + type.Name, menu.gameObject);
 				menus.Add(menu);
 			}
+			var roster = GetField<MercenariesListViewer>(menus.OfType<MainMenu>().Single(), "mercenariesList");
+			FillArray(roster, "mercIcons", Enum.GetNames(typeof(Mercenarie.MercType)));
 			var levelComplete = menus.OfType<LevelCompleteMenu>().Single();
 			Handler(levelComplete, "OnContinueButtonClicked");
 			Handler(levelComplete, "OnRerollButtonClicked");

@@ -98,6 +98,8 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
+			foreach (var go in objects.ToList())
+				if (!go.destroyed && go.transform.parentT == null) DestroyNow(go);
 			objects.Clear(); behaviours.Clear(); coroutines.Clear(); pendingAwake.Clear(); destroyQueue.Clear();
 			sceneBuilders.Clear(); prefabs.Clear(); sceneOps.Clear();
 			activeScene = ""; buildingScene = null; suspend = 0;
