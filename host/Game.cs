@@ -83,9 +83,11 @@ namespace AlvoRo.Host
 		static IEnumerable<Component> Components() =>
 			EngineHost.Objects.Where(Visible).SelectMany(g => g.GetComponents<Component>());
 
-		/// <summary>Objects that take a tap: buttons and anything with a pointer or drag handler.</summary>
+		/// <summary>Objects that take a tap: buttons and anything with a pointer or drag handler, and the images
+		/// inside the raid map's scroll area (the rooms), whose taps go up to it.</summary>
 		public static List<GameObject> Clickables() =>
-			Components().Where(c => c is Behaviour b && b.enabled && (c is IPointerClickHandler || c is IPointerDownHandler || c is IBeginDragHandler)
+			Components().Where(c => c is Behaviour b && b.enabled && (c is IPointerClickHandler || c is IPointerDownHandler || c is IBeginDragHandler
+				|| c is Graphic g && g.raycastTarget && c.GetComponentInParent<ScrollMap>() != null)
 				&& !(c is Selectable s && !s.interactable))
 				.Select(c => c.gameObject).Distinct().ToList();
 
@@ -102,6 +104,9 @@ namespace AlvoRo.Host
 			foreach (var text in Components().OfType<Text>())
 				if (text.enabled && text.text.Trim().Length > 0)
 					sb.AppendLine(text.name + ": " + text.text.Replace("\n", " / "));
+			var images = Components().OfType<Image>().Where(i => i.enabled && i.sprite != null && Placeholders.AllSprites.Contains(i.sprite))
+				.Select(i => i.name + ": " + i.sprite.name);
+			sb.AppendLine("images: " + string.Join(", ", images));
 			sb.AppendLine("buttons: " + string.Join(", ", Clickables().Select(g => g.name)));
 			return sb.ToString();
 		}
@@ -113,20 +118,30 @@ namespace AlvoRo.Host
 			return matches[n - 1];
 		}
 
-		static PointerEventData Pointer(Vector2 delta = default(Vector2)) => new PointerEventData { position = pointer, delta = delta };
+		static PointerEventData Pointer(Vector2 delta = default(Vector2), GameObject over = null) =>
+			new PointerEventData { position = pointer, delta = delta, pointerCurrentRaycast = new RaycastResult { gameObject = over } };
 
 		static void Send<T>(GameObject go, Action<T> call)
 		{
 			foreach (var handler in go.GetComponents<Component>().OfType<T>().ToList()) call(handler);
 		}
 
+		/// <summary>The object a tap on go reaches: go, or for a plain image the nearest parent that takes taps.</summary>
+		static GameObject Taker(GameObject go)
+		{
+			for (var t = go.transform; t != null; t = t.parent)
+				if (t.GetComponents<Component>().Any(c => c is IEventSystemHandler)) return t.gameObject;
+			return go;
+		}
+
 		public static string Click(string name, int n = 1)
 		{
-			var go = Find(name, n);
+			var over = Find(name, n);
+			var go = Taker(over);
 			EngineHost.SetMouseDown(pointer);
-			Send<IPointerDownHandler>(go, h => h.OnPointerDown(Pointer()));
-			Send<IPointerUpHandler>(go, h => h.OnPointerUp(Pointer()));
-			Send<IPointerClickHandler>(go, h => h.OnPointerClick(Pointer()));
+			Send<IPointerDownHandler>(go, h => h.OnPointerDown(Pointer(over: over)));
+			Send<IPointerUpHandler>(go, h => h.OnPointerUp(Pointer(over: over)));
+			Send<IPointerClickHandler>(go, h => h.OnPointerClick(Pointer(over: over)));
 			EngineHost.SetMouse(false, pointer);
 			return "";
 		}

@@ -102,6 +102,31 @@ namespace AlvoRo.Host
 				EngineHost.RegisterPrefab("Screens/" + type.Name, screen.gameObject);
 				screens.Add(screen);
 			}
+			MapAndBattle();
+		}
+
+		/// <summary>The map's rooms lie inside its scroll area (their taps reach ScrollMap); the battle's panels
+		/// come from a pool of BattlePanel prefabs.</summary>
+		static void MapAndBattle()
+		{
+			var map = screens.OfType<MapViewer>().Single();
+			var scroll = GetField<ScrollMap>(map, "scrollMap");
+			var content = GetField<RectTransform>(map, "roomParent");
+			content.SetParent(scroll.transform, false);
+			SetField(scroll, "content", content);
+			var offset = GetField<RectTransform>(map, "offset");
+			offset.SetParent(content, false);
+			foreach (var layer in new[] { "bgIconParent", "blickParent", "contentIconParent", "labelParent" })
+				GetField<Transform>(map, layer).SetParent(offset, false);
+			var room = GetField<Room>(map, "roomPrefab");
+			foreach (var part in new[] { "monstersLabel", "monstersCount" })
+				GetField<Component>(room, part).transform.SetParent(room.labelsParent, false);
+			GetField<FxRoomLight>(room, "roomLight").roomLight.raycastTarget = false;
+
+			var battle = screens.OfType<BattleViewer>().Single();
+			var pool = GetField<ObjectPool>(battle, "battlePanelObjectPool");
+			SetField(pool, "objects", new List<GameObject>());
+			SetField(pool, "extendPref", Prefab<BattlePanel>("Prefabs/BattlePanel").gameObject);
 		}
 
 		static Canvas Root()

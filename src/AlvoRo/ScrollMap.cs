@@ -1,14 +1,13 @@
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 namespace AlvoRo
 {
 	/// <summary>
 	/// The raid map's touch area. Dragging moves the map content; a tap without a drag is reported
-	/// through Tapped with the topmost visible image under the finger among this object's children
-	/// (the room icons), or this object itself when none is hit.
+	/// through Tapped with the image the finger is on (a room icon among this object's children, whose
+	/// tap is passed up to here), or this object itself when none is hit.
 	/// </summary>
 	public class ScrollMap : MonoBehaviour, IPointerDownHandler, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 	{
@@ -51,28 +50,8 @@ namespace AlvoRo
 			{
 				return;
 			}
-			Tapped(FindTapped(eventData.position));
-		}
-
-		/// <summary>
-		/// Children come in drawing order, so the last hit is the one on top.
-		/// </summary>
-		private GameObject FindTapped(Vector2 screenPoint)
-		{
-			Camera cam = SharedPanel.Canvas != null ? SharedPanel.Canvas.worldCamera : null;
-			GameObject tapped = gameObject;
-			foreach (Image image in GetComponentsInChildren<Image>())
-			{
-				if (image.gameObject == gameObject || !image.gameObject.activeInHierarchy || !image.raycastTarget)
-				{
-					continue;
-				}
-				if (RectTransformUtility.RectangleContainsScreenPoint(image.rectTransform, screenPoint, cam))
-				{
-					tapped = image.gameObject;
-				}
-			}
-			return tapped;
+			GameObject tapped = eventData.pointerCurrentRaycast.gameObject;
+			Tapped(tapped != null ? tapped : gameObject);
 		}
 	}
 }

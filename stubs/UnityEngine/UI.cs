@@ -75,6 +75,13 @@ namespace UnityEngine.EventSystems
 	{
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
+		/// <summary>What the pointer is over: the object the host was told to press.</summary>
+		public RaycastResult pointerCurrentRaycast { get; set; }
+	}
+
+	public struct RaycastResult
+	{
+		public GameObject gameObject { get; set; }
 	}
 
 	public abstract class UIBehaviour : MonoBehaviour
