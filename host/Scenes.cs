@@ -87,8 +87,6 @@ namespace AlvoRo.Host
 			var roster = GetField<MercenariesListViewer>(menus.OfType<MainMenu>().Single(), "mercenariesList");
 			FillArray(roster, "mercIcons", Enum.GetNames(typeof(Mercenarie.MercType)));
 			var levelComplete = menus.OfType<LevelCompleteMenu>().Single();
-			Handler(levelComplete, "OnContinueButtonClicked");
-			Handler(levelComplete, "OnRerollButtonClicked");
 			Handler(menus.OfType<SecondLifeMenu>().Single(), "OnHealButtonClicked");
 			Handler(menus.OfType<UpdateScreen>().Single(), "Next");
 			var credits = menus.OfType<CreditsMenu>().Single();
@@ -102,13 +100,34 @@ namespace AlvoRo.Host
 				EngineHost.RegisterPrefab("Screens/" + type.Name, screen.gameObject);
 				screens.Add(screen);
 			}
-			MapAndBattle();
+			Raid();
 		}
 
-		/// <summary>The map's rooms lie inside its scroll area (their taps reach ScrollMap); the battle's panels
-		/// come from a pool of BattlePanel prefabs.</summary>
-		static void MapAndBattle()
+		/// <summary>The raid loop's prefabs: the raid menu's re-spin prices, and its buttons in the groups it shows
+		/// once the slots stop; the world map's route and milestone
+		/// cards; the map's rooms inside its scroll area (their taps reach ScrollMap); the battle's panel pool; the
+		/// second life's countdown digits; the end menus' own continue (and reroll) buttons.</summary>
+		static void Raid()
 		{
+			var raidMenu = menus.OfType<RaidMenu>().Single();
+			SetField(raidMenu, "repeatSpinCost", new[] { 10, 20, 50 });
+			foreach (var (button, group) in new[] { ("spinButton", "spin"), ("startRaidButton", "start") })
+				GetField<Button>(raidMenu, button).transform.SetParent(GetField<GameObject>(raidMenu, group).transform, false);
+
+			var world = screens.OfType<WorldMapScreen>().Single();
+			foreach (var (parts, count) in new[] { ("backgrounds", 6), ("points", 4), ("buttons", 12), ("reversedCards", 4) })
+			{
+				foreach (Component part in GetField<System.Collections.IList>(world, parts)) part.gameObject.SetActive(false);
+				FillArray(world, parts, count);
+			}
+			foreach (var card in GetField<List<ReversedCard>>(world, "reversedCards"))
+			{
+				card.goToUnscale.gameObject.SetActive(false);
+				card.goToUnscale = null;
+				card.gameObject.SetActive(false);
+			}
+			Pool(world, "cardObjectPool", Prefab<Card>("Assets/Card"));
+
 			var map = screens.OfType<MapViewer>().Single();
 			var scroll = GetField<ScrollMap>(map, "scrollMap");
 			var content = GetField<RectTransform>(map, "roomParent");
@@ -123,10 +142,22 @@ namespace AlvoRo.Host
 				GetField<Component>(room, part).transform.SetParent(room.labelsParent, false);
 			GetField<FxRoomLight>(room, "roomLight").roomLight.raycastTarget = false;
 
-			var battle = screens.OfType<BattleViewer>().Single();
-			var pool = GetField<ObjectPool>(battle, "battlePanelObjectPool");
+			Pool(screens.OfType<BattleViewer>().Single(), "battlePanelObjectPool", Prefab<BattlePanel>("Assets/BattlePanel"));
+			FillArray(menus.OfType<SecondLifeMenu>().Single(), "sortedDigitSprites", 10);
+
+			var levelComplete = menus.OfType<LevelCompleteMenu>().Single();
+			foreach (var (button, handler) in new[] { ("continueButton", "OnContinueButtonClicked"), ("rerollButton", "OnRerollButtonClicked") })
+				GetField<Button>(levelComplete, button).onClick.AddPersistentListener(levelComplete, handler);
+			foreach (var menu in new CommonEndRaidMenu[] { levelComplete, menus.OfType<GameOverMenu>().Single() })
+				GetField<Button>(menu, "continueButton").transform.SetParent(GetField<CanvasGroup>(menu, "continueButtonGroup").transform, false);
+		}
+
+		/// <summary>An empty object pool that makes its objects from prefab.</summary>
+		static void Pool(Component owner, string field, Component prefab)
+		{
+			var pool = GetField<ObjectPool>(owner, field);
 			SetField(pool, "objects", new List<GameObject>());
-			SetField(pool, "extendPref", Prefab<BattlePanel>("Prefabs/BattlePanel").gameObject);
+			SetField(pool, "extendPref", prefab.gameObject);
 		}
 
 		static Canvas Root()

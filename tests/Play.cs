@@ -22,6 +22,9 @@ namespace AlvoRo.Tests
 				else PlayerPrefs.SetString(key, (string)value);
 			}
 			PlayerPrefs.Save();
+			// What a game already running keeps: the mercenaries (levels, unlocks) and the last one that raided.
+			Mercenaries.Instance.Init(true);
+			AlvoRo.MainMenu.lastMercenarie = null;
 			Game.Start(dir, offline);
 			return dir;
 		}

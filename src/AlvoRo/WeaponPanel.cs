@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
@@ -130,8 +131,8 @@ namespace AlvoRo
 		}
 
 		/// <summary>
-		/// Switches to the next weapon of the raid that is not frozen; with no other one, nothing
-		/// happens. The choice is kept as the mercenary's weapon for the next battles.
+		/// Switches to the next weapon of the raid, or the axe, that is not frozen; with no other
+		/// one, nothing happens. The choice is kept as the mercenary's weapon for the next battles.
 		/// </summary>
 		private void OnWeaponButtonClicked()
 		{
@@ -139,7 +140,14 @@ namespace AlvoRo
 			{
 				return;
 			}
-			var weapons = raidData.CurrentWeapons;
+			// The mercenary's own axe is always at hand besides the raid's guns (RaidData keeps its
+			// endless ammo), so an empty gun can be swapped for it.
+			var weapons = new List<Weapon>(raidData.CurrentWeapons);
+			Weapon axe = Singleton<WeaponsNew>.Instance.getWeaponCheckingLevel(Singleton<Mercenaries>.Instance.getAxeForMercenarieType(raidData.CurrentMerc.Type));
+			if (!weapons.Contains(axe))
+			{
+				weapons.Add(axe);
+			}
 			int current = weapons.IndexOf(raidData.CurrentAvatar.CurrentWeapon);
 			for (int step = 1; step < weapons.Count + 1; step++)
 			{

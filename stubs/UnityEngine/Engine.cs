@@ -318,8 +318,21 @@ namespace UnityEngine
 
 		// ---- frames ----
 
+		static readonly System.Diagnostics.Stopwatch wallClock = System.Diagnostics.Stopwatch.StartNew();
+		static double pacedSince = -1;
+		static float pacedGameSince;
+
 		internal static void Step(float dt)
 		{
+			// The game's waits that yield fixed updates loop on the wall clock (DateTime.Now): while one
+			// runs, the frames keep pace with real time, as on a device.
+			if (!coroutines.Any(co => !co.done && co.waitOn is WaitForFixedUpdate)) pacedSince = -1;
+			else
+			{
+				if (pacedSince < 0) { pacedSince = wallClock.Elapsed.TotalSeconds; pacedGameSince = Time.time; }
+				double ahead = Time.time - pacedGameSince - (wallClock.Elapsed.TotalSeconds - pacedSince);
+				if (ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+			}
 			Time.Advance(dt);
 			ProcessSceneOps();
 			RunStarts();
