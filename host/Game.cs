@@ -46,7 +46,7 @@ namespace AlvoRo.Host
 			var args = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			if (args.Length == 0) return "";
 			try { output.Append(Execute(args)); }
-			catch (Exception e) { output.AppendLine("error: " + (e.InnerException ?? e).ToString()); }
+			catch (Exception e) { output.AppendLine("error: " + (e.InnerException ?? e).Message); }
 			if (args[0] != "quit") Wait(1f);
 			return output.ToString();
 		}
