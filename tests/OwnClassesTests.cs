@@ -39,7 +39,7 @@ namespace AlvoRo.Tests
 		}
 
 		/// <summary>What Loader.Start does before the game scene: the managers' Init, the configs, then Load.</summary>
-		static void BootManagers()
+		internal static void BootManagers()
 		{
 			Credits.Instance.Init();
 			DNAs.Instance.Init();

@@ -253,7 +253,7 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
-		public void TheBossWaitsInTheFinishRoomAndBeatingItEndsTheRaid()
+		public void TheBossEndsTheRaidAndItsRewardsCanBeRerolledByAnAdThenForDna()
 		{
 			ChooseRaid(5, 2);
 			Assert.Equal(new[] { Monster.MnType.Golem }, Raid.bossesTypes);
@@ -263,6 +263,27 @@ namespace AlvoRo.Tests
 			Assert.Contains(": " + LocalizationManager.Instance.Get("monster.golem"), Game.Look());
 			PlayUntil(() => Open<LevelCompleteMenu>());
 			Assert.True(Shown<BattleViewer>());
+
+			// Past the first raids a reward can be rerolled, once by an ad, then for 2 DNA, which grants the last slot.
+			Play.Until(() => Play.Shows("continueButton"));
+			Play.Run("click continueButton");
+			Play.Run("wait 5");
+			Play.Run("click rewardSlots0");
+			Play.Until(() => Play.Shows("rerollButton"));
+			Play.Run("click rerollButton");
+			Assert.True(Open<LoadingAdMenu>());
+			Play.Run("wait 5");
+			Play.Run("click rewardSlots1");
+			Play.Until(() => Play.Shows("rerollButton"));
+			DNAs.Instance.Value += 2;
+			int dna = DNAs.Instance.Value;
+			Play.Run("click rerollButton");
+			Play.Run("wait 3");
+			Assert.Equal(dna - 2, DNAs.Instance.Value);
+			Assert.False(Play.Shows("rerollButton"));
+			Play.Run("click continueButton");
+			Play.Until(() => Open<MainMenu>());
+			Assert.Equal(6, PlayerPrefs.GetInt("PlayerProgressManager.CurrentRaidId"));
 		}
 
 		/// <summary>A raid far too hard for a new Trooper: its first battle kills him.</summary>
