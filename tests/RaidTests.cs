@@ -189,9 +189,12 @@ namespace AlvoRo.Tests
 					Play.Run("click buyButton");
 					Assert.True(Open<ShopMenu>());
 					Play.Run("click backButton");
-					Play.Run("click backButton");
+					DNAs.Instance.Value = 1;
+					Raid.CurrentAvatar.DecreaseHealth(50);
+					Play.Run("click buyButton");
 					Assert.False(Open<TerminalMenu>());
 					Assert.Equal(0, DNAs.Instance.Value);
+					Assert.Equal(Raid.CurrentAvatar.MaxHealth, Raid.CurrentAvatar.CurrentHealth);
 					Assert.Equal("", Rooms()[room]);
 				},
 			};
