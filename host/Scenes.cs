@@ -86,7 +86,6 @@ namespace AlvoRo.Host
 			}
 			var roster = GetField<MercenariesListViewer>(menus.OfType<MainMenu>().Single(), "mercenariesList");
 			FillArray(roster, "mercIcons", Enum.GetNames(typeof(Mercenarie.MercType)));
-			var levelComplete = menus.OfType<LevelCompleteMenu>().Single();
 			Handler(menus.OfType<SecondLifeMenu>().Single(), "OnHealButtonClicked");
 			Handler(menus.OfType<UpdateScreen>().Single(), "Next");
 			var credits = menus.OfType<CreditsMenu>().Single();
@@ -104,9 +103,9 @@ namespace AlvoRo.Host
 		}
 
 		/// <summary>The raid loop's prefabs: the raid menu's re-spin prices, and its buttons in the groups it shows
-		/// once the slots stop; the world map's route and milestone
-		/// cards; the map's rooms inside its scroll area (their taps reach ScrollMap); the battle's panel pool; the
-		/// second life's countdown digits; the end menus' own continue (and reroll) buttons.</summary>
+		/// once the slots stop; the world map's route and milestone cards (face down until dealt); the map's rooms
+		/// inside its scroll area (their taps reach ScrollMap); the battle's panel pool; the second life's countdown
+		/// digits; the end menus' own continue (and reroll) buttons.</summary>
 		static void Raid()
 		{
 			var raidMenu = menus.OfType<RaidMenu>().Single();

@@ -329,8 +329,8 @@ namespace UnityEngine
 			if (!coroutines.Any(co => !co.done && co.waitOn is WaitForFixedUpdate)) pacedSince = -1;
 			else
 			{
-				if (pacedSince < 0) { pacedSince = wallClock.Elapsed.TotalSeconds; pacedGameSince = Time.time; }
-				double ahead = Time.time - pacedGameSince - (wallClock.Elapsed.TotalSeconds - pacedSince);
+				if (pacedSince < 0) { pacedSince = wallClock.Elapsed.TotalSeconds; pacedGameSince = Time.unscaledTime; }
+				double ahead = Time.unscaledTime - pacedGameSince - (wallClock.Elapsed.TotalSeconds - pacedSince);
 				if (ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
 			}
 			Time.Advance(dt);
