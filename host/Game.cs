@@ -75,6 +75,8 @@ namespace AlvoRo.Host
 		static bool Visible(GameObject go)
 		{
 			if (!go.activeInHierarchy) return false;
+			for (var t = go.transform; t != null; t = t.parent)
+				if (t.localScale.x == 0 || t.localScale.y == 0) return false;
 			foreach (var group in go.GetComponentsInParentAll<CanvasGroup>())
 				if (group.alpha <= 0f) return false;
 			return true;
@@ -85,7 +87,8 @@ namespace AlvoRo.Host
 
 		/// <summary>Objects that take a tap: buttons and anything with a pointer or drag handler.</summary>
 		public static List<GameObject> Clickables() =>
-			Components().Where(c => c is Behaviour b && b.enabled && (c is IPointerClickHandler || c is IPointerDownHandler || c is IBeginDragHandler)
+			Components().Where(c => c is Behaviour b && b.enabled && (c is IPointerClickHandler || c is IPointerDownHandler || c is IBeginDragHandler
+				|| c is DragGoldbox d && d.IsEnabled)
 				&& !(c is Selectable s && !s.interactable))
 				.Select(c => c.gameObject).Distinct().ToList();
 
@@ -131,6 +134,7 @@ namespace AlvoRo.Host
 			return "";
 		}
 
+		/// <summary>Presses name for that much game time, paced in real time: the game times the pump by the clock.</summary>
 		public static string Hold(string name, float seconds)
 		{
 			var go = Find(name, 1);
@@ -141,6 +145,7 @@ namespace AlvoRo.Host
 			{
 				EngineHost.SetMouse(true, pointer);
 				EngineHost.Step(FrameTime);
+				System.Threading.Thread.Sleep(TimeSpan.FromSeconds(FrameTime));
 			}
 			Send<IPointerUpHandler>(go, h => h.OnPointerUp(Pointer()));
 			EngineHost.SetMouse(false, pointer);
@@ -151,6 +156,7 @@ namespace AlvoRo.Host
 		{
 			var go = Find(name, 1);
 			var start = pointer;
+			pointer = go.transform.position;
 			EngineHost.SetMouseDown(pointer);
 			Send<IPointerDownHandler>(go, h => h.OnPointerDown(Pointer()));
 			Send<IBeginDragHandler>(go, h => h.OnBeginDrag(Pointer()));

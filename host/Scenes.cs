@@ -56,15 +56,22 @@ namespace AlvoRo.Host
 			Prefab<ShopItem>("Prefabs/ShopItem");
 			Prefab<ShopOffer>("Prefabs/ShopOffer");
 			Handler(Prefab<OfferDetails>("Prefabs/OfferDetails"), "buyClicked");
-			Handler(Prefab<ArsenalCard>("Prefabs/ArsenalCard"), "infoClicked");
+			var arsenalCard = Prefab<ArsenalCard>("Prefabs/ArsenalCard");
+			Handler(arsenalCard, "infoClicked", on: GetField<Image>(arsenalCard, "infoButtonImage"));
 			var cardBack = Prefab<ArsenalCardBack>("Prefabs/ArsenalCardBack");
-			Handler(cardBack, "UpgradeButtonPressed");
-			var mercBack = cardBack.gameObject.AddComponent<MercenarieCardBack>();
-			Fill(mercBack, 0);
-			Handler(mercBack, "UpgradeButtonPressed", "MercUpgradeButtonPressed");
+			Handler(cardBack, "UpgradeButtonPressed", on: GetField<UpgradeButton>(cardBack, "upgradeButton"));
+			foreach (var line in new[] { "level", "damage", "targets", "rounds", "burst", "accuracy", "crit" })
+				Make<TitleDoubleValue>(cardBack.transform, line);
+			var mercBack = Prefab<MercenarieCardBack>("Prefabs/MercenarieCardBack");
+			Handler(mercBack, "UpgradeButtonPressed", on: GetField<UpgradeButton>(mercBack, "button"));
 			var mercCard = Prefab<MercenarieCard>("Prefabs/MercenarieCard");
-			foreach (var m in new[] { "FightPressed", "HealPressed", "DoubleExpPressed", "SpeedUpPressed", "infoClicked", "KillPressed" })
-				Handler(mercCard, m);
+			Nest(mercCard, "healBlock", "healButton");
+			Handler(mercCard, "FightPressed", on: GetField<Button>(mercCard, "fightButton"));
+			Handler(mercCard, "HealPressed", on: GetField<UpgradeButton>(mercCard, "healButton"));
+			Handler(mercCard, "DoubleExpPressed", on: GetField<ButtonFeedback>(GetField<TimeBoostButtonBig>(mercCard, "doubleExpButton"), "button"));
+			Handler(mercCard, "SpeedUpPressed", on: GetField<ButtonFeedback>(GetField<TimeBoostButtonBig>(mercCard, "speedUpButton"), "button"));
+			Handler(mercCard, "infoClicked", on: GetField<Image>(mercCard, "infoButtonImage"));
+			Handler(mercCard, "KillPressed", on: GetField<RectTransform>(mercCard, "killButton"));
 			Prefab<PerkLine>("Prefabs/PerkLine");
 			var capsule = Prefab<Animator>("Prefabs/Capsule");
 			Make<Text>(capsule.transform, "Text");
@@ -86,6 +93,29 @@ namespace AlvoRo.Host
 			}
 			var roster = GetField<MercenariesListViewer>(menus.OfType<MainMenu>().Single(), "mercenariesList");
 			FillArray(roster, "mercIcons", Enum.GetNames(typeof(Mercenarie.MercType)));
+			var spaceshipIcon = GetField<SpaceshipIcon>(menus.OfType<MainMenu>().Single(), "spaceshipIcon");
+			Nest(spaceshipIcon, "bar", "timer");
+			GetField<Button>(spaceshipIcon, "spaceshipTakeRewardButton").gameObject.SetActive(false);
+			var spaceshipMenu = menus.OfType<SpaceshipMenu>().Single();
+			FillArray(spaceshipMenu, "rewardBgs", Enumerable.Range(1, 6).Select(i => "rewardBg" + i));
+			FillArray(spaceshipMenu, "rewardIcons", Enumerable.Range(1, 6).Select(i => "rewardIcon" + i));
+			Nest(spaceshipMenu, "upgrade", "upgradeButton");
+			Nest(spaceshipMenu, "explore", "exploreButton");
+			Nest(spaceshipMenu, "normalState", "upgrade", "explore");
+			Nest(spaceshipMenu, "takeRewardState", "takeRewardButton", "rewardBgs", "rewardIcons");
+			foreach (var panel in GetField<QuestPanel[]>(menus.OfType<QuestMenu>().Single(), "questPanels"))
+				GetField<Button>(panel, "button").gameObject.name = panel.name;
+			var goldbox = menus.OfType<OpenGoldboxMenu>().Single();
+			foreach (var reversed in GetField<List<ReversedCard>>(goldbox, "reversedCards"))
+			{
+				reversed.gameObject.SetActive(false);
+				UnityEngine.Object.Destroy(reversed.goToUnscale.gameObject);
+			}
+			var cardPool = GetField<ObjectPool>(goldbox, "cardObjectPool");
+			foreach (var blank in GetField<List<GameObject>>(cardPool, "objects")) UnityEngine.Object.Destroy(blank);
+			SetField(cardPool, "objects", Enumerable.Range(1, 3).Select(i => Obj("card" + i, cardPool.transform, false)).ToList());
+			foreach (var card in GetField<List<GameObject>>(cardPool, "objects")) AddTo(card, typeof(Card));
+			SetField(cardPool, "extendPref", Prefab<Card>("Prefabs/Card").gameObject);
 			var levelComplete = menus.OfType<LevelCompleteMenu>().Single();
 			Handler(levelComplete, "OnContinueButtonClicked");
 			Handler(levelComplete, "OnRerollButtonClicked");
@@ -101,6 +131,19 @@ namespace AlvoRo.Host
 				var screen = (CommonScreen)Make(type, null, type.Name);
 				EngineHost.RegisterPrefab("Screens/" + type.Name, screen.gameObject);
 				screens.Add(screen);
+			}
+		}
+
+		/// <summary>Puts the parts held in fields under the part held in parent, as the prefab nests them.</summary>
+		static void Nest(Component c, string parent, params string[] fields)
+		{
+			Transform Part(object v) => v is GameObject g ? g.transform : ((Component)v).transform;
+			var under = Part(GetField<object>(c, parent));
+			foreach (var field in fields)
+			{
+				var v = GetField<object>(c, field);
+				foreach (var part in v is System.Collections.IList list ? list.Cast<object>() : new[] { v })
+					Part(part).SetParent(under, false);
 			}
 		}
 
@@ -168,7 +211,11 @@ namespace AlvoRo.Host
 			Make<DnasBar>(bars, "DnaBar");
 			SharedMake<FlyingObjsManager>(root);
 			SharedMake<FxLabelManager>(root);
-			SharedMake<QuestCompleteNotification>(root);
+			var questNotification = SharedMake<QuestCompleteNotification>(root);
+			SetField(questNotification, "shadowAppearTimeInSeconds", 0.25f);
+			SetField(questNotification, "showTimeInSeconds", 0.5f);
+			SetField(questNotification, "panelLifeTimeInSeconds", 2f);
+			SetField(questNotification, "hideTimeInSeconds", 0.5f);
 			Make<GameManager>(root);
 		}
 	}

@@ -89,7 +89,7 @@ namespace AlvoRo
 			colorIndex = GetColorIndexByWeaponType(weapon.Type);
             cover.sprite =  cardCoverSpriteHolder.GetSprite("card_" + colorIndex);
             
-			levelBar.GetComponentInChildren<Image>().sprite = cardCoverSpriteHolder.GetSprite("card_" + colorIndex + "_level_bgr");
+			levelBar.GetComponentInChildren<Image>(true).sprite = cardCoverSpriteHolder.GetSprite("card_" + colorIndex + "_level_bgr");
 			infoButtonImage.sprite = cardCoverSpriteHolder.GetSprite("card_" + colorIndex + "_button_i");
             int inventory = Singleton<GlobalInventory>.Instance.getCountByWeaponType(weapon.Type);
 
@@ -102,7 +102,7 @@ namespace AlvoRo
 				infoButtonImage.sprite = cardCoverSpriteHolder.GetSprite("upgrade_button_i");
 			}
             if (weapon.Level > 1)
-                levelBar.GetComponentInChildren<Text>().text = weapon.Level.ToString();            
+                levelBar.GetComponentInChildren<Text>(true).text = weapon.Level.ToString();            
             levelBar.gameObject.SetActive(weapon.Level > 1);
 
 			if(rectT==null){

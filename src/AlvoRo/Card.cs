@@ -88,8 +88,7 @@ public class Card : MonoBehaviour
 	static public int comparison(Card c1, Card c2)
 	{        
 	    if (c2.CardType == Card.CdType.Weapon) {
-	        // GetWeapon returns the weapon only when InitWeapon or InitItem ran with letit set.
-	        // Otherwise it is null, and this line assumes it is not.
+	        // GetWeapon returns the weapon InitWeapon was given.
 	        int number =  Singleton<GlobalInventory>.Instance.getCountByWeaponType(c2.GetWeapon().Type);
             if (number <= 1) {
                 c2.CardRarity = Rarity.Rare;
@@ -292,6 +291,7 @@ public class Card : MonoBehaviour
         
 
 		weaponType = weapon.Type;
+		this.weapon = weapon;
 		CardType= CdType.Weapon;
 		// A card is Rare when its colour index is "4" or when the player owns at most one weapon
 		// of this type.
@@ -319,7 +319,6 @@ public class Card : MonoBehaviour
         if (letit) {
             this.isFlying = true;
             this.ammoType = weapon.AmmoType;
-            this.weapon = weapon;
             needToRefreshArsenalButton = true;
             this.count = weapon.AmmoCapacity;
         }

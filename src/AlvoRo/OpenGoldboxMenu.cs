@@ -264,7 +264,7 @@ namespace AlvoRo
 			}
 
 			// show cards and fill inventory
-			PlayerProfile.PremuimGoldBoxes--;
+			PlayerProfile.PremuimGoldBoxes = Math.Max(0, PlayerProfile.PremuimGoldBoxes - 1);
 
 			// Sorting happens before slots are assigned, so slot i always gets the i-th card in
 			// Card.comparison order and not the order the cards were drawn.
