@@ -214,7 +214,7 @@ namespace AlvoRo.Host
 			var questNotification = SharedMake<QuestCompleteNotification>(root);
 			SetField(questNotification, "shadowAppearTimeInSeconds", 0.25f);
 			SetField(questNotification, "showTimeInSeconds", 0.5f);
-			SetField(questNotification, "panelLifeTimeInSeconds", 2f);
+			SetField(questNotification, "panelLifeTimeInSeconds", 3f);
 			SetField(questNotification, "hideTimeInSeconds", 0.5f);
 			Make<GameManager>(root);
 		}

@@ -15,6 +15,8 @@ namespace AlvoRo.Tests
 			var dir = Path.Combine(Path.GetTempPath(), "alvoro-test-" + Guid.NewGuid().ToString("N"));
 			EngineHost.SaveDir = dir;
 			EngineHost.Reset();
+			// A new process holds no mercenary levels yet (Mercenaries keeps them across its Init).
+			Mercenaries.Instance.Init(true);
 			foreach (var (key, value) in prefs)
 			{
 				if (value is int i) PlayerPrefs.SetInt(key, i);
