@@ -55,7 +55,8 @@ namespace AlvoRo.Host
 
 			Prefab<ShopItem>("Prefabs/ShopItem");
 			Prefab<ShopOffer>("Prefabs/ShopOffer");
-			Handler(Prefab<OfferDetails>("Prefabs/OfferDetails"), "buyClicked");
+			var offer = Prefab<OfferDetails>("Prefabs/OfferDetails");
+			GetField<Button>(offer, "buyButton").onClick.AddPersistentListener(offer, "buyClicked");
 			Handler(Prefab<ArsenalCard>("Prefabs/ArsenalCard"), "infoClicked");
 			var cardBack = Prefab<ArsenalCardBack>("Prefabs/ArsenalCardBack");
 			Handler(cardBack, "UpgradeButtonPressed");
@@ -164,8 +165,9 @@ namespace AlvoRo.Host
 			SetField(blackboard, "objects", new[] { ads.gameObject, screenManager.gameObject });
 			var shared = SharedMake<SharedPanel>(root);
 			var bars = GetField<RectTransform>(shared, "moneyBars");
-			Make<CreditsBar>(bars, "MoneyBar");
+			var creditsBar = Make<CreditsBar>(bars, "MoneyBar");
 			Make<DnasBar>(bars, "DnaBar");
+			GetField<Button>(shared, "moneyBardTouchZone").onClick.AddPersistentListener(creditsBar, "Clicked");
 			SharedMake<FlyingObjsManager>(root);
 			SharedMake<FxLabelManager>(root);
 			SharedMake<QuestCompleteNotification>(root);

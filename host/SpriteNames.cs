@@ -19,6 +19,7 @@ namespace AlvoRo.Host
 				"card_gold", "card_item", "card_credits", "card_monster", "card_mercenarie_button_i", "upgrade_button",
 				"upgrade_button_i", "inactive_button", "information_pay_button", "upgrade_information_button",
 				"red_wide_button", "arrow_green", "arrow_blue", "progress_bar_green", "progress_bar_blue",
+				"credits1000", "credits3000", "credits7000", "dna10", "dna35", "dna70", "case1", "case3", "credits300dna", "credits1000dna",
 			};
 			names.AddRange(Lower<ExplorableType>());
 			names.AddRange(new[] { "start", "finish", "box0", "box1", "box2", "ammoterminal", "healterminal", "label_quest", "label_monsters" });

@@ -1,7 +1,8 @@
 // Stands in for Stan's Assets' cross-platform game services (SA.CrossPlatform.GameServices): Google Play / Game
-// Center sign-in, achievements and saved games. Instead: sign-in signs in one local player at once; achievements
-// are recorded in memory and ShowUI prints them; saved games are files in the save folder's "cloud" subfolder
-// (<name>.bin holds the bytes, <name>.meta the metadata), so what is loaded is what was saved.
+// Center sign-in, achievements and saved games. Instead: sign-in signs in one local player at once (each start of
+// the game begins signed out); achievements are recorded in memory and ShowUI prints them; saved games are files
+// in the save folder's "cloud" subfolder (<name>.bin holds the bytes, <name>.meta the metadata), so what is loaded
+// is what was saved.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -293,9 +294,15 @@ namespace SA.CrossPlatform.GameServices
 
     public static class UM_GameService
     {
-        private static readonly UM_iSignInClient signInClient = new UM_iSignInClient();
+        private static UM_iSignInClient signInClient = new UM_iSignInClient();
         private static readonly UM_iAchievementsClient achievementsClient = new UM_iAchievementsClient();
         private static readonly UM_iSavedGamesClient savedGamesClient = new UM_iSavedGamesClient();
+
+        // A new start of the game begins signed out, with no listeners.
+        static UM_GameService()
+        {
+            EngineHost.Restarted += () => signInClient = new UM_iSignInClient();
+        }
 
         public static UM_iSignInClient SignInClient { get { return signInClient; } }
         public static UM_iAchievementsClient AchievementsClient { get { return achievementsClient; } }

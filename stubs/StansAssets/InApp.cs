@@ -113,9 +113,15 @@ namespace SA.CrossPlatform.InApp
 
     public static class UM_InAppService
     {
-        private static readonly UM_iInAppClient client = new UM_iInAppClient();
+        private static UM_iInAppClient client = new UM_iInAppClient();
 
         public static UM_iInAppClient Client { get { return client; } }
+
+        // A new start of the game begins unconnected, with no observer and no purchase made to succeed.
+        static UM_InAppService()
+        {
+            EngineHost.Restarted += () => client = new UM_iInAppClient();
+        }
 
         // For tests only: the next AddPayment answers Purchased instead of Failed.
         public static void SucceedNextPurchase()

@@ -22,6 +22,8 @@ namespace UnityEngine
 		public static bool LogEnabled { get; set; }
 		public static bool InternetReachable { get; set; } = true;
 		public static bool QuitRequested { get; internal set; }
+		/// <summary>Raised by Reset, a new start of the game: the service stand-ins drop what the last run set up in them.</summary>
+		internal static event Action Restarted;
 
 		/// <summary>Registers the code that builds a scene when it is loaded by name.</summary>
 		public static void RegisterScene(string name, Action build) => Engine.sceneBuilders[name] = build;
@@ -74,6 +76,7 @@ namespace UnityEngine
 			QuitRequested = false;
 			Time.timeScale = 1;
 			PlayerPrefs.Reload();
+			Restarted?.Invoke();
 		}
 
 		internal static void RaiseFrameTick() => FrameTick?.Invoke();

@@ -1,0 +1,173 @@
+// J14 and J15: the shop, its tiles and the mercenary offers, driven through the host. Billing answers unpaid;
+// where a grant is checked, the test's own call makes the next purchase succeed, and the receipt validator's
+// refusal leaves ads unlocked.
+using System;
+using System.IO;
+using System.Linq;
+using AlvoRo.Host;
+using SA.CrossPlatform.InApp;
+using UnityEngine;
+using Xunit;
+
+namespace AlvoRo.Tests
+{
+	public class ShopTests : IDisposable
+	{
+		readonly StringWriter errors = new StringWriter();
+		readonly TextWriter stderr = Console.Error;
+
+		/// <summary>Errors are read from the start of this test's game on: the last test's world goes first.</summary>
+		public ShopTests()
+		{
+			EngineHost.Reset();
+			Console.SetError(errors);
+		}
+
+		public void Dispose()
+		{
+			Console.SetError(stderr);
+			MainMenu.lastMercenarie = null;
+			AndroidInputManager.blockedManager = false;
+		}
+
+		/// <summary>The daily reward was taken just now, so the main menu opens without it.</summary>
+		internal static (string, object) Rested => ("DailyRewards.data1", DateTime.Now.ToBinary().ToString());
+
+		static int Tiles => Game.Clickables().Count(g => g.name == "ShopItem(Clone)");
+
+		static bool ShopOpen => MenuManager.Instance.IsOpenedMenu<ShopMenu>();
+
+		[Fact]
+		public void ShopOpensFromTheBasketTheCreditsBarAndAShortage()
+		{
+			Play.MainMenu(2, false, Rested);
+			Play.Run("click basketButton");
+			Assert.True(ShopOpen);
+			Assert.Equal("MainMenu", ShopMenu.shoppingFrom);
+			Assert.Equal(10, Tiles);
+			Assert.Contains("titleText: +300 credits", Game.Look());
+
+			Play.Run("click moneyBardTouchZone");
+			Assert.Equal("AlvoRo.MainMenu", ShopMenu.shoppingFrom);
+			Play.Run("click backButton");
+			Assert.False(ShopOpen);
+
+			// Healing a dead mercenary without DNA.
+			Play.Run("click Trooper");
+			Play.Run("click KillPressed");
+			Play.Run("click HealPressed");
+			Play.Run("wait 1");
+			Assert.True(ShopOpen);
+			Assert.Equal("MercenarieCardUpgrade", ShopMenu.shoppingFrom);
+			Assert.Equal("", errors.ToString());
+		}
+
+		[Fact]
+		public void UnpaidTileTakesTheFailurePathAndDnaTileSpendsDna()
+		{
+			Play.MainMenu(2, false, Rested);
+			Play.Run("click basketButton");
+			Play.Run("click ShopItem(Clone) 1");
+			Play.Run("wait 1");
+			Assert.Equal(0, Credits.Instance.Value);
+			// The failure path gave the tile back: the next tap reaches the billing again.
+			UM_InAppService.SucceedNextPurchase();
+			Play.Run("click ShopItem(Clone) 1");
+			Play.Run("wait 1");
+			Assert.Equal(1000, Credits.Instance.Value);
+
+			// 300 credits for 2 DNA: refused while short, then paid.
+			Play.Run("click ShopItem(Clone) 9");
+			Assert.Equal(1000, Credits.Instance.Value);
+			DNAs.Instance.Value = 5;
+			Play.Run("click ShopItem(Clone) 9");
+			Assert.Equal(3, DNAs.Instance.Value);
+			Assert.Equal(1300, Credits.Instance.Value);
+			Assert.Equal("", errors.ToString());
+		}
+
+		[Fact]
+		public void PaidTilesGrantDnaAndGoldboxesAndTheValidatorRefusesThem()
+		{
+			Play.MainMenu(2, false, Rested);
+			Play.Run("click basketButton");
+			UM_InAppService.SucceedNextPurchase();
+			Play.Run("click ShopItem(Clone) 5");
+			UM_InAppService.SucceedNextPurchase();
+			Play.Run("click ShopItem(Clone) 8");
+			Play.Run("wait 1");
+
+			Assert.Equal(35, DNAs.Instance.Value);
+			Assert.Equal(3, GlobalInventory.Instance.GoldBoxes);
+			Assert.Equal(3, PlayerProfile.PremuimGoldBoxes);
+			// A validated purchase would lock the ads.
+			Assert.False(PlayerProfile.AdsLocked);
+			Assert.Equal("", errors.ToString());
+		}
+
+		[Fact]
+		public void OfferAfterARaidShowsOnTheMainMenuAndAnUnpaidBuyLetsGo()
+		{
+			Play.Start(false, ("GDPR", 1), ("PlayerProgressManager.CurrentRaidId", 2), Rested);
+			Play.Boot();
+			// What the end of a raid leaves for the main menu.
+			MainMenu.lastMercenarie = Mercenaries.Instance.GetAll().First(m => m.Type == Mercenarie.MercType.Trooper);
+			Play.Until(() => Play.Shows("buyButton"));
+			Assert.Contains("title: Trooper pack", Game.Look());
+
+			Play.Run("click buyButton");
+			Assert.False(AndroidInputManager.blockedManager);
+			Assert.Equal(0, Credits.Instance.Value);
+			Play.Run("click backgroundFade");
+			Assert.False(Play.Shows("buyButton"));
+
+			// Seen once: the shop still offers it.
+			Play.Run("click basketButton");
+			Assert.True(Play.Shows("ShopOffer(Clone)"));
+			Assert.Equal("", errors.ToString());
+		}
+
+		[Fact]
+		public void PaidOfferGrantsItsContentsAndEnds()
+		{
+			Play.MainMenu(2, false, Rested);
+			Play.Run("click basketButton");
+			Play.Run("click ShopOffer(Clone)");
+			var trooper = Mercenarie.MercType.Trooper;
+			var inventory = GlobalInventory.Instance;
+			int exp = Mercenaries.Instance.GetExpCurrentForMercType(trooper), ammo = inventory.GetAmmo(IngameItem.AmmoType.PistolAmmo),
+				rifles = inventory.getCountByWeaponType(Weapon.WpType.Rifle2);
+			UM_InAppService.SucceedNextPurchase();
+			Play.Run("click buyButton");
+			Play.Run("wait 1");
+
+			Assert.Equal(2000, Credits.Instance.Value);
+			Assert.Equal(exp + 5000, Mercenaries.Instance.GetExpCurrentForMercType(trooper));
+			Assert.Equal(ammo + 200, inventory.GetAmmo(IngameItem.AmmoType.PistolAmmo));
+			Assert.Equal(rifles + 1, inventory.getCountByWeaponType(Weapon.WpType.Rifle2));
+			Assert.False(Timers.Instance.timeLeftFresh(trooper).TotalSeconds > 0);
+			Assert.False(Play.Shows("buyButton"));
+			Assert.False(PlayerProfile.AdsLocked);
+			Assert.Equal("", errors.ToString());
+		}
+
+		[Fact]
+		public void EndlessEnergyIsKeptByTheStoreAccount()
+		{
+			var dir = Play.MainMenu(2, false, Rested);
+			// Only the debug menu, hidden in release, sells it.
+			UM_InAppService.SucceedNextPurchase();
+			ShopHandler.Instance.PurchaseEndlessEnergy();
+			Play.Run("wait 1");
+			Assert.True(PlayerProfile.EndlessEnergy);
+			Assert.True(PlayerProfile.AdsLocked);
+
+			// A new install on the same store account gets it back when billing connects.
+			var next = Play.Start(false, ("GDPR", 1), ("PlayerProgressManager.CurrentRaidId", 2), Rested);
+			File.Copy(Path.Combine(dir, "billing.txt"), Path.Combine(next, "billing.txt"));
+			Play.Boot();
+			Assert.True(PlayerProfile.EndlessEnergy);
+			Assert.Equal("", errors.ToString());
+		}
+	}
+}
