@@ -33,6 +33,22 @@ namespace AlvoRo.Tests
 		/// <summary>The daily reward was taken just now, so the main menu opens without it.</summary>
 		internal static (string, object) Rested => ("DailyRewards.data1", DateTime.Now.ToBinary().ToString());
 
+		/// <summary>What the action printed, the game's log included.</summary>
+		internal static string Printed(Action action)
+		{
+			var output = new StringWriter();
+			var stdout = Console.Out;
+			Console.SetOut(output);
+			EngineHost.LogEnabled = true;
+			try { action(); }
+			finally
+			{
+				EngineHost.LogEnabled = false;
+				Console.SetOut(stdout);
+			}
+			return output.ToString();
+		}
+
 		static int Tiles => Game.Clickables().Count(g => g.name == "ShopItem(Clone)");
 
 		static bool ShopOpen => MenuManager.Instance.IsOpenedMenu<ShopMenu>();
@@ -91,16 +107,20 @@ namespace AlvoRo.Tests
 		{
 			Play.MainMenu(2, false, Rested);
 			Play.Run("click basketButton");
-			UM_InAppService.SucceedNextPurchase();
-			Play.Run("click ShopItem(Clone) 5");
-			UM_InAppService.SucceedNextPurchase();
-			Play.Run("click ShopItem(Clone) 8");
-			Play.Run("wait 1");
+			var log = Printed(() =>
+			{
+				UM_InAppService.SucceedNextPurchase();
+				Play.Run("click ShopItem(Clone) 5");
+				UM_InAppService.SucceedNextPurchase();
+				Play.Run("click ShopItem(Clone) 8");
+				Play.Run("wait 1");
+			});
 
 			Assert.Equal(35, DNAs.Instance.Value);
 			Assert.Equal(3, GlobalInventory.Instance.GoldBoxes);
 			Assert.Equal(3, PlayerProfile.PremuimGoldBoxes);
-			// A validated purchase would lock the ads.
+			// Both receipts were refused after the grant, so the ads stay.
+			Assert.Equal(2, log.Split("VALUDATION RESULT : REJECTED").Length - 1);
 			Assert.False(PlayerProfile.AdsLocked);
 			Assert.Equal("", errors.ToString());
 		}
@@ -115,7 +135,10 @@ namespace AlvoRo.Tests
 			Play.Until(() => Play.Shows("buyButton"));
 			Assert.Contains("title: Trooper pack", Game.Look());
 
-			Play.Run("click buyButton");
+			// The back key waits for the billing's answer.
+			Game.Click("buyButton");
+			Assert.True(AndroidInputManager.blockedManager);
+			Play.Run("wait 1");
 			Assert.False(AndroidInputManager.blockedManager);
 			Assert.Equal(0, Credits.Instance.Value);
 			Play.Run("click backgroundFade");
