@@ -59,6 +59,7 @@ namespace AlvoRo.Host
 				case "click": return Click(a[1], a.Length > 2 ? int.Parse(a[2]) : 1);
 				case "hold": return Hold(a[1], Float(a[2]));
 				case "drag": return Drag(a[1], Float(a[2]), Float(a[3]));
+				case "slide": return Slide(a[1], Float(a[2]));
 				case "back": EngineHost.SetKeyDown(KeyCode.Escape); return "";
 				case "wait": Wait(Float(a[1])); return "";
 				case "pause": EngineHost.SendApplicationPause(true); return "";
@@ -167,6 +168,14 @@ namespace AlvoRo.Host
 			Send<IPointerUpHandler>(go, h => h.OnPointerUp(Pointer()));
 			EngineHost.SetMouse(false, pointer);
 			pointer = start;
+			return "";
+		}
+
+		/// <summary>Moves a visible slider to value, as dragging its handle there would.</summary>
+		public static string Slide(string name, float value)
+		{
+			var slider = Find(name, 1).GetComponent<Slider>() ?? throw new InvalidOperationException(name + " is no slider");
+			slider.value = value;
 			return "";
 		}
 

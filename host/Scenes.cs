@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using static AlvoRo.Host.Placeholders;
@@ -90,10 +91,22 @@ namespace AlvoRo.Host
 			Handler(levelComplete, "OnContinueButtonClicked");
 			Handler(levelComplete, "OnRerollButtonClicked");
 			Handler(menus.OfType<SecondLifeMenu>().Single(), "OnHealButtonClicked");
-			Handler(menus.OfType<UpdateScreen>().Single(), "Next");
+			var update = menus.OfType<UpdateScreen>().Single();
+			Handler(update, "Next");
+			foreach (var part in new[] { "RewardImage", "RewardIcon", "RewardText" })
+				GetField<Component>(update, part).transform.SetParent(GetField<Transform>(update, "window"), false);
 			var credits = menus.OfType<CreditsMenu>().Single();
 			Handler(credits, "TalrinixClicked");
 			Handler(credits, "SupportClicked");
+			var stats = menus.OfType<TotalProgressMenu>().Single();
+			foreach (var blank in GetField<List<StatPanel>>(stats, "statPanels")) UnityEngine.Object.Destroy(blank.gameObject);
+			var statType = typeof(StatPanel).GetNestedType("StatType", BindingFlags.NonPublic);
+			FillArray(stats, "statPanels", Enum.GetNames(statType));
+			foreach (var panel in GetField<List<StatPanel>>(stats, "statPanels"))
+			{
+				SetField(panel, "statType", Enum.Parse(statType, panel.name));
+				GetField<Text>(panel, "value").name = panel.name;
+			}
 
 			screens = new List<CommonScreen>();
 			foreach (var type in screenTypes)
