@@ -39,7 +39,7 @@ namespace AlvoRo.Tests
 		}
 
 		/// <summary>What Loader.Start does before the game scene: the managers' Init, the configs, then Load.</summary>
-		static void BootManagers()
+		internal static void BootManagers()
 		{
 			Credits.Instance.Init();
 			DNAs.Instance.Init();
@@ -78,7 +78,7 @@ namespace AlvoRo.Tests
 		}
 
 		/// <summary>The data rows of the shipped config's table whose header is exactly this line.</summary>
-		static List<string[]> Rows(string header)
+		internal static List<string[]> Rows(string header)
 		{
 			var rows = new List<string[]>();
 			bool inTable = false, title = false;
