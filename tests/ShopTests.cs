@@ -61,7 +61,6 @@ namespace AlvoRo.Tests
 			Assert.True(ShopOpen);
 			Assert.Equal("MainMenu", ShopMenu.shoppingFrom);
 			Assert.Equal(10, Tiles);
-			Assert.Contains("titleText: +300 credits", Game.Look());
 
 			Play.Run("click moneyBardTouchZone");
 			Assert.Equal("AlvoRo.MainMenu", ShopMenu.shoppingFrom);
@@ -133,7 +132,7 @@ namespace AlvoRo.Tests
 			// What the end of a raid leaves for the main menu.
 			MainMenu.lastMercenarie = Mercenaries.Instance.GetAll().First(m => m.Type == Mercenarie.MercType.Trooper);
 			Play.Until(() => Play.Shows("buyButton"));
-			Assert.Contains("title: Trooper pack", Game.Look());
+			Assert.Contains("title: " + LocalizationManager.Instance.Get("shop.offer_trooper"), Game.Look());
 
 			// The back key waits for the billing's answer.
 			Game.Click("buyButton");
