@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using static AlvoRo.Host.Placeholders;
@@ -55,7 +56,8 @@ namespace AlvoRo.Host
 
 			Prefab<ShopItem>("Prefabs/ShopItem");
 			Prefab<ShopOffer>("Prefabs/ShopOffer");
-			Handler(Prefab<OfferDetails>("Prefabs/OfferDetails"), "buyClicked");
+			var offer = Prefab<OfferDetails>("Prefabs/OfferDetails");
+			GetField<Button>(offer, "buyButton").onClick.AddPersistentListener(offer, "buyClicked");
 			var arsenalCard = Prefab<ArsenalCard>("Prefabs/ArsenalCard");
 			Handler(arsenalCard, "infoClicked", on: GetField<Image>(arsenalCard, "infoButtonImage"));
 			var cardBack = Prefab<ArsenalCardBack>("Prefabs/ArsenalCardBack");
@@ -71,7 +73,7 @@ namespace AlvoRo.Host
 			Handler(mercCard, "DoubleExpPressed", on: GetField<ButtonFeedback>(GetField<TimeBoostButtonBig>(mercCard, "doubleExpButton"), "button"));
 			Handler(mercCard, "SpeedUpPressed", on: GetField<ButtonFeedback>(GetField<TimeBoostButtonBig>(mercCard, "speedUpButton"), "button"));
 			Handler(mercCard, "infoClicked", on: GetField<Image>(mercCard, "infoButtonImage"));
-			Handler(mercCard, "KillPressed", on: GetField<RectTransform>(mercCard, "killButton"));
+			Handler(mercCard, "KillPressed");
 			Prefab<PerkLine>("Prefabs/PerkLine");
 			var capsule = Prefab<Animator>("Prefabs/Capsule");
 			Make<Text>(capsule.transform, "Text");
@@ -120,10 +122,22 @@ namespace AlvoRo.Host
 			Handler(levelComplete, "OnContinueButtonClicked");
 			Handler(levelComplete, "OnRerollButtonClicked");
 			Handler(menus.OfType<SecondLifeMenu>().Single(), "OnHealButtonClicked");
-			Handler(menus.OfType<UpdateScreen>().Single(), "Next");
+			var update = menus.OfType<UpdateScreen>().Single();
+			Handler(update, "Next");
+			foreach (var part in new[] { "RewardImage", "RewardIcon", "RewardText" })
+				GetField<Component>(update, part).transform.SetParent(GetField<Transform>(update, "window"), false);
 			var credits = menus.OfType<CreditsMenu>().Single();
 			Handler(credits, "TalrinixClicked");
 			Handler(credits, "SupportClicked");
+			var stats = menus.OfType<TotalProgressMenu>().Single();
+			foreach (var blank in GetField<List<StatPanel>>(stats, "statPanels")) UnityEngine.Object.Destroy(blank.gameObject);
+			var statType = typeof(StatPanel).GetNestedType("StatType", BindingFlags.NonPublic);
+			FillArray(stats, "statPanels", Enum.GetNames(statType));
+			foreach (var panel in GetField<List<StatPanel>>(stats, "statPanels"))
+			{
+				SetField(panel, "statType", Enum.Parse(statType, panel.name));
+				GetField<Text>(panel, "value").name = panel.name;
+			}
 
 			screens = new List<CommonScreen>();
 			foreach (var type in screenTypes)
@@ -207,8 +221,9 @@ namespace AlvoRo.Host
 			SetField(blackboard, "objects", new[] { ads.gameObject, screenManager.gameObject });
 			var shared = SharedMake<SharedPanel>(root);
 			var bars = GetField<RectTransform>(shared, "moneyBars");
-			Make<CreditsBar>(bars, "MoneyBar");
+			var creditsBar = Make<CreditsBar>(bars, "MoneyBar");
 			Make<DnasBar>(bars, "DnaBar");
+			GetField<Button>(shared, "moneyBardTouchZone").onClick.AddPersistentListener(creditsBar, "Clicked");
 			SharedMake<FlyingObjsManager>(root);
 			SharedMake<FxLabelManager>(root);
 			var questNotification = SharedMake<QuestCompleteNotification>(root);

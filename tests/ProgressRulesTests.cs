@@ -30,7 +30,7 @@ namespace AlvoRo.Tests
 			Play.Run("click Trooper");
 			Play.Run("click arsenalButton");
 			Play.Run("click infoClicked 2");
-			Assert.Contains("caption: Rifle I", Game.Look());
+			Assert.Contains("caption: " + LocalizationManager.Instance.Get("item.rifle1"), Game.Look());
 			Assert.False(Play.Shows("UpgradeButtonPressed"));
 			Play.Run("click backButton");
 			Play.Run("click fadeButton");
@@ -121,7 +121,7 @@ namespace AlvoRo.Tests
 		[Fact]
 		public void SpaceshipLevelsAtItsCostsAndExploresForItsLevelsTime()
 		{
-			Boot();
+			Boot(ProgressTests.ShipDocked);
 			var ship = Spaceship.Instance;
 			var costs = Rows("#spaceship")[0].Split('\t').Select(int.Parse).ToArray();
 			Assert.Equal((1, costs[1]), (ship.CurrentLevel, ship.CurrentCredits));

@@ -14,6 +14,10 @@ namespace AlvoRo.Tests
 		/// <summary>The daily reward was taken at that time (so it is not offered again before 18 h).</summary>
 		internal static (string, object) DailyTaken(DateTime time) => ("DailyRewards.data1", time.ToBinary().ToString());
 
+		/// <summary>The spaceship is back from its last exploration (the game keeps its state across a load of an
+		/// empty save, so a test says so).</summary>
+		internal static (string, object) ShipDocked => ("Spaceship.data3", B64X.Encrypt("Normal 0 0", Password<Spaceship>()));
+
 		/// <summary>A saved pref as the class that wrote it reads it.</summary>
 		static string Decrypted<T>(string key) => B64X.Decrypt(PlayerPrefs.GetString(key), Password<T>());
 
@@ -92,7 +96,7 @@ namespace AlvoRo.Tests
 			var trooper = Mercenaries.Instance.getCurrentMercenarieByType(Mercenarie.MercType.Trooper);
 			Assert.Equal(2, trooper.Level);
 			Assert.Equal(200, Credits.Instance.Value);
-			Assert.Contains("Private First Class", Game.Look());
+			Assert.Contains("currentRankText: " + LocalizationManager.Instance.Get("ui.card.rank2"), Game.Look());
 			Play.Run("click MercenarieCardBack(Clone)");
 			Play.Run("click fadeButton");
 			Assert.False(Play.Shows("MercenarieCard(Clone)"));
@@ -101,7 +105,7 @@ namespace AlvoRo.Tests
 		[Fact]
 		public void SpaceshipIsPumpedUpSentExploringAndBringsItsRewardLater()
 		{
-			var dir = Play.MainMenu(2, false, DailyTaken(DateTime.Now));
+			var dir = Play.MainMenu(2, false, DailyTaken(DateTime.Now), ShipDocked);
 			Credits.Instance.Value = 1500;
 			Play.Run("click spaceshipNormalButton");
 			Play.Run("hold upgradeButton 3");
@@ -184,11 +188,13 @@ namespace AlvoRo.Tests
 		public void CompletedQuestsPopUpAndTheirRewardsAreClaimedForNewQuests()
 		{
 			// The first quest was completed in a raid; the second completes with the spaceship's next level.
-			Play.MainMenu(2, false, DailyTaken(DateTime.Now), ("Quests.data1", "1 1 1 -1 0"), ("Quests.data2", "10 0 1 120 0"));
+			Play.MainMenu(2, false, DailyTaken(DateTime.Now), ShipDocked, ("Quests.data1", "1 1 1 -1 0"), ("Quests.data2", "10 0 1 120 0"),
+				("Quests.data3", "2 0 5 50 0"));
 			Credits.Instance.Value = 1000;
+			var upgradeQuest = Quests.Instance.ActualQuests[1];
 			Play.Run("click spaceshipNormalButton");
 			Play.Run("hold upgradeButton 3");
-			Assert.Contains("questDesc: Upgrade the spaceship 1 time(s)", Game.Look());
+			Assert.Contains("questDesc: " + QuestPanel.GetQuestDescription(upgradeQuest), Game.Look());
 			Assert.True(Placeholders.GetField<UnityEngine.UI.Image>(UnityEngine.Object.FindObjectOfType<QuestCompleteNotification>(), "shadow").gameObject.activeSelf);
 			Play.Run("click backButton");
 			Assert.True(MainMenuQuestLabel().activeSelf);

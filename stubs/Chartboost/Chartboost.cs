@@ -40,6 +40,19 @@ namespace ChartboostSDK
 
         private Chartboost() { }
 
+        // A new start of the game begins uncreated, with no listeners.
+        static Chartboost()
+        {
+            EngineHost.Restarted += () =>
+            {
+                created = false;
+                didCompleteRewardedVideo = null;
+                didDismissRewardedVideo = null;
+                didCloseRewardedVideo = null;
+                didFailToLoadRewardedVideo = null;
+            };
+        }
+
         public static Chartboost CreateWithAppId(string appId, string appSignature)
         {
             created = true;
