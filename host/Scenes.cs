@@ -77,7 +77,10 @@ namespace AlvoRo.Host
 			round.gameObject.AddComponent<Animator>();
 			if (round.GetComponentInChildren<Text>(true) == null) Make<Text>(round.transform, "Text");
 
+			// The loader instantiates this as DontDestroyOnLoad before it starts the integration (which it
+			// null-checks), so Integration lives here and carries its callbacks on into the game scene.
 			analyticsPrefab = Prefab<AlvoRo.Analytics.AnalyticsManager>("Prefabs/AnalyticsPrefab").gameObject;
+			analyticsPrefab.AddComponent<Integration>();
 
 			menus = new List<CommonMenu>();
 			foreach (var type in menuTypes)
@@ -137,7 +140,6 @@ namespace AlvoRo.Host
 		{
 			Shared.Clear();
 			var canvas = Root();
-			Make<Integration>(canvas.transform);
 			var loader = Make<Loader>(canvas.transform);
 			SetField(loader, "AnalyticsPrefab", analyticsPrefab);
 			var intro = GetField<Transform>(loader, "introTransform");
@@ -162,7 +164,6 @@ namespace AlvoRo.Host
 			var ads = SharedMake<AdsManager>(root, "AdsManager");
 			SharedMake<UnityAdsController>(root);
 			SharedMake<SoundManager>(root);
-			SharedMake<Integration>(root);
 			SharedMake<InternetChecker>(root);
 			SharedMake<CloudSaveStatus>(root);
 			var screenRoot = Obj("screenRoot", root);
