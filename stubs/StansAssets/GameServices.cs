@@ -87,8 +87,7 @@ namespace SA.CrossPlatform.GameServices
 
     public class UM_iAchievementsClient
     {
-        // What the game has reported, by achievement id: steps added so far, and the unlocked ones.
-        private readonly Dictionary<string, int> steps = new Dictionary<string, int>();
+        // The achievements the game has reported unlocked.
         private readonly HashSet<string> unlocked = new HashSet<string>();
 
         public void Unlock(string achievementId, Action<SA_Result> callback = null)
@@ -97,24 +96,11 @@ namespace SA.CrossPlatform.GameServices
             if (callback != null) SA_Later.NextFrame(() => callback(new SA_Result()));
         }
 
-        public void Increment(string achievementId, int numSteps, Action<SA_Result> callback = null)
-        {
-            int current;
-            steps.TryGetValue(achievementId, out current);
-            steps[achievementId] = current + numSteps;
-            if (callback != null) SA_Later.NextFrame(() => callback(new SA_Result()));
-        }
-
         public void ShowUI()
         {
-            var ids = steps.Keys.Union(unlocked).OrderBy(id => id, StringComparer.Ordinal).ToList();
+            var ids = unlocked.OrderBy(id => id, StringComparer.Ordinal).ToList();
             Console.WriteLine("achievements: " + ids.Count);
-            foreach (var id in ids)
-            {
-                int count;
-                steps.TryGetValue(id, out count);
-                Console.WriteLine("achievement " + id + (unlocked.Contains(id) ? " unlocked" : "") + (count != 0 ? " steps " + count : ""));
-            }
+            foreach (var id in ids) Console.WriteLine("achievement " + id + " unlocked");
         }
     }
 
