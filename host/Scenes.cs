@@ -117,9 +117,12 @@ namespace AlvoRo.Host
 				UnityEngine.Object.Destroy(reversed.goToUnscale.gameObject);
 			}
 			var cardPool = GetField<ObjectPool>(goldbox, "cardObjectPool");
-			foreach (var blank in GetField<List<GameObject>>(cardPool, "objects")) UnityEngine.Object.Destroy(blank);
-			SetField(cardPool, "objects", Enumerable.Range(1, 3).Select(i => Obj("card" + i, cardPool.transform, false)).ToList());
-			foreach (var card in GetField<List<GameObject>>(cardPool, "objects")) AddTo(card, typeof(Card));
+			FillArray(cardPool, "objects", Enumerable.Range(1, 3).Select(i => "card" + i));
+			foreach (var card in GetField<List<GameObject>>(cardPool, "objects"))
+			{
+				AddTo(card, typeof(Card));
+				card.SetActive(false);
+			}
 			SetField(cardPool, "extendPref", Prefab<Card>("Prefabs/Card").gameObject);
 			var levelComplete = menus.OfType<LevelCompleteMenu>().Single();
 			Handler(levelComplete, "OnContinueButtonClicked");
