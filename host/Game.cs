@@ -59,6 +59,7 @@ namespace AlvoRo.Host
 				case "click": return Click(a[1], a.Length > 2 ? int.Parse(a[2]) : 1);
 				case "hold": return Hold(a[1], Float(a[2]));
 				case "drag": return Drag(a[1], Float(a[2]), Float(a[3]));
+				case "slide": return Slide(a[1], Float(a[2]));
 				case "back": EngineHost.SetKeyDown(KeyCode.Escape); return "";
 				case "wait": Wait(Float(a[1])); return "";
 				case "pause": EngineHost.SendApplicationPause(true); return "";
@@ -75,6 +76,8 @@ namespace AlvoRo.Host
 		static bool Visible(GameObject go)
 		{
 			if (!go.activeInHierarchy) return false;
+			for (var t = go.transform; t != null; t = t.parent)
+				if (t.localScale.x == 0 || t.localScale.y == 0) return false;
 			foreach (var group in go.GetComponentsInParentAll<CanvasGroup>())
 				if (group.alpha <= 0f) return false;
 			return true;
@@ -87,7 +90,7 @@ namespace AlvoRo.Host
 		/// inside the raid map's scroll area (the rooms), whose taps go up to it.</summary>
 		public static List<GameObject> Clickables() =>
 			Components().Where(c => c is Behaviour b && b.enabled && (c is IPointerClickHandler || c is IPointerDownHandler || c is IBeginDragHandler
-				|| c is Graphic g && g.raycastTarget && c.GetComponentInParent<ScrollMap>() != null)
+				|| c is DragGoldbox d && d.IsEnabled || c is Graphic g && g.raycastTarget && c.GetComponentInParent<ScrollMap>() != null)
 				&& !(c is Selectable s && !s.interactable))
 				.Select(c => c.gameObject).Distinct().ToList();
 
@@ -146,6 +149,7 @@ namespace AlvoRo.Host
 			return "";
 		}
 
+		/// <summary>Presses name for that much game time, paced in real time: the game times the pump by the clock.</summary>
 		public static string Hold(string name, float seconds)
 		{
 			var go = Find(name, 1);
@@ -156,6 +160,7 @@ namespace AlvoRo.Host
 			{
 				EngineHost.SetMouse(true, pointer);
 				EngineHost.Step(FrameTime);
+				System.Threading.Thread.Sleep(TimeSpan.FromSeconds(FrameTime));
 			}
 			Send<IPointerUpHandler>(go, h => h.OnPointerUp(Pointer()));
 			EngineHost.SetMouse(false, pointer);
@@ -166,6 +171,7 @@ namespace AlvoRo.Host
 		{
 			var go = Find(name, 1);
 			var start = pointer;
+			pointer = go.transform.position;
 			EngineHost.SetMouseDown(pointer);
 			Send<IPointerDownHandler>(go, h => h.OnPointerDown(Pointer()));
 			Send<IBeginDragHandler>(go, h => h.OnBeginDrag(Pointer()));
@@ -182,6 +188,14 @@ namespace AlvoRo.Host
 			Send<IPointerUpHandler>(go, h => h.OnPointerUp(Pointer()));
 			EngineHost.SetMouse(false, pointer);
 			pointer = start;
+			return "";
+		}
+
+		/// <summary>Moves a visible slider to value, as dragging its handle there would.</summary>
+		public static string Slide(string name, float value)
+		{
+			var slider = Find(name, 1).GetComponent<Slider>() ?? throw new InvalidOperationException(name + " is no slider");
+			slider.value = value;
 			return "";
 		}
 

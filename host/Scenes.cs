@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using static AlvoRo.Host.Placeholders;
@@ -55,16 +56,24 @@ namespace AlvoRo.Host
 
 			Prefab<ShopItem>("Prefabs/ShopItem");
 			Prefab<ShopOffer>("Prefabs/ShopOffer");
-			Handler(Prefab<OfferDetails>("Prefabs/OfferDetails"), "buyClicked");
-			Handler(Prefab<ArsenalCard>("Prefabs/ArsenalCard"), "infoClicked");
+			var offer = Prefab<OfferDetails>("Prefabs/OfferDetails");
+			GetField<Button>(offer, "buyButton").onClick.AddPersistentListener(offer, "buyClicked");
+			var arsenalCard = Prefab<ArsenalCard>("Prefabs/ArsenalCard");
+			Handler(arsenalCard, "infoClicked", on: GetField<Image>(arsenalCard, "infoButtonImage"));
 			var cardBack = Prefab<ArsenalCardBack>("Prefabs/ArsenalCardBack");
-			Handler(cardBack, "UpgradeButtonPressed");
-			var mercBack = cardBack.gameObject.AddComponent<MercenarieCardBack>();
-			Fill(mercBack, 0);
-			Handler(mercBack, "UpgradeButtonPressed", "MercUpgradeButtonPressed");
+			Handler(cardBack, "UpgradeButtonPressed", on: GetField<UpgradeButton>(cardBack, "upgradeButton"));
+			foreach (var line in new[] { "level", "damage", "targets", "rounds", "burst", "accuracy", "crit" })
+				Make<TitleDoubleValue>(cardBack.transform, line);
+			var mercBack = Prefab<MercenarieCardBack>("Prefabs/MercenarieCardBack");
+			Handler(mercBack, "UpgradeButtonPressed", on: GetField<UpgradeButton>(mercBack, "button"));
 			var mercCard = Prefab<MercenarieCard>("Prefabs/MercenarieCard");
-			foreach (var m in new[] { "FightPressed", "HealPressed", "DoubleExpPressed", "SpeedUpPressed", "infoClicked", "KillPressed" })
-				Handler(mercCard, m);
+			Nest(mercCard, "healBlock", "healButton");
+			Handler(mercCard, "FightPressed", on: GetField<Button>(mercCard, "fightButton"));
+			Handler(mercCard, "HealPressed", on: GetField<UpgradeButton>(mercCard, "healButton"));
+			Handler(mercCard, "DoubleExpPressed", on: GetField<ButtonFeedback>(GetField<TimeBoostButtonBig>(mercCard, "doubleExpButton"), "button"));
+			Handler(mercCard, "SpeedUpPressed", on: GetField<ButtonFeedback>(GetField<TimeBoostButtonBig>(mercCard, "speedUpButton"), "button"));
+			Handler(mercCard, "infoClicked", on: GetField<Image>(mercCard, "infoButtonImage"));
+			Handler(mercCard, "KillPressed");
 			Prefab<PerkLine>("Prefabs/PerkLine");
 			var capsule = Prefab<Animator>("Prefabs/Capsule");
 			Make<Text>(capsule.transform, "Text");
@@ -75,7 +84,10 @@ namespace AlvoRo.Host
 			round.gameObject.AddComponent<Animator>();
 			if (round.GetComponentInChildren<Text>(true) == null) Make<Text>(round.transform, "Text");
 
+			// The loader instantiates this as DontDestroyOnLoad before it starts the integration (which it
+			// null-checks), so Integration lives here and carries its callbacks on into the game scene.
 			analyticsPrefab = Prefab<AlvoRo.Analytics.AnalyticsManager>("Prefabs/AnalyticsPrefab").gameObject;
+			analyticsPrefab.AddComponent<Integration>();
 
 			menus = new List<CommonMenu>();
 			foreach (var type in menuTypes)
@@ -86,11 +98,49 @@ namespace AlvoRo.Host
 			}
 			var roster = GetField<MercenariesListViewer>(menus.OfType<MainMenu>().Single(), "mercenariesList");
 			FillArray(roster, "mercIcons", Enum.GetNames(typeof(Mercenarie.MercType)));
+			var spaceshipIcon = GetField<SpaceshipIcon>(menus.OfType<MainMenu>().Single(), "spaceshipIcon");
+			Nest(spaceshipIcon, "bar", "timer");
+			GetField<Button>(spaceshipIcon, "spaceshipTakeRewardButton").gameObject.SetActive(false);
+			var spaceshipMenu = menus.OfType<SpaceshipMenu>().Single();
+			FillArray(spaceshipMenu, "rewardBgs", Enumerable.Range(1, 6).Select(i => "rewardBg" + i));
+			FillArray(spaceshipMenu, "rewardIcons", Enumerable.Range(1, 6).Select(i => "rewardIcon" + i));
+			Nest(spaceshipMenu, "upgrade", "upgradeButton");
+			Nest(spaceshipMenu, "explore", "exploreButton");
+			Nest(spaceshipMenu, "normalState", "upgrade", "explore");
+			Nest(spaceshipMenu, "takeRewardState", "takeRewardButton", "rewardBgs", "rewardIcons");
+			foreach (var panel in GetField<QuestPanel[]>(menus.OfType<QuestMenu>().Single(), "questPanels"))
+				GetField<Button>(panel, "button").gameObject.name = panel.name;
+			var goldbox = menus.OfType<OpenGoldboxMenu>().Single();
+			foreach (var reversed in GetField<List<ReversedCard>>(goldbox, "reversedCards"))
+			{
+				reversed.gameObject.SetActive(false);
+				UnityEngine.Object.Destroy(reversed.goToUnscale.gameObject);
+			}
+			var cardPool = GetField<ObjectPool>(goldbox, "cardObjectPool");
+			FillArray(cardPool, "objects", Enumerable.Range(1, 3).Select(i => "card" + i));
+			foreach (var card in GetField<List<GameObject>>(cardPool, "objects"))
+			{
+				AddTo(card, typeof(Card));
+				card.SetActive(false);
+			}
+			SetField(cardPool, "extendPref", Prefab<Card>("Prefabs/Card").gameObject);
 			Handler(menus.OfType<SecondLifeMenu>().Single(), "OnHealButtonClicked");
-			Handler(menus.OfType<UpdateScreen>().Single(), "Next");
+			var update = menus.OfType<UpdateScreen>().Single();
+			Handler(update, "Next");
+			foreach (var part in new[] { "RewardImage", "RewardIcon", "RewardText" })
+				GetField<Component>(update, part).transform.SetParent(GetField<Transform>(update, "window"), false);
 			var credits = menus.OfType<CreditsMenu>().Single();
 			Handler(credits, "TalrinixClicked");
 			Handler(credits, "SupportClicked");
+			var stats = menus.OfType<TotalProgressMenu>().Single();
+			foreach (var blank in GetField<List<StatPanel>>(stats, "statPanels")) UnityEngine.Object.Destroy(blank.gameObject);
+			var statType = typeof(StatPanel).GetNestedType("StatType", BindingFlags.NonPublic);
+			FillArray(stats, "statPanels", Enum.GetNames(statType));
+			foreach (var panel in GetField<List<StatPanel>>(stats, "statPanels"))
+			{
+				SetField(panel, "statType", Enum.Parse(statType, panel.name));
+				GetField<Text>(panel, "value").name = panel.name;
+			}
 
 			screens = new List<CommonScreen>();
 			foreach (var type in screenTypes)
@@ -115,17 +165,13 @@ namespace AlvoRo.Host
 
 			var world = screens.OfType<WorldMapScreen>().Single();
 			foreach (var (parts, count) in new[] { ("backgrounds", 6), ("points", 4), ("buttons", 12), ("reversedCards", 4) })
-			{
-				foreach (Component part in GetField<System.Collections.IList>(world, parts)) part.gameObject.SetActive(false);
 				FillArray(world, parts, count);
-			}
-			foreach (var card in GetField<List<ReversedCard>>(world, "reversedCards"))
+			foreach (var reversed in GetField<List<ReversedCard>>(world, "reversedCards"))
 			{
-				card.goToUnscale.gameObject.SetActive(false);
-				card.goToUnscale = null;
-				card.gameObject.SetActive(false);
+				reversed.gameObject.SetActive(false);
+				UnityEngine.Object.Destroy(reversed.goToUnscale.gameObject);
 			}
-			Pool(world, "cardObjectPool", Prefab<Card>("Assets/Card"));
+			Pool(world, "cardObjectPool", EngineHost.GetPrefab("Prefabs/Card").GetComponent<Card>());
 
 			var map = screens.OfType<MapViewer>().Single();
 			var scroll = GetField<ScrollMap>(map, "scrollMap");
@@ -159,6 +205,19 @@ namespace AlvoRo.Host
 			SetField(pool, "extendPref", prefab.gameObject);
 		}
 
+		/// <summary>Puts the parts held in fields under the part held in parent, as the prefab nests them.</summary>
+		static void Nest(Component c, string parent, params string[] fields)
+		{
+			Transform Part(object v) => v is GameObject g ? g.transform : ((Component)v).transform;
+			var under = Part(GetField<object>(c, parent));
+			foreach (var field in fields)
+			{
+				var v = GetField<object>(c, field);
+				foreach (var part in v is System.Collections.IList list ? list.Cast<object>() : new[] { v })
+					Part(part).SetParent(under, false);
+			}
+		}
+
 		static Canvas Root()
 		{
 			var canvas = Obj("Canvas").AddComponent<Canvas>();
@@ -178,7 +237,6 @@ namespace AlvoRo.Host
 		{
 			Shared.Clear();
 			var canvas = Root();
-			Make<Integration>(canvas.transform);
 			var loader = Make<Loader>(canvas.transform);
 			SetField(loader, "AnalyticsPrefab", analyticsPrefab);
 			var intro = GetField<Transform>(loader, "introTransform");
@@ -203,7 +261,6 @@ namespace AlvoRo.Host
 			var ads = SharedMake<AdsManager>(root, "AdsManager");
 			SharedMake<UnityAdsController>(root);
 			SharedMake<SoundManager>(root);
-			SharedMake<Integration>(root);
 			SharedMake<InternetChecker>(root);
 			SharedMake<CloudSaveStatus>(root);
 			var screenRoot = Obj("screenRoot", root);
@@ -219,11 +276,16 @@ namespace AlvoRo.Host
 			SetField(blackboard, "objects", new[] { ads.gameObject, screenManager.gameObject });
 			var shared = SharedMake<SharedPanel>(root);
 			var bars = GetField<RectTransform>(shared, "moneyBars");
-			Make<CreditsBar>(bars, "MoneyBar");
+			var creditsBar = Make<CreditsBar>(bars, "MoneyBar");
 			Make<DnasBar>(bars, "DnaBar");
+			GetField<Button>(shared, "moneyBardTouchZone").onClick.AddPersistentListener(creditsBar, "Clicked");
 			SharedMake<FlyingObjsManager>(root);
 			SharedMake<FxLabelManager>(root);
-			SharedMake<QuestCompleteNotification>(root);
+			var questNotification = SharedMake<QuestCompleteNotification>(root);
+			SetField(questNotification, "shadowAppearTimeInSeconds", 0.25f);
+			SetField(questNotification, "showTimeInSeconds", 0.5f);
+			SetField(questNotification, "panelLifeTimeInSeconds", 3f);
+			SetField(questNotification, "hideTimeInSeconds", 0.5f);
 			Make<GameManager>(root);
 		}
 	}

@@ -15,6 +15,8 @@ namespace AlvoRo.Tests
 			var dir = Path.Combine(Path.GetTempPath(), "alvoro-test-" + Guid.NewGuid().ToString("N"));
 			EngineHost.SaveDir = dir;
 			EngineHost.Reset();
+			// A new process holds no mercenary levels yet (Mercenaries keeps them across its Init).
+			Mercenaries.Instance.Init(true);
 			foreach (var (key, value) in prefs)
 			{
 				if (value is int i) PlayerPrefs.SetInt(key, i);
@@ -22,8 +24,7 @@ namespace AlvoRo.Tests
 				else PlayerPrefs.SetString(key, (string)value);
 			}
 			PlayerPrefs.Save();
-			// What a game already running keeps: the mercenaries (levels, unlocks) and the last one that raided.
-			Mercenaries.Instance.Init(true);
+			// Nor the mercenary of the last raid (the main menu offers a pack for it).
 			AlvoRo.MainMenu.lastMercenarie = null;
 			Game.Start(dir, offline);
 			return dir;

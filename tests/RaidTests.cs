@@ -53,7 +53,7 @@ namespace AlvoRo.Tests
 				else Play.Run(Play.Shows("reloadButton") ? "click reloadButton" : "click weaponButton");
 				return;
 			}
-			var room = Rooms().Where(r => r.Value != "finish" && !r.Value.StartsWith("unit_golem")).Select(r => r.Key)
+			var room = Rooms().Where(r => !IsFinish(r)).Select(r => r.Key)
 				.OrderBy(r => taps.TryGetValue(r, out var n) ? n : 0).First();
 			taps[room] = taps.TryGetValue(room, out var t) ? t + 1 : 1;
 			Play.Run("click " + room);
@@ -72,11 +72,17 @@ namespace AlvoRo.Tests
 			Assert.True(done(), Game.Look());
 		}
 
-		/// <summary>Plays until the finish room shows (holding the exit, or the boss), then enters it.</summary>
-		static void EnterFinish(string holds = "finish")
+		/// <summary>The finish room holds the exit, or the boss (which, unlike an ambush, shows no monster count).</summary>
+		static bool IsFinish(KeyValuePair<string, string> room) =>
+			room.Value == "finish" || room.Value.StartsWith("unit_") && !Game.Look().Contains("\n" + room.Key + ": ");
+
+		/// <summary>Plays until the finish room shows, then enters it; returns what it held.</summary>
+		static string EnterFinish()
 		{
-			PlayUntil(() => !Shown<BattleViewer>() && Rooms().ContainsValue(holds));
-			Play.Run("click " + Rooms().Single(r => r.Value == holds).Key);
+			PlayUntil(() => !Shown<BattleViewer>() && Rooms().Any(IsFinish));
+			var finish = Rooms().Single(IsFinish);
+			Play.Run("click " + finish.Key);
+			return finish.Value;
 		}
 
 		[Fact]
@@ -260,7 +266,7 @@ namespace AlvoRo.Tests
 		{
 			ChooseRaid(5, 2);
 			Assert.Equal(new[] { Monster.MnType.Golem }, Raid.bossesTypes);
-			EnterFinish("unit_golem");
+			Assert.Equal("unit_golem", EnterFinish());
 			Assert.True(Raid.bossRoomEntered);
 			Play.Until(() => Game.Clickables().Any(g => g.name.StartsWith("panel")));
 			Assert.Contains(": " + LocalizationManager.Instance.Get("monster.golem"), Game.Look());
@@ -323,8 +329,8 @@ namespace AlvoRo.Tests
 			Assert.True(Open<SecondLifeMenu>());
 			Play.Until(() => Open<GameOverMenu>(), 15);
 
-			Assert.Contains("title: gameover_english", Game.Look());
 			Play.Until(() => Play.Shows("continueButton"));
+			Assert.Contains("title: gameover_english", Game.Look());
 			Play.Run("click continueButton");
 			Play.Until(() => Open<MainMenu>());
 			Assert.Equal(30, PlayerPrefs.GetInt("PlayerProgressManager.CurrentRaidId"));

@@ -1,7 +1,8 @@
 // Stands in for Stan's Assets' cross-platform game services (SA.CrossPlatform.GameServices): Google Play / Game
-// Center sign-in, achievements and saved games. Instead: sign-in signs in one local player at once; achievements
-// are recorded in memory and ShowUI prints them; saved games are files in the save folder's "cloud" subfolder
-// (<name>.bin holds the bytes, <name>.meta the metadata), so what is loaded is what was saved.
+// Center sign-in, achievements and saved games. Instead: sign-in signs in one local player at once (each start of
+// the game begins signed out); achievements are recorded in memory and ShowUI prints them; saved games are files
+// in the save folder's "cloud" subfolder (<name>.bin holds the bytes, <name>.meta the metadata), so what is loaded
+// is what was saved.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -86,8 +87,7 @@ namespace SA.CrossPlatform.GameServices
 
     public class UM_iAchievementsClient
     {
-        // What the game has reported, by achievement id: steps added so far, and the unlocked ones.
-        private readonly Dictionary<string, int> steps = new Dictionary<string, int>();
+        // The achievements the game has reported unlocked.
         private readonly HashSet<string> unlocked = new HashSet<string>();
 
         public void Unlock(string achievementId, Action<SA_Result> callback = null)
@@ -96,24 +96,11 @@ namespace SA.CrossPlatform.GameServices
             if (callback != null) SA_Later.NextFrame(() => callback(new SA_Result()));
         }
 
-        public void Increment(string achievementId, int numSteps, Action<SA_Result> callback = null)
-        {
-            int current;
-            steps.TryGetValue(achievementId, out current);
-            steps[achievementId] = current + numSteps;
-            if (callback != null) SA_Later.NextFrame(() => callback(new SA_Result()));
-        }
-
         public void ShowUI()
         {
-            var ids = steps.Keys.Union(unlocked).OrderBy(id => id, StringComparer.Ordinal).ToList();
+            var ids = unlocked.OrderBy(id => id, StringComparer.Ordinal).ToList();
             Console.WriteLine("achievements: " + ids.Count);
-            foreach (var id in ids)
-            {
-                int count;
-                steps.TryGetValue(id, out count);
-                Console.WriteLine("achievement " + id + (unlocked.Contains(id) ? " unlocked" : "") + (count != 0 ? " steps " + count : ""));
-            }
+            foreach (var id in ids) Console.WriteLine("achievement " + id + " unlocked");
         }
     }
 
@@ -293,9 +280,15 @@ namespace SA.CrossPlatform.GameServices
 
     public static class UM_GameService
     {
-        private static readonly UM_iSignInClient signInClient = new UM_iSignInClient();
+        private static UM_iSignInClient signInClient = new UM_iSignInClient();
         private static readonly UM_iAchievementsClient achievementsClient = new UM_iAchievementsClient();
         private static readonly UM_iSavedGamesClient savedGamesClient = new UM_iSavedGamesClient();
+
+        // A new start of the game begins signed out, with no listeners.
+        static UM_GameService()
+        {
+            EngineHost.Restarted += () => signInClient = new UM_iSignInClient();
+        }
 
         public static UM_iSignInClient SignInClient { get { return signInClient; } }
         public static UM_iAchievementsClient AchievementsClient { get { return achievementsClient; } }
