@@ -1,5 +1,5 @@
 // The card battle's rules, on the game's own Battle, avatars and raid data in a booted game: damage, miss and
-// crit, resistances and the monsters' abilities, ammo and reloads, death and the second life. Values come from
+// crit, resistances and the monsters' abilities, ammo and reloads, the perk, death and the second life. Values come from
 // the shipped data: Pistol1 deals 12 (10% miss, 10% crit x2) and holds 12, the Trooper has 120 health.
 using System;
 using System.Collections.Generic;
@@ -189,6 +189,33 @@ namespace AlvoRo.Tests
 			battle.ActionOnPanel(0);
 			Game.Wait(0.2f);
 			Assert.Equal(120 - 20, player.CurrentHealth);
+		}
+
+		[Fact]
+		public void TheTroopersPerkTurnsCorpsesIntoCreditsOnceItsCooldownIsOver()
+		{
+			var raid = NewRaid();
+			var events = new List<string>();
+			var battle = Fight(raid, events, MnType.Maggot, MnType.Golem);
+			Assert.Equal(6, raid.CurrentSkillCooldown);
+			for (int shot = 0; shot < 10 && !events.Contains("0 corpse"); shot++)
+			{
+				battle.ActionOnPanel(0);
+				Game.Wait(0.2f);
+			}
+			while (raid.CurrentSkillCooldown > 0)
+			{
+				Assert.False(battle.CanUsePerk());
+				battle.ReloadWeapon();
+			}
+			Assert.True(battle.CanUsePerk());
+
+			int credits = Credits.Instance.Value;
+			battle.TryUsedPerk();
+			Assert.Equal(6, raid.CurrentSkillCooldown);
+			battle.ActionOnPanel(0);
+			Assert.Equal(credits + Items.Instance.GetMoneyValue(IngameItem.ItType.CreditsLargePack), Credits.Instance.Value);
+			Assert.False(battle.CanUsePerk());
 		}
 
 		[Fact]

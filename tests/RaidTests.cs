@@ -20,12 +20,13 @@ namespace AlvoRo.Tests
 		static bool Shown<T>() where T : CommonScreen => UnityEngine.Object.FindObjectOfType<ScreenManager>().activeScreens.ContainsKey(typeof(T));
 		static string Line(string start) => Game.Look().Split('\n').First(l => l.StartsWith(start)).Substring(start.Length);
 
-		/// <summary>The rooms look shows that can be entered, each with what it holds ("" when empty), e.g. room7: box2.</summary>
+		/// <summary>The rooms look shows that can be entered (not the corridors and junctions between them), each with
+		/// what it holds ("" when empty), e.g. room7: box2.</summary>
 		static Dictionary<string, string> Rooms()
 		{
 			var images = Line("images: ").Split(", ").Select(i => i.Split(": ")).Where(i => i.Length == 2).ToList();
-			var rooms = Line("buttons: ").Split(", ").Where(b => b.StartsWith("room")
-				&& images.Any(i => i[0] == b && (i[1].StartsWith("room") || i[1].EndsWith("hall"))));
+			var rooms = Line("buttons: ").Split(", ").Where(b => b.StartsWith("room") && images.Any(i => i[0] == b
+				&& Shapes.Contains(i[1]) && !i[1].StartsWith("junction") && !i[1].StartsWith("wide")));
 			return rooms.ToDictionary(r => r, r => images.Where(i => i[0] == r && !Shapes.Contains(i[1])).Select(i => i[1]).FirstOrDefault() ?? "");
 		}
 
@@ -207,18 +208,22 @@ namespace AlvoRo.Tests
 			var taps = new Dictionary<string, int>();
 			for (int i = 0; i < 300 && checks.Count > 0; i++)
 			{
-				var found = Shown<BattleViewer>() ? null : checks.Keys.SelectMany(k => Rooms().Where(r => r.Value.StartsWith(k)).Select(r => (k, r.Key))).FirstOrDefault().k;
-				if (found == null) { Step(taps); continue; }
-				var room = Rooms().First(r => r.Value.StartsWith(found)).Key;
-				checks[found](room);
-				checks.Remove(found);
+				var next = Shown<BattleViewer>() ? default : Rooms().Select(r => (check: checks.Keys.FirstOrDefault(r.Value.StartsWith), room: r.Key))
+					.FirstOrDefault(c => c.check != null);
+				if (next.check == null)
+				{
+					Step(taps);
+					continue;
+				}
+				checks[next.check](next.room);
+				checks.Remove(next.check);
 			}
 			Assert.Empty(checks.Keys);
 
 			EnterFinish();
 			Assert.True(Open<LevelCompleteMenu>());
 		}
-	
+
 		[Fact]
 		public void BattleTapsShootReloadAndSwapWeaponsAndShowTheMonsters()
 		{
@@ -226,7 +231,7 @@ namespace AlvoRo.Tests
 			ChooseRaid(2, 2, 1, "GhostArmored ScorderHealer Maggot", ("GlobalInventory.data2", ammo));
 			PlayUntil(() => Game.Clickables().Any(g => g.name.StartsWith("panel")));
 			var look = Game.Look();
-			Assert.True(look.Contains("ammoCount: 12/13"), look);
+			Assert.Contains("ammoCount: 12/13", look);
 			Assert.Contains("weaponIcon: pistol1", look);
 			Assert.False(Play.Shows("reloadButton"));
 			var panel = Line("buttons: ").Split(", ").First(b => b.StartsWith("panel"));
