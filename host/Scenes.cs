@@ -111,11 +111,7 @@ namespace AlvoRo.Host
 			foreach (var panel in GetField<QuestPanel[]>(menus.OfType<QuestMenu>().Single(), "questPanels"))
 				GetField<Button>(panel, "button").gameObject.name = panel.name;
 			var goldbox = menus.OfType<OpenGoldboxMenu>().Single();
-			foreach (var reversed in GetField<List<ReversedCard>>(goldbox, "reversedCards"))
-			{
-				reversed.gameObject.SetActive(false);
-				UnityEngine.Object.Destroy(reversed.goToUnscale.gameObject);
-			}
+			FaceDown(goldbox);
 			var cardPool = GetField<ObjectPool>(goldbox, "cardObjectPool");
 			FillArray(cardPool, "objects", Enumerable.Range(1, 3).Select(i => "card" + i));
 			foreach (var card in GetField<List<GameObject>>(cardPool, "objects"))
@@ -133,7 +129,6 @@ namespace AlvoRo.Host
 			Handler(credits, "TalrinixClicked");
 			Handler(credits, "SupportClicked");
 			var stats = menus.OfType<TotalProgressMenu>().Single();
-			foreach (var blank in GetField<List<StatPanel>>(stats, "statPanels")) UnityEngine.Object.Destroy(blank.gameObject);
 			var statType = typeof(StatPanel).GetNestedType("StatType", BindingFlags.NonPublic);
 			FillArray(stats, "statPanels", Enum.GetNames(statType));
 			foreach (var panel in GetField<List<StatPanel>>(stats, "statPanels"))
@@ -166,11 +161,7 @@ namespace AlvoRo.Host
 			var world = screens.OfType<WorldMapScreen>().Single();
 			foreach (var (parts, count) in new[] { ("backgrounds", 6), ("points", 4), ("buttons", 12), ("reversedCards", 4) })
 				FillArray(world, parts, count);
-			foreach (var reversed in GetField<List<ReversedCard>>(world, "reversedCards"))
-			{
-				reversed.gameObject.SetActive(false);
-				UnityEngine.Object.Destroy(reversed.goToUnscale.gameObject);
-			}
+			FaceDown(world);
 			Pool(world, "cardObjectPool", EngineHost.GetPrefab("Prefabs/Card").GetComponent<Card>());
 
 			var map = screens.OfType<MapViewer>().Single();
@@ -195,6 +186,16 @@ namespace AlvoRo.Host
 				GetField<Button>(levelComplete, button).onClick.AddPersistentListener(levelComplete, handler);
 			foreach (var menu in new CommonEndRaidMenu[] { levelComplete, menus.OfType<GameOverMenu>().Single() })
 				GetField<Button>(menu, "continueButton").transform.SetParent(GetField<CanvasGroup>(menu, "continueButtonGroup").transform, false);
+		}
+
+		/// <summary>The face-down cards of a gold box or a milestone stay hidden until dealt.</summary>
+		static void FaceDown(Component owner)
+		{
+			foreach (var reversed in GetField<List<ReversedCard>>(owner, "reversedCards"))
+			{
+				reversed.gameObject.SetActive(false);
+				UnityEngine.Object.Destroy(reversed.goToUnscale.gameObject);
+			}
 		}
 
 		/// <summary>An empty object pool that makes its objects from prefab.</summary>
