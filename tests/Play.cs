@@ -24,6 +24,9 @@ namespace AlvoRo.Tests
 				else PlayerPrefs.SetString(key, (string)value);
 			}
 			PlayerPrefs.Save();
+			// Nor a language chosen before (LocalizationManager keeps it when the device language is English).
+			typeof(LocalizationManager).GetField("currentLang", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.SetValue(Singleton<LocalizationManager>.Instance, LocalizationManager.Lang.English);
 			// Nor the mercenary of the last raid (the main menu offers a pack for it).
 			AlvoRo.MainMenu.lastMercenarie = null;
 			Game.Start(dir, offline);
