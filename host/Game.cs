@@ -87,16 +87,55 @@ namespace AlvoRo.Host
 			EngineHost.Objects.Where(Visible).SelectMany(g => g.GetComponents<Component>());
 
 		/// <summary>Objects that take a tap: buttons and anything with a pointer or drag handler, and the images
-		/// inside the raid map's scroll area (the rooms), whose taps go up to it.</summary>
-		public static List<GameObject> Clickables() =>
-			Components().Where(c => c is Behaviour b && b.enabled && (c is IPointerClickHandler || c is IPointerDownHandler || c is IBeginDragHandler
+		/// inside the raid map's scroll area (the rooms), whose taps go up to it; none that the top menu covers.</summary>
+		public static List<GameObject> Clickables()
+		{
+			var top = MenuManager.Instance == null || !MenuManager.Instance.IsAnyMenuOpened() ? null : MenuManager.Instance.GetOpenedMenus()
+				.Where(m => m != null && m.gameObject.activeInHierarchy).OrderBy(m => m.transform.GetSiblingIndex()).LastOrDefault();
+			return Components().Where(c => c is Behaviour b && b.enabled && (c is IPointerClickHandler || c is IPointerDownHandler || c is IBeginDragHandler
 				|| c is DragGoldbox d && d.IsEnabled || c is Graphic g && g.raycastTarget && c.GetComponentInParent<ScrollMap>() != null)
 				&& !(c is Selectable s && !s.interactable))
-				.Select(c => c.gameObject).Distinct().ToList();
+				.Select(c => c.gameObject).Distinct().Where(g => top == null || !Covered(g, top.transform)).ToList();
+		}
+
+		/// <summary>Whether the top menu is drawn over go: go lies outside it and, where their parents meet, comes
+		/// before it (the screens, the menus beneath it); the shared panel and popups come after the menus.</summary>
+		static bool Covered(GameObject go, Transform top)
+		{
+			var above = new List<Transform>();
+			for (var t = top; t != null; t = t.parent) above.Add(t);
+			for (Transform t = go.transform, child = null; t != null; child = t, t = t.parent)
+			{
+				int i = above.IndexOf(t);
+				if (i >= 0) return i > 0 && child != null && child.GetSiblingIndex() < above[i - 1].GetSiblingIndex();
+			}
+			return false;
+		}
+
+		/// <summary>The names look shows and click takes where the game's own differ: the raid map's rooms (shape,
+		/// what they hold, monster count) and the battle's cards (caption, icon) by their ids, as room7 and panel0.</summary>
+		static Dictionary<GameObject, string> IdNames()
+		{
+			var names = new Dictionary<GameObject, string>();
+			foreach (var go in EngineHost.Objects)
+			{
+				foreach (var room in go.GetComponents<Room>())
+					foreach (var part in new Component[] { room.icon, room.contentIcon, Placeholders.GetField<Text>(room, "monstersCount") })
+						names[part.gameObject] = "room" + room.RoomId;
+				foreach (var panel in go.GetComponents<BattlePanel>())
+					foreach (var part in new Component[] { panel, panel.contentIcon, Placeholders.GetField<Text>(panel, "caption") })
+						names[part.gameObject] = "panel" + panel.Id;
+			}
+			return names;
+		}
+
+		public static string Name(GameObject go, Dictionary<GameObject, string> names = null) =>
+			(names ?? IdNames()).TryGetValue(go, out var name) ? name : go.name;
 
 		public static string Look()
 		{
 			var sb = new StringBuilder();
+			var names = IdNames();
 			var menus = MenuManager.Instance != null && MenuManager.Instance.IsAnyMenuOpened()
 				? MenuManager.Instance.GetOpenedMenus().Where(m => m != null).Select(m => m.GetType().Name + (m.gameObject.activeSelf ? "" : " (hidden)"))
 				: Enumerable.Empty<string>();
@@ -106,17 +145,18 @@ namespace AlvoRo.Host
 			sb.AppendLine("screens: " + string.Join(", ", screens));
 			foreach (var text in Components().OfType<Text>())
 				if (text.enabled && text.text.Trim().Length > 0)
-					sb.AppendLine(text.name + ": " + text.text.Replace("\n", " / "));
+					sb.AppendLine(Name(text.gameObject, names) + ": " + text.text.Replace("\n", " / "));
 			var images = Components().OfType<Image>().Where(i => i.enabled && i.sprite != null && Placeholders.AllSprites.Contains(i.sprite))
-				.Select(i => i.name + ": " + i.sprite.name);
+				.Select(i => Name(i.gameObject, names) + ": " + i.sprite.name);
 			sb.AppendLine("images: " + string.Join(", ", images));
-			sb.AppendLine("buttons: " + string.Join(", ", Clickables().Select(g => g.name)));
+			sb.AppendLine("buttons: " + string.Join(", ", Clickables().Select(g => Name(g, names))));
 			return sb.ToString();
 		}
 
 		static GameObject Find(string name, int n)
 		{
-			var matches = Clickables().Where(g => g.name == name).ToList();
+			var names = IdNames();
+			var matches = Clickables().Where(g => Name(g, names) == name).ToList();
 			if (matches.Count < n) throw new InvalidOperationException("nothing to click named " + name);
 			return matches[n - 1];
 		}

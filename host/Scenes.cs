@@ -125,6 +125,9 @@ namespace AlvoRo.Host
 			Handler(update, "Next");
 			foreach (var part in new[] { "RewardImage", "RewardIcon", "RewardText" })
 				GetField<Component>(update, part).transform.SetParent(GetField<Transform>(update, "window"), false);
+			// The volume sliders run 0..10 (SettingsMenu's MaxVolumeSliderValue).
+			foreach (var slider in new[] { "musicVolumeSlider", "soundVolumeSlider" })
+				GetField<Slider>(menus.OfType<SettingsMenu>().Single(), slider).maxValue = 10;
 			var credits = menus.OfType<CreditsMenu>().Single();
 			Handler(credits, "TalrinixClicked");
 			Handler(credits, "SupportClicked");
@@ -150,7 +153,7 @@ namespace AlvoRo.Host
 		/// <summary>The raid loop's prefabs: the raid menu's re-spin prices, and its buttons in the groups it shows
 		/// once the slots stop; the world map's route and milestone cards (face down until dealt); the map's rooms
 		/// inside its scroll area (their taps reach ScrollMap); the battle's panel pool; the second life's countdown
-		/// digits; the end menus' own continue (and reroll) buttons.</summary>
+		/// digits; the end menus' own continue (and reroll) buttons, and the level-complete slots inside their group.</summary>
 		static void Raid()
 		{
 			var raidMenu = menus.OfType<RaidMenu>().Single();
@@ -179,9 +182,10 @@ namespace AlvoRo.Host
 			GetField<FxRoomLight>(room, "roomLight").roomLight.raycastTarget = false;
 
 			Pool(screens.OfType<BattleViewer>().Single(), "battlePanelObjectPool", Prefab<BattlePanel>("Assets/BattlePanel"));
-			FillArray(menus.OfType<SecondLifeMenu>().Single(), "sortedDigitSprites", 10);
+			SetField(menus.OfType<SecondLifeMenu>().Single(), "sortedDigitSprites", AllSprites.Where(s => s.name.StartsWith("digit")).ToList());
 
 			var levelComplete = menus.OfType<LevelCompleteMenu>().Single();
+			Nest(levelComplete, "rewardSlotsGroup", "rewardSlots");
 			foreach (var (button, handler) in new[] { ("continueButton", "OnContinueButtonClicked"), ("rerollButton", "OnRerollButtonClicked") })
 				GetField<Button>(levelComplete, button).onClick.AddPersistentListener(levelComplete, handler);
 			foreach (var menu in new CommonEndRaidMenu[] { levelComplete, menus.OfType<GameOverMenu>().Single() })

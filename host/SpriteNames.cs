@@ -1,5 +1,5 @@
-// The names of the sprites the game looks up in its SpriteHolders (the art itself is missing: each name
-// gets a blank sprite), made from the patterns of the GetSprite calls and the game's enums.
+// The names of the sprites the game looks up in its SpriteHolders and of the second life's countdown digits
+// (the art itself is missing: each name gets a blank sprite), made from the patterns of the GetSprite calls and the game's enums.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,6 +47,7 @@ namespace AlvoRo.Host
 			for (int i = 0; i <= 9; i++)
 				names.AddRange(new[] { "card_" + i, "card_" + i + "_information", "card_" + i + "_button_i", "card_" + i + "_level_bgr" });
 			names.AddRange(Range("item_dna", 1, 9));
+			names.AddRange(Range("digit", 0, 9));
 			names.AddRange(Range("ch_", 0, 15));
 			names.AddRange(Range("sector", 1, 10));
 			names.AddRange(Range("sector", 1, 10, "_mini"));

@@ -46,6 +46,9 @@ namespace AlvoRo.Tests
 			Assert.Contains(Weapon.WpType.Pistol1, weapons);
 			Assert.Contains(Weapon.WpType.CyborgChaingun, weapons);
 			Assert.All(Offers.Instance.offerInfos.SelectMany(o => o.weaponsCounts), w => Assert.Contains(w.X, weapons));
+			// A level-complete pick grants credits, DNA and ammo (LevelCompleteMenu.ProcessHideMenu).
+			Assert.All(Items.Instance.GetAll().Where(i => i.VictoryDropChance > 0), i => Assert.Contains(IngameItem.GetItemKind(i.Type),
+				new[] { IngameItem.ItKind.Credits, IngameItem.ItKind.Dna, IngameItem.ItKind.Ammo }));
 
 			var cards = OwnClassesTests.Rows("#cards").Select(r => (id: r[0], type: r[1]))
 				.Concat(OwnClassesTests.Rows("#mapcards").Select(r => (id: r[3], type: r[2])));

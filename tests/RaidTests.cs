@@ -48,9 +48,9 @@ namespace AlvoRo.Tests
 		{
 			if (Shown<BattleViewer>())
 			{
-				var panel = Game.Clickables().FirstOrDefault(g => g.name.StartsWith("panel"));
+				var panel = Game.Clickables().FirstOrDefault(g => Game.Name(g).StartsWith("panel"));
 				if (panel == null) Play.Run("wait 1");
-				else if (Raid.CurrentAvatar.HasAmmoToAttack) Play.Run("click " + panel.name);
+				else if (Raid.CurrentAvatar.HasAmmoToAttack) Play.Run("click " + Game.Name(panel));
 				else Play.Run(Play.Shows("reloadButton") ? "click reloadButton" : "click weaponButton");
 				return;
 			}
@@ -179,6 +179,7 @@ namespace AlvoRo.Tests
 				},
 				["ammoterminal"] = room => {
 					Play.Run("click " + room);
+					Assert.DoesNotContain(Line("buttons: ").Split(", "), b => b.StartsWith("room"));
 					var sold = Line("images: ").Split(", ").Single(i => i.StartsWith("contentIcon: item_")).Substring(18);
 					var item = Items.Instance.GetAll().Single(t => t.Type.ToString().ToLower() == sold);
 					int cost = AmmoTerminalData.Instance.AmmoCosts[item.Type], count = AmmoTerminalData.Instance.AmmoValues[item.Type];
@@ -229,7 +230,7 @@ namespace AlvoRo.Tests
 		{
 			var ammo = B64X.Encrypt("PistolAmmo*13", "ENCRYPTION_PASSWORD_PLACEHOLDER");
 			ChooseRaid(2, 2, 1, "GhostArmored ScorderHealer Maggot", ("GlobalInventory.data2", ammo));
-			PlayUntil(() => Game.Clickables().Any(g => g.name.StartsWith("panel")));
+			PlayUntil(() => Game.Clickables().Any(g => Game.Name(g).StartsWith("panel")));
 			var look = Game.Look();
 			Assert.Contains("ammoCount: 12/13", look);
 			Assert.Contains("weaponIcon: pistol1", look);
@@ -273,7 +274,7 @@ namespace AlvoRo.Tests
 			Assert.Equal(new[] { Monster.MnType.Golem }, Raid.bossesTypes);
 			Assert.Equal("unit_golem", EnterFinish());
 			Assert.True(Raid.bossRoomEntered);
-			Play.Until(() => Game.Clickables().Any(g => g.name.StartsWith("panel")));
+			Play.Until(() => Game.Clickables().Any(g => Game.Name(g).StartsWith("panel")));
 			Assert.Contains(": " + LocalizationManager.Instance.Get("monster.golem"), Game.Look());
 			PlayUntil(() => Open<LevelCompleteMenu>());
 			Assert.True(Shown<BattleViewer>());
@@ -307,6 +308,7 @@ namespace AlvoRo.Tests
 			Assert.Equal(MapEvent.NONE, Raid.CurrentMapEvent);
 			PlayUntil(() => Open<SecondLifeMenu>());
 			Assert.Contains("nymericHeroHealth: 0", Game.Look());
+			Assert.Contains("digitImg: digit", Game.Look());
 		}
 
 		[Fact]
@@ -332,6 +334,7 @@ namespace AlvoRo.Tests
 			Assert.True(Open<ShopMenu>());
 			Play.Run("click backButton");
 			Assert.True(Open<SecondLifeMenu>());
+			Play.Until(() => Game.Look().Contains("digitImg: digit0"), 15);
 			Play.Until(() => Open<GameOverMenu>(), 15);
 
 			Play.Until(() => Play.Shows("continueButton"));
@@ -352,6 +355,7 @@ namespace AlvoRo.Tests
 			Assert.True(Open<LevelCompleteMenu>());
 			Assert.Equal(2, PlayerPrefs.GetInt("PlayerProgressManager.CurrentRaidId"));
 			Play.Until(() => Play.Shows("continueButton"));
+			Assert.False(Play.Shows("rewardSlots0"));
 
 			Play.Run("click continueButton");
 			Play.Run("wait 5");

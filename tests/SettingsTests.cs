@@ -21,8 +21,10 @@ namespace AlvoRo.Tests
 		{
 			Play.MainMenu(2, false, NoDailyReward);
 			Play.Run("click settingsButton");
+			Play.Run("slide musicVolumeSlider 15");
+			Assert.Contains("musicVolumePercentText: 100%", Game.Look());
 			Play.Run("slide musicVolumeSlider 4");
-			Play.Run("slide soundVolumeSlider 0");
+			Play.Run("slide soundVolumeSlider -3");
 			Assert.Equal(0.4f, PlayerPrefs.GetFloat("SoundManager.MusicVolume"));
 			Assert.Equal(0f, PlayerPrefs.GetFloat("SoundManager.SoundVolume"));
 			Assert.Contains("musicVolumePercentText: 40%", Game.Look());

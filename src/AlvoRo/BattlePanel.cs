@@ -68,7 +68,6 @@ namespace AlvoRo
 		public void Init(int id)
 		{
 			this.Id = id;
-			this.name = this.caption.name = this.contentIcon.name = "panel" + id;
 			// Both Init overloads rely on this reset, since panels are reused and would otherwise
 			// keep bars, icons and shields from the last content.
 			PrepareForNextUse();

@@ -182,7 +182,7 @@ namespace AlvoRo
             }
 
             InitSession(new RaidData(loc, merc, monsters, null));
-            // The guided raid offers no reload by video ad: it counts as used from the start.
+            // The guided raid gets reload by video ads from the start.
             raidSession.Data.UseVideoAdsForReload();
 
             // Marked passed as soon as the raid is set up, before the player finishes it.

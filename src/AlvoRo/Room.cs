@@ -24,19 +24,7 @@ namespace AlvoRo
 		[SerializeField] private RoomLabel monstersLabel;
 		[SerializeField] private Text monstersCount;
 
-		/// <summary>
-		/// The icon, the part that takes taps, is named after the room, e.g. "room7", and so are
-		/// what it holds and its monster count.
-		/// </summary>
-		public int RoomId
-		{
-			get { return roomId; }
-			set
-			{
-				roomId = value;
-				icon.name = contentIcon.name = monstersCount.name = "room" + value;
-			}
-		}
+		public int RoomId { get; set; }
 
 		public ExplorableType Type { get; set; }
 
@@ -55,7 +43,6 @@ namespace AlvoRo
 			get { return Type == ExplorableType.JunctionHoriz || Type == ExplorableType.JunctionVert; }
 		}
 
-		private int roomId;
 		private Content.CnType content = Content.CnType.Empty;
 		private bool hasLabel;
 		private bool hidden;

@@ -166,11 +166,16 @@ namespace UnityEngine.UI
 	{
 		public class SliderEvent : UnityEvent<float> { }
 		[SerializeField] private float m_Value;
+		[SerializeField] private float m_MinValue;
+		[SerializeField] private float m_MaxValue = 1f;
 		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+		public float minValue { get { return m_MinValue; } set { m_MinValue = value; } }
+		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; } }
+		/// <summary>Kept between minValue and maxValue.</summary>
 		public float value
 		{
 			get { return m_Value; }
-			set { if (m_Value == value) return; m_Value = value; onValueChanged.Invoke(value); }
+			set { value = Math.Clamp(value, m_MinValue, m_MaxValue); if (m_Value == value) return; m_Value = value; onValueChanged.Invoke(value); }
 		}
 	}
 
