@@ -129,8 +129,14 @@ namespace AlvoRo.Host
 			return names;
 		}
 
-		public static string Name(GameObject go, Dictionary<GameObject, string> names = null) =>
-			(names ?? IdNames()).TryGetValue(go, out var name) ? name : go.name;
+		static string Name(GameObject go, Dictionary<GameObject, string> names) => names.TryGetValue(go, out var name) ? name : go.name;
+
+		/// <summary>The clickable objects by the names look lists and click takes.</summary>
+		public static List<string> ClickableNames()
+		{
+			var names = IdNames();
+			return Clickables().Select(g => Name(g, names)).ToList();
+		}
 
 		public static string Look()
 		{
@@ -149,7 +155,7 @@ namespace AlvoRo.Host
 			var images = Components().OfType<Image>().Where(i => i.enabled && i.sprite != null && Placeholders.AllSprites.Contains(i.sprite))
 				.Select(i => Name(i.gameObject, names) + ": " + i.sprite.name);
 			sb.AppendLine("images: " + string.Join(", ", images));
-			sb.AppendLine("buttons: " + string.Join(", ", Clickables().Select(g => Name(g, names))));
+			sb.AppendLine("buttons: " + string.Join(", ", ClickableNames()));
 			return sb.ToString();
 		}
 

@@ -42,7 +42,7 @@ namespace AlvoRo.Tests
 			if (!condition()) throw new TimeoutException("not reached within " + seconds + " s of game time:\n" + Game.Look());
 		}
 
-		public static bool Shows(string name) => Game.Clickables().Any(g => Game.Name(g) == name);
+		public static bool Shows(string name) => Game.ClickableNames().Contains(name);
 
 		/// <summary>From the start with consent given: through the loader and its intro (skipped with a tap).</summary>
 		public static void Boot()

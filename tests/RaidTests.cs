@@ -48,9 +48,9 @@ namespace AlvoRo.Tests
 		{
 			if (Shown<BattleViewer>())
 			{
-				var panel = Game.Clickables().FirstOrDefault(g => Game.Name(g).StartsWith("panel"));
+				var panel = Game.ClickableNames().FirstOrDefault(n => n.StartsWith("panel"));
 				if (panel == null) Play.Run("wait 1");
-				else if (Raid.CurrentAvatar.HasAmmoToAttack) Play.Run("click " + Game.Name(panel));
+				else if (Raid.CurrentAvatar.HasAmmoToAttack) Play.Run("click " + panel);
 				else Play.Run(Play.Shows("reloadButton") ? "click reloadButton" : "click weaponButton");
 				return;
 			}
@@ -230,7 +230,7 @@ namespace AlvoRo.Tests
 		{
 			var ammo = B64X.Encrypt("PistolAmmo*13", "ENCRYPTION_PASSWORD_PLACEHOLDER");
 			ChooseRaid(2, 2, 1, "GhostArmored ScorderHealer Maggot", ("GlobalInventory.data2", ammo));
-			PlayUntil(() => Game.Clickables().Any(g => Game.Name(g).StartsWith("panel")));
+			PlayUntil(() => Game.ClickableNames().Any(n => n.StartsWith("panel")));
 			var look = Game.Look();
 			Assert.Contains("ammoCount: 12/13", look);
 			Assert.Contains("weaponIcon: pistol1", look);
@@ -274,7 +274,7 @@ namespace AlvoRo.Tests
 			Assert.Equal(new[] { Monster.MnType.Golem }, Raid.bossesTypes);
 			Assert.Equal("unit_golem", EnterFinish());
 			Assert.True(Raid.bossRoomEntered);
-			Play.Until(() => Game.Clickables().Any(g => Game.Name(g).StartsWith("panel")));
+			Play.Until(() => Game.ClickableNames().Any(n => n.StartsWith("panel")));
 			Assert.Contains(": " + LocalizationManager.Instance.Get("monster.golem"), Game.Look());
 			PlayUntil(() => Open<LevelCompleteMenu>());
 			Assert.True(Shown<BattleViewer>());
