@@ -79,9 +79,9 @@ namespace AlvoRo
             damageBar.Init(targetIconPathForWeapon(weapon));
 			// The bonus is shown in green only when it is nonzero and the weapon is this
 			// mercenary's favourite. Example: damage 10, bonus 3 shows "10+3".
-			if (currentMercenarie!= null && Mercenarie.IsFavoriteWeapon(weapon.Type, currentMercenarie.Type)&& currentMercenarie.BonusDamage != 0) {
+			if (currentMercenarie!= null && Mercenarie.IsFavoriteWeapon(weapon.Type, currentMercenarie.Type)&& this.currentMercenarie.BonusDamage != 0) {
 
-				damageBar.Init(weapon.Damage + "+" + currentMercenarie.BonusDamage, new Color(0.72f, 0.97f, 0.09f));
+				damageBar.Init(weapon.Damage + "+" + this.currentMercenarie.BonusDamage, new Color(0.72f, 0.97f, 0.09f));
 			} else {
 				damageBar.Init(weapon.Damage.ToString(), Color.white);
 			}
@@ -250,8 +250,8 @@ namespace AlvoRo
 				borderShine.DOFade (alpha, 0.25f).SetTarget (gameObject);
 			} else {
 				rt.localScale = Vector3.one * size;
-				// Subtracting the difference sets alpha exactly to the target value.
-				borderShine.color -= new Color (0, 0, 0, alpha - borderShine.color.a);
+				// Adding the difference sets alpha exactly to the target value.
+				borderShine.color += new Color (0, 0, 0, alpha - borderShine.color.a);
 			}
 		}
 

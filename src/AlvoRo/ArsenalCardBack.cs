@@ -66,10 +66,10 @@ namespace AlvoRo
 					return;
 				} else {
 
-					upgradeButton.setSprite (cardCoverSpriteHolder.GetSprite ("upgrade_information_button"));
+					upgradeButton.setSprite (cardCoverSpriteHolder.GetSprite ("information_pay_button"));
 				}
 			} else {
-				upgradeButton.setSprite (cardCoverSpriteHolder.GetSprite ("information_pay_button"));
+				upgradeButton.setSprite (cardCoverSpriteHolder.GetSprite ("upgrade_information_button"));
 			}
 		}
 
@@ -163,7 +163,7 @@ namespace AlvoRo
 			RectTransform rt = cover.GetComponent<RectTransform>();
 			// Sets alpha to 0 before appearing, or to bgAlpha before fading out, so the fade
 			// always starts from a known value.
-			bg.color += new Color (0, 0, 0, toAppear? -bg.color.a:bgAlpha );
+			bg.color += new Color (0, 0, 0, toAppear? -bg.color.a:bgAlpha - bg.color.a );
 
 			if (toAppear) {
 			

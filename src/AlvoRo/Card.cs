@@ -78,26 +78,46 @@ public class Card : MonoBehaviour
 
 
 	/// <summary>
-	/// This comparison returns a signed order value for two cards. It also changes c2's rarity as a
-	/// side effect. A weapon the player owns at most once, or a level 1 fighter with no experience,
-	/// becomes Rare and gets a fixed high value. Two cards of the same weapon type return 5 plus
-	/// the owned count when c1 is already Rare. Other weapon pairs compare by weapon type. Every
-	/// other case compares by card type in reverse enum order. Only c2 is ever checked for the
-	/// special cases, so swapping the arguments can give a result that does not simply flip sign.
+	/// This comparison returns a signed order value for two cards. It also changes the rarity of a
+	/// new card as a side effect: a weapon the player owns at most once, or a level 1 fighter with
+	/// no experience, becomes Rare and comes before any card that is not new. Two cards of the same
+	/// weapon type put the Common one first. Other weapon pairs compare by weapon type. Every other
+	/// case compares by card type in reverse enum order. Both cards are checked the same way, so
+	/// swapping the arguments flips the sign and a card compared with itself gives 0.
 	/// </summary>
 	static public int comparison(Card c1, Card c2)
 	{        
-	    if (c2.CardType == Card.CdType.Weapon) {
-	        // GetWeapon returns the weapon InitWeapon was given.
-	        int number =  Singleton<GlobalInventory>.Instance.getCountByWeaponType(c2.GetWeapon().Type);
-            if (number <= 1) {
-                c2.CardRarity = Rarity.Rare;
-                return 5;
+	    static bool isNew(Card c) {
+	        if (c.CardType == Card.CdType.Weapon) {
+	            // GetWeapon returns the weapon InitWeapon was given.
+	            int number =  Singleton<GlobalInventory>.Instance.getCountByWeaponType(c.GetWeapon().Type);
+                if (number <= 1) {
+                    c.CardRarity = Rarity.Rare;
+                    return true;
+                }
             }
 
+            if (c.CardType == CdType.Mercenarie) {
+                Mercenarie mrc = c.GetMercenarie();
+
+                if (mrc.ExpCurrent == 0 && mrc.Level == 1) {
+            
+                    c.CardRarity = Rarity.Rare;
+                    return true;
+                }    
+            }
+            return false;
+        }
+
+	    int newer = (isNew(c2) ? 1 : 0) - (isNew(c1) ? 1 : 0);
+	    if (newer != 0) {
+	        return newer;
+	    }
+
+	    if (c2.CardType == Card.CdType.Weapon) {
             if (c1.CardType == Card.CdType.Weapon) {
-                if (c1.GetWeapon().Type == c2.GetWeapon().Type && c1.CardRarity == Rarity.Rare) {
-                    return 5 + number;
+                if (c1.GetWeapon().Type == c2.GetWeapon().Type) {
+                    return (int)c2.CardRarity - (int)c1.CardRarity;
                 }
                 else {
                     return c2.GetWeapon().Type - c1.GetWeapon().Type;
@@ -105,17 +125,8 @@ public class Card : MonoBehaviour
             }
         }
 
-        if (c2.CardType == CdType.Mercenarie) {
-            Mercenarie mrc = c2.GetMercenarie();
-
-            if (mrc.ExpCurrent == 0 && mrc.Level == 1) {
-            
-                c2.CardRarity = Rarity.Rare;
-                return 9;
-            }    
-        }
-
-        return c2.CardType - c1.CardType;
+        // Cast first: byte enums subtract as a byte, which wraps instead of going negative.
+        return (int)c2.CardType - (int)c1.CardType;
 	}
     
 
@@ -420,6 +431,8 @@ public class Card : MonoBehaviour
 
 	void OnDisable()
 	{
+		if (!isMiniMode && button != null)
+		    button.onClick.RemoveListener(OnButtonClicked);
 	}
 
 	/// <summary>

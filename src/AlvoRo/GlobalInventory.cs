@@ -171,14 +171,15 @@ namespace AlvoRo
 
 		/// <summary>
 		/// When the mercenary has nothing equipped, the first owned weapon by enum order is
-		/// equipped, in memory only. First throws if nothing is owned, so the null branch in the
-		/// caller is never reached from here.
+		/// equipped, in memory only. With nothing owned it returns null, and the caller gives the
+		/// mercenary's axe.
 		/// </summary>
 		public Weapon.WpType? GetCurrentWeaponTypeForMercenarie(Mercenarie.MercType merc)
 		{
 			if (!equippedWeaponTypes.ContainsKey(merc))
 			{
 				Debug.Log("GetCurrentWeaponTypeForMercenarie " + merc+" no equipped");
+				if (weaponsCounts.Count == 0) return null;
 				Weapon.WpType type = weaponsCounts.First().Key;				
 				equippedWeaponTypes.Add(merc, type);
 				return type;

@@ -98,7 +98,7 @@ namespace AlvoRo
 			// healing or upgrading. Its target is gameObject, so DOTween.Kill(gameObject) can stop
 			// it.
 			Sequence sequence = DOTween.Sequence();
-			sequence.SetAutoKill(false);
+			sequence.SetAutoKill(true);
 			sequence.Pause();
 			sequence.SetTarget(gameObject);
 
@@ -226,7 +226,7 @@ namespace AlvoRo
 
             }
 
-            updatePosition(true);
+            updatePosition(_touchable);
 
         }
 
@@ -356,7 +356,7 @@ namespace AlvoRo
                 infoButtonImage.raycastTarget = value;
                 progressBar.touchable = value;
                 
-                fightButton.gameObject.SetActive(value);
+                fightButton.gameObject.SetActive(value && !explorerMode && Timers.Instance.isMercAlive(currentMercenarie.Type));
 
                 cover.GetComponent<RectTransform>().anchoredPosition = Vector2.up * 30 * (value? 1:0);
                 infoButtonImage.gameObject.SetActive(value);
@@ -431,8 +431,8 @@ namespace AlvoRo
 
             cardBack.clickAction = () => {
 
-                cover.transform.DOScale(Vector2.one, rotationTime).SetDelay(rotationTime).SetTarget(this.gameObject);
-				fightButtonRect.DOScale(Vector2.one, 0.15f).SetDelay(rotationTime).SetTarget(this.gameObject);
+                cover.transform.DOScale(Vector3.one, rotationTime).SetDelay(rotationTime).SetTarget(this.gameObject);
+				fightButtonRect.DOScale(Vector3.one, 0.15f).SetDelay(rotationTime).SetTarget(this.gameObject);
 
                 SharedPanel.Instance.setVisibleForArsenalButton(true);
 
@@ -490,7 +490,7 @@ namespace AlvoRo
         {
 
             // The button stays disabled while the shake plays, so repeated taps cannot queue
-            // several shop openings; OpenShop re-enables it.
+            // several shop openings; OpenShop, or a paid heal, re-enables it.
             healButton.enable(false);
 
             // currentPrice is only refreshed by priceBySeconds, so this charges whatever the
@@ -501,6 +501,7 @@ namespace AlvoRo
                 // Setting the death time to DateTime.MinValue makes the respawn countdown read as
                 // finished; Init then rebuilds the card in its alive state.
                 Timers.Instance.setLastDeathTime(currentMercenarie.Type, DateTime.MinValue);
+                healButton.enable(true);
                 Init(currentMercenarie);
             }
             else

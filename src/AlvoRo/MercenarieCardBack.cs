@@ -116,11 +116,11 @@ namespace AlvoRo
             // Nothing to show before Init has set a fighter.
             if (currentMercenarie == null) return;
 
-            // Outside upgrade mode the button shows the pay sprite; in upgrade mode it turns red
-            // when credits are short.
+            // In upgrade mode the button shows the pay sprite, or turns red when credits are
+            // short; outside it shows the upgrade sprite.
             if (!upgradeMode)
             {
-                button.setSprite(spriteHolder.GetSprite("information_pay_button"));
+                button.setSprite(spriteHolder.GetSprite("upgrade_button"));
             }
             else if (Credits.Instance.Value < currentMercenarie.UpgradeCost)
             {
@@ -128,7 +128,7 @@ namespace AlvoRo
             }
             else
             {
-                button.setSprite(spriteHolder.GetSprite("upgrade_button"));
+                button.setSprite(spriteHolder.GetSprite("information_pay_button"));
             }
         }
 

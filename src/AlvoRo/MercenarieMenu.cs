@@ -73,6 +73,7 @@ namespace AlvoRo
         {
             backButton.onClick.AddListener(OnBackButtonClicked);
             altBackButton.onClick.AddListener(OnBackButtonClicked);
+            upgradeButton.onClick.AddListener(OnUpgradeButtonClicked);
 
             SharedPanel.Instance.setVisibleForArsenalButton(true, true, 0f, 0.05f, true);
             healthPerk.OnPerkPressed += OnPerkClicked;
@@ -186,6 +187,8 @@ namespace AlvoRo
                 default:
                     break;
             }
+
+            UpdateUpgradeButton();
         }
 
         private void OnBackButtonClicked()

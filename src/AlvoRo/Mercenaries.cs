@@ -97,7 +97,7 @@ namespace AlvoRo {
             foreach (Mercenarie mt in mercenaries.Values) {
                 if (mt.Type != Mercenarie.MercType.Trooper) {
                     mt.IsUnlocked = false;
-                    SetLevelForMercType(mt.Type,1);
+                    levelsPerMercType[mt.Type] = mt.Level = 1;
                     SetExpCurrentForMercType(mt.Type, 0);
                 }
             }

@@ -176,7 +176,7 @@ namespace AlvoRo
             mercenarieCard.Init(merc, false);
             // PreHeat runs half a second later. It is targeted at this object, so DOTween.Kill
             // here or in OnDisable cancels it.
-            DOVirtual.DelayedCall(0.5f, () => { mercenarieCard.PreHeat(); }).SetTarget(gameObject);
+            DOVirtual.DelayedCall(0.5f, () => { if (mercenarieCard != null) mercenarieCard.PreHeat(); }).SetTarget(gameObject);
             mercenarieCard.gameObject.SetActive(true);
             mercenarieCard.OnClose = OnMercClosed;
 

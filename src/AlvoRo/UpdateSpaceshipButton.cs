@@ -29,6 +29,12 @@ namespace AlvoRo
             feedbackSeq.Append(transform.DOScale(1f, 0.05f));
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            feedbackSeq.Kill();
+        }
+
         public override void OnPointerDown(PointerEventData eventData)
         {
             base.OnPointerDown(eventData);
