@@ -48,6 +48,16 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
+		public void MercenaryWithNoWeaponOwnedGetsItsAxe()
+		{
+			Boot();
+			foreach (var weapon in GlobalInventory.Instance.GetWeapons().ToList())
+				GlobalInventory.Instance.RemoveWeapon(weapon.Key, weapon.Value);
+			var scout = Mercenarie.MercType.Scout;
+			Assert.Equal(Mercenaries.Instance.getAxeForMercenarieType(scout), GlobalInventory.Instance.GetActualWeaponByMercType(scout).Type);
+		}
+
+		[Fact]
 		public void MercenaryUpgradeNeedsExperienceCarriesTheRestAndKeepsAPendingRespawn()
 		{
 			var died = DateTime.Now.AddSeconds(-100);
@@ -75,6 +85,24 @@ namespace AlvoRo.Tests
 			Assert.InRange(Timers.Instance.secondsTillRespawn(Mercenarie.MercType.Trooper), level1.RespawnTime - 105, level1.RespawnTime - 100);
 			Play.Run("click MercenarieCardBack(Clone)");
 			Play.Run("click fadeButton");
+		}
+
+		[Fact]
+		public void MercenaryMenuShowsEachPerksCostAndItsUpgradeButtonBuysTheLevel()
+		{
+			Boot();
+			if (Perks.Instance.GetPerkMaxLevel(Perks.PerkType.Health) < 0)
+				foreach (var row in new[] { "0 0 100 0 100 0 100", "1 10 200 5 200 1 200", "2 25 0 10 0 2 0" })
+					Perks.Instance.ParseLine(row.Split(' '), "perks");
+			Credits.Instance.Value = 150;
+			(MenuManager.Instance.OpenMenu<MercenarieMenu>() as MercenarieMenu).SetMerc(Mercenarie.MercType.Trooper);
+			Play.Run("wait 0");
+			Assert.Contains("upgradeCost: 100", Game.Look());
+
+			Play.Run("click upgradeButton");
+			Assert.Equal(1, Mercenaries.Instance.GetMerc(Mercenarie.MercType.Trooper).PerkLevels[Perks.PerkType.Health]);
+			Assert.Equal(50, Credits.Instance.Value);
+			Assert.Contains("upgradeCost: 200", Game.Look());
 		}
 
 		[Fact]
@@ -197,6 +225,45 @@ namespace AlvoRo.Tests
 			cards.Sort(Card.comparison);
 			Assert.Equal(Card.Rarity.Rare, cards.Single(c => c.CardType == Card.CdType.Weapon && c.GetWeapon().Type == Weapon.WpType.Rifle2).CardRarity);
 			cards.ForEach(c => UnityEngine.Object.Destroy(c.gameObject));
+			Play.Run("wait 0");
+		}
+
+		[Fact]
+		public void CardOrderIsTheSameBothWaysNewCardsFirstThenByType()
+		{
+			Boot();
+			var cards = Enumerable.Range(0, 4).Select(i => Placeholders.Make<Card>(null, "card" + i)).ToList();
+			OpenGoldboxMenu.GetCardByCardInfo(cards[0], new CardInfo("Rifle2", 1, "weapon"));
+			OpenGoldboxMenu.GetCardByCardInfo(cards[1], new CardInfo("Shotgun2", 1, "weapon"));
+			OpenGoldboxMenu.GetCardByCardInfo(cards[2], new CardInfo("1000", 1, "credits"));
+			OpenGoldboxMenu.GetCardByCardInfo(cards[3], new CardInfo("Dna2", 1, "credits"));
+
+			Assert.Equal(0, Card.comparison(cards[0], cards[0]));
+			Assert.Equal(-Math.Sign(Card.comparison(cards[1], cards[0])), Math.Sign(Card.comparison(cards[0], cards[1])));
+			Assert.True(Card.comparison(cards[2], cards[0]) > 0);
+			Assert.True(Card.comparison(cards[3], cards[2]) < 0);
+			Assert.True(Card.comparison(cards[2], cards[3]) > 0);
+			cards.ForEach(c => UnityEngine.Object.Destroy(c.gameObject));
+			Play.Run("wait 0");
+		}
+
+		[Fact]
+		public void AGoldBoxCardShownAgainCollectsOnOneTap()
+		{
+			Boot();
+			// A clone, as the gold box's pool makes its cards.
+			var made = Placeholders.Make<Card>(null, "card");
+			var card = UnityEngine.Object.Instantiate(made.gameObject).GetComponent<Card>();
+			OpenGoldboxMenu.GetCardByCardInfo(card, new CardInfo("1000", 1, "credits"));
+			card.gameObject.SetActive(false);
+			card.gameObject.SetActive(true);
+			int credits = Credits.Instance.Value;
+			Placeholders.GetField<UnityEngine.UI.Button>(card, "button").onClick.Invoke();
+			Game.Wait(0.5f);
+			Assert.True(card.gameObject.activeSelf);
+			Assert.Equal(credits + 1000, Credits.Instance.Value);
+			UnityEngine.Object.Destroy(card.gameObject);
+			UnityEngine.Object.Destroy(made.gameObject);
 			Play.Run("wait 0");
 		}
 

@@ -62,6 +62,19 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
+		public void ArsenalCardShineHidesAtOnceToNoAlpha()
+		{
+			Play.MainMenu(2, false, DailyTaken(DateTime.Now));
+			Play.Run("click Trooper");
+			Play.Run("click arsenalButton");
+			var pistol = EngineHost.Objects.SelectMany(g => g.GetComponents<ArsenalCard>()).Single(c => c.weapon.Type == Weapon.WpType.Pistol1);
+			var shine = Placeholders.GetField<UnityEngine.UI.Image>(pistol, "borderShine");
+			Assert.Equal(1, shine.color.a);
+			pistol.enableShine(false, false);
+			Assert.Equal(0, shine.color.a);
+		}
+
+		[Fact]
 		public void DeadMercenaryIsSpedUpAndHealedThenGetsDoubleExpAndALevel()
 		{
 			Play.MainMenu(2, false, DailyTaken(DateTime.Now), ("Timers.deathTimes", "Trooper:" + DateTime.Now.AddSeconds(-100).ToBinary() + "/"));
@@ -100,6 +113,24 @@ namespace AlvoRo.Tests
 			Play.Run("click MercenarieCardBack(Clone)");
 			Play.Run("click fadeButton");
 			Assert.False(Play.Shows("MercenarieCard(Clone)"));
+		}
+
+		[Fact]
+		public void HealedMercenaryCardTurnsBackWholeAndHealsAgainAfterItsNextDeath()
+		{
+			Play.MainMenu(2, false, DailyTaken(DateTime.Now), ("Timers.deathTimes", "Trooper:" + DateTime.Now.AddSeconds(-100).ToBinary() + "/"));
+			DNAs.Instance.Value = 5;
+			Play.Run("click Trooper");
+			Play.Run("click HealPressed");
+			Play.Run("click KillPressed");
+			Assert.True(Play.Shows("HealPressed"));
+			Play.Run("click HealPressed");
+			Assert.True(Timers.Instance.isMercAlive(Mercenarie.MercType.Trooper));
+
+			Play.Run("click infoClicked");
+			Play.Run("click MercenarieCardBack(Clone)");
+			var card = UnityEngine.Object.FindObjectOfType<MercenarieCard>();
+			Assert.Equal(1, Placeholders.GetField<UnityEngine.UI.Image>(card, "cover").transform.localScale.z);
 		}
 
 		[Fact]
