@@ -62,7 +62,7 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
-		public void ArsenalCardShineHidesAtOnceToNoAlpha()
+		public void ArsenalCardShineHidesAtOnceToNoAlphaAndTheCardTurnsBackWhole()
 		{
 			Play.MainMenu(2, false, DailyTaken(DateTime.Now));
 			Play.Run("click Trooper");
@@ -72,6 +72,10 @@ namespace AlvoRo.Tests
 			Assert.Equal(1, shine.color.a);
 			pistol.enableShine(false, false);
 			Assert.Equal(0, shine.color.a);
+
+			Play.Run("click infoClicked 1");
+			Play.Run("click ArsenalCardBack(Clone)");
+			Assert.Equal(Vector3.one, pistol.transform.localScale);
 		}
 
 		[Fact]

@@ -273,7 +273,7 @@ namespace AlvoRo
 
 				back.closeAction = ()=>{
 					// The delay lets the back finish its own collapse before the front grows back.
-					transform.DOScale(Vector2.one,rotationTime).SetDelay(ArsenalCard.rotationTime).SetTarget(gameObject);
+					transform.DOScale(Vector3.one,rotationTime).SetDelay(ArsenalCard.rotationTime).SetTarget(gameObject);
 				};
 
 			back.upgraded = (Weapon weapon)=>{

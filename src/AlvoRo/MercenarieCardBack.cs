@@ -77,9 +77,9 @@ namespace AlvoRo
                 coverRect = cover.GetComponent<RectTransform>(); 
             }
 
-            // Sets alpha to exactly 0 when appearing (adds -a) and to at least 1 when hiding, so
+            // Sets alpha to exactly 0 when appearing (adds -a) and to exactly 1 when hiding, so
             // the fade always starts from a known value.
-            bg.color += new Color(0f, 0f, 0f, toAppear ? -bg.color.a : 1f);
+            bg.color += new Color(0f, 0f, 0f, toAppear ? -bg.color.a : 1f - bg.color.a);
 
             if(toAppear)
             {
