@@ -278,17 +278,17 @@ namespace AlvoRo
         }
 
         /// <summary>
-        /// Once the count equals the limit, that type is blocked. The comparison is for equality,
-        /// so a count that is already past the limit passes.
+        /// Once the count reaches the limit, that type is blocked; a limit of 0 blocks it from the
+        /// start.
         /// </summary>
         private bool CanUsePresetType(Preset.Type presetType)
         {
-            return !PresetUsages.ContainsKey(presetType) || PresetUsages[presetType] != Config.presetUsageLimitations[presetType];
+            return (PresetUsages.ContainsKey(presetType) ? PresetUsages[presetType] : 0) < Config.presetUsageLimitations[presetType];
         }
 
         /// <summary>
-        /// Empty cells and open joints may be covered. Any other nonzero cell blocks the placement.
-        /// Indexes are not clamped here, so a placement that reaches past the grid throws.
+        /// Empty cells and open joints may be covered. Any other nonzero cell blocks the placement,
+        /// and so does a cell that would lie past the grid.
         /// </summary>
         private bool CanApplyPreset(InsertedPreset insertedPreset, Preset preset, Pair<int, int> insertedJoint, Pair<int, int> presetJoint)
         {
@@ -301,7 +301,7 @@ namespace AlvoRo
                         int horizontal = insertedPreset.Position.X + (insertedJoint.X - presetJoint.X) + i;
                         int vertical = insertedPreset.Position.Y + (insertedJoint.Y - presetJoint.Y) + j;
 
-                        if(Canvas[horizontal, vertical] != 0 && Canvas[horizontal, vertical] != -1)
+                        if(horizontal < 0 || vertical < 0 || horizontal >= CanvasWidth || vertical >= CanvasHeight || Canvas[horizontal, vertical] != 0 && Canvas[horizontal, vertical] != -1)
                         {
                             return false;
                         }

@@ -263,7 +263,8 @@ namespace AlvoRo {
 					});				
 				return;
 			}
-			GameTurn();
+			// Taking the last item or corpse has already reported the end of the battle.
+			if (!IsBattleEnded()) GameTurn();
 		}
 
 		void AttackSequence(int id, TweenCallback onSequenceComplete = null) {

@@ -79,7 +79,9 @@ namespace AlvoRo
 
 			// Kept alive and paused so the same sequence can be restarted on every long press
 			// instead of being rebuilt.
-			this.whiteBlickSequence = DOTween.Sequence().Pause().SetAutoKill(false).SetTarget(this.gameObject);
+			// No target: OnDisable kills tweens by target, and this sequence is killed only in
+			// OnDestroy, so a pooled panel keeps it.
+			this.whiteBlickSequence = DOTween.Sequence().Pause().SetAutoKill(false);
 			this.whiteBlickSequence.Append(this.whitefade.DOColor(new Color(1, 1, 1, 1), 0.08f).SetLoops(2, LoopType.Yoyo).SetTarget(this.gameObject));
 			
 			this.feedbackSequence = DOTween.Sequence().SetAutoKill(false).Pause();
@@ -153,6 +155,7 @@ namespace AlvoRo
 		{
 			this.bar.gameObject.SetActive(false);
 			this.background.sprite = this.panelsSpHolder.GetSprite("battlepanel_corpse");
+			this.keyword = "";
 			RemoveMonsterAnimation();
 
 			// Random.Range with ints excludes the upper bound, so this picks corpse1 to corpse7.
@@ -177,6 +180,7 @@ namespace AlvoRo
 			foreach (var shield in this.shields)
 				shield.gameObject.SetActive(false);
 
+			this.keyword = "";
 			RemoveMonsterAnimation();
 
 			this.contentIcon.sprite = this.itemSpHolder.GetSprite("item_" + key);
@@ -340,9 +344,10 @@ namespace AlvoRo
 			this.frozenIcon.gameObject.SetActive(active);
 			if (this.monsterAnimation != null)
             {
-				// A frozen monster always shows its static icon, with the animation hidden.
-				this.monsterAnimation.image.enabled = !active;
-				this.contentIcon.enabled = active;
+				// A frozen monster always shows its static icon, with the animation hidden; so does a
+				// thawed one until its next animation plays.
+				this.monsterAnimation.image.enabled = false;
+				this.contentIcon.enabled = true;
 			}
 		}
 
@@ -448,9 +453,11 @@ namespace AlvoRo
 
 		void OnDestroy()
 		{
-			// Kept apart because the auto-kill-off sequence is only killed here.
+			// Kept apart because the auto-kill-off sequences are only killed here.
 			if (this.whiteBlickSequence != null)
 				this.whiteBlickSequence.Kill();
+			if (this.feedbackSequence != null)
+				this.feedbackSequence.Kill();
 
 			DOTween.Kill(this.gameObject, false);
 		}

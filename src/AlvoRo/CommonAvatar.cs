@@ -305,17 +305,17 @@ namespace AlvoRo
 			}
 		}
 		/// <summary>
-		/// The order sets priority: resurrect, heal, spawn, freeze. Only the first ability the
-		/// monster has is tried, even if CanSpecialAttack passed because of a later one.
+		/// The order sets priority: resurrect, heal, spawn, freeze. An ability with no target (no
+		/// corpse to raise, no living ally to heal) is passed over for the next one.
 		/// </summary>
 		void SpecialAttack()
 		{
-			if(data.CanRessurectAllies)
+			if(data.CanRessurectAllies&&GetCorpses().Count>0)
 			{
 				RessurectAllies();
 				return;
 			}
-			if(data.CanHealAllies)
+			if(data.CanHealAllies&&GetAliveAllies().Count>0)
 			{
 				HealAllies();
 				return;

@@ -384,9 +384,10 @@ namespace AlvoRo
             }
             #endregion
 
-            // Integer division: for example, 5 entries report 2 links.
+            // Integer division: for example, 5 entries report 2 links. A wide corridor's own inner
+            // rooms, listed from its creation, are no links.
             foreach(Explorable obj in Objects)
-                OnRoomCreated(obj.Id, obj.Type, obj.ObjectsForOpenning.Count / 2);
+                OnRoomCreated(obj.Id, obj.Type, obj.ObjectsForOpenning.Count(o => o.ParentId != obj.Id) / 2);
 
             OnAllRoomsCreated();
         }

@@ -20,10 +20,12 @@ namespace AlvoRo
         }
 
         /// <summary>
-        /// Disabling the object from outside also frees it for reuse.
+        /// Disabling the object from outside also frees it for reuse, and ends its landing tween so
+        /// that tween cannot hide it once reused.
         /// </summary>
         private void OnDisable()
         {
+            DOTween.Kill(gameObject);
             Stop();
         }
 

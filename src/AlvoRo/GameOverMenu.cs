@@ -68,6 +68,8 @@ namespace AlvoRo
 		private void OnContinueButtonClicked() {
 			if( ! IsAnimationActive) {
 				StartCoroutine(ProcessHideMenu());
+				// As in back: a back press during this hide would start a second one.
+				AndroidInputManager.removeEvent(back);
 			}
 		}
 

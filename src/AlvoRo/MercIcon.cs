@@ -215,6 +215,8 @@ namespace AlvoRo
         {
             if (alive)
             {
+                // The respawn countdown ends with the capsule it writes to.
+                StopAllCoroutines();
                 stopBlinking();
                 removeCapsule();
                 removeLabels();

@@ -159,9 +159,9 @@ namespace AlvoRo
             // draw of 25 selects the second monster.
             int randomSumFreq = UnityEngine.Random.Range(0, sumFrequency);
             for (int j = 0; j < limits.Count; j++) {
-                // Using >= means a draw exactly on a limit picks the earlier monster, and a draw
-                // of 0 picks the first even if its weight is zero.
-                if (limits[j] >= randomSumFreq) {
+                // A draw below a limit picks that monster, so each one gets exactly its weight's
+                // share of draws and a zero weight is never picked.
+                if (limits[j] > randomSumFreq) {
                     return limitToMonster[j].Type;
                 }
             }

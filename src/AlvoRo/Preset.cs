@@ -85,8 +85,9 @@ namespace AlvoRo
             {
                 for(int y = 0; y < importHeight; y++)
                 {
-                    // Transposes: Body must be sized as importHeight by importWidth.
-                    Body[y, x] = import[x, y];
+                    // The turn opposite to ImportAndRotateLeft: Body must be sized as importHeight
+                    // by importWidth.
+                    Body[y, importWidth - x - 1] = import[x, y];
                 }
             }
             CalculateJoints();

@@ -269,10 +269,10 @@ namespace AlvoRo
 
             int topSectionPos = GetTopSectionPosition();
 
-            // The first section, at position 0, is always small, because Range(0,100) is never
-            // greater than 0.
+            // The first section, at position 0, is always small, because Range(0,100) is always
+            // greater than -1.
             if (topSectionPos == 0)
-                probability = 0;
+                probability = -1;
 
             // The result is a small section only when the roll exceeds the probability. With no
             // small section present, that happens about 29% of the time.

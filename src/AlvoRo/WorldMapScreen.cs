@@ -539,7 +539,7 @@ namespace AlvoRo
             shine.color = new Color(1, 1, 1, 0);
 
             shine.DOFade(1, 0.9f).SetTarget(gameObject);
-            shine.transform.localRotation = new Quaternion(0f, 0f, 0f, 0f);
+            shine.transform.localRotation = Quaternion.identity;
 
             var rotateTweener = shine.transform.DOLocalRotate(new Vector3(0f, 0f, 180f), 3.8f).SetEase(Ease.Linear).SetLoops(-1).SetTarget(gameObject);
             yield return new WaitForSeconds(0.3f);
