@@ -148,6 +148,33 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
+		public void AMonsterThatCanHealAndRessurectHealsWhileNoAllyIsDead()
+		{
+			Data(MnType.ScorderHealer).Abilities.Add(AlvoRo.Monster.AbilityType.RessurectAllies);
+			var events = new List<string>();
+			var battle = Fight(NewRaid(), events, MnType.Maggot, MnType.ScorderHealer);
+			for (int turn = 0; turn < 10 && !events.Contains("1 HealAllies"); turn++) battle.ReloadWeapon();
+			Assert.Contains("1 HealAllies", events);
+			Assert.DoesNotContain("1 RessurectAllies", events);
+		}
+
+		[Fact]
+		public void SearchingTheLastCorpseOrTakingTheLastItemEndsTheBattleOnce()
+		{
+			var events = new List<string>();
+			var battle = Fight(NewRaid(), events, MnType.Maggot);
+			for (int shot = 0; shot < 10 && !events.Contains("0 corpse"); shot++)
+			{
+				battle.ActionOnPanel(0);
+				Game.Wait(0.2f);
+			}
+			battle.ActionOnPanel(0);
+			// The corpse may drop an item (id 1), the last thing on the board then.
+			if (!events.Contains("ended")) battle.ActionOnPanel(1);
+			Assert.Single(events, "ended");
+		}
+
+		[Fact]
 		public void ShotsSpendTheLoadedRoundsAndReloadsRefillThemFromTheStock()
 		{
 			var raid = NewRaid();

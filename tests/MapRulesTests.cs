@@ -85,6 +85,46 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
+		public void ALargeVolumeBudgetGrowsTheLayoutUpToTheGridsEdge()
+		{
+			var config = new Configuration().SetVolumeLimit(400, 400);
+			config.SetUsageLimitation(Preset.Type.SmallRoom, 999).SetUsageLimitation(Preset.Type.Corridor, 999).SetUsageLimitation(Preset.Type.Hall, 999);
+			config.SetUsageRate(Preset.Type.SmallRoom, 85).SetUsageRate(Preset.Type.Corridor, 20).SetUsageRate(Preset.Type.Hall, 10);
+			UnityEngine.Random.InitState(1);
+			ShellFormer.Instance.Generate(config);
+			Assert.Contains(Enumerable.Range(0, ShellFormer.CanvasWidth), x => ShellFormer.Instance.Canvas[x, 2] != 0 || ShellFormer.Instance.Canvas[x, 97] != 0);
+		}
+
+		[Fact]
+		public void APresetTurnedRightIsTheOneTurnedLeftTurnedBack()
+		{
+			// A room with its joints on top only.
+			var plain = new Preset(0, 4, 3, Preset.Type.SmallRoom, 1);
+			plain.Parse(".++..22..22.");
+			var left = new Preset(2, 3, 4, Preset.Type.SmallRoom, 1);
+			left.ImportAndRotateLeft(plain.Body, 4, 3);
+			var back = new Preset(3, 4, 3, Preset.Type.SmallRoom, 1);
+			back.ImportAndRotateRight(left.Body, 3, 4);
+			Assert.Equal(plain.Body, back.Body);
+		}
+
+		[Fact]
+		public void AWideCorridorAloneReportsNoLinks()
+		{
+			var former = ShellFormer.Instance;
+			Array.Clear(former.Canvas);
+			for (int x = 50; x < 56; x++)
+				for (int y = 49; y <= 50; y++) former.Canvas[x, y] = 4;
+			var splitter = new DetailSplitter();
+			splitter.Init(former);
+			var links = new Dictionary<ExplorableType, int>();
+			splitter.OnRoomCreated += (id, type, count) => links[type] = count;
+			splitter.Split();
+			Assert.Equal(0, links[ExplorableType.WideSmallCorridorHoriz]);
+			Assert.Equal(0, links[ExplorableType.InnerRoom]);
+		}
+
+		[Fact]
 		public void RoomsAreFilledByTheLocationWeightsOrTheMapEvent()
 		{
 			var weights = Locations.Instance.GetLocationById(1).Content.ToDictionary(p => p.Y, p => p.X);

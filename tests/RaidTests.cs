@@ -238,6 +238,17 @@ namespace AlvoRo.Tests
 			var panel = Line("buttons: ").Split(", ").First(b => b.StartsWith("panel"));
 			var caption = Line(panel + ": ");
 
+			// A thawed monster's card shows its picture again; a card back from the pool still flashes.
+			var card = EngineHost.Objects.SelectMany(g => g.GetComponents<BattlePanel>()).First(p => "panel" + p.Id == panel);
+			card.SetFreeze(true);
+			card.SetFreeze(false);
+			Assert.Contains("panel" + card.Id + ": unit_", Game.Look());
+			card.gameObject.SetActive(false);
+			card.gameObject.SetActive(true);
+			card.LongPressFeedback();
+			Game.Wait(0.05f);
+			Assert.True(Placeholders.GetField<UnityEngine.UI.Image>(card, "whitefade").color.a > 0);
+
 			Play.Run("click " + panel);
 			Assert.Contains("ammoCount: 11/12", Game.Look());
 			Play.Run("click reloadButton");
@@ -339,8 +350,11 @@ namespace AlvoRo.Tests
 
 			Play.Until(() => Play.Shows("continueButton"));
 			Assert.Contains("title: gameover_english", Game.Look());
-			Play.Run("click continueButton");
+			// Back, pressed while the continue button's fade runs, leaves the raid no second time.
+			Game.Click("continueButton");
+			Play.Run("back");
 			Play.Until(() => Open<MainMenu>());
+			Assert.Equal(1, typeof(AdsManager).GetField("currentRaidCount", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(AdsManager.Instance));
 			Assert.Equal(30, PlayerPrefs.GetInt("PlayerProgressManager.CurrentRaidId"));
 			Assert.True(Timers.Instance.secondsTillRespawn(Mercenarie.MercType.Trooper) > 0);
 		}
