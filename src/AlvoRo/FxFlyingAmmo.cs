@@ -16,16 +16,17 @@ namespace AlvoRo
         public void Stop()
         {
             IsUsing = false;
+            // As in the other flying icons: the landing tween is killed so its OnComplete cannot
+            // run on a reused object.
+            DOTween.Kill(gameObject);
             gameObject.SetActive(false);
         }
 
         /// <summary>
-        /// Disabling the object from outside also frees it for reuse, and ends its landing tween so
-        /// that tween cannot hide it once reused.
+        /// Disabling the object from outside also frees it for reuse.
         /// </summary>
         private void OnDisable()
         {
-            DOTween.Kill(gameObject);
             Stop();
         }
 

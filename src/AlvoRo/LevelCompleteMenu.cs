@@ -231,8 +231,8 @@ namespace AlvoRo
             shine.color = new Color(1f, 1f, 1f, 0f);
             shine.DOFade(1f, 0.9f).SetTarget(gameObject);
 
-            // All-zero quaternion, replaced at once by the looping rotation tween below.
-            shine.transform.localRotation = new Quaternion(0f, 0f, 0f, 0f);
+            // Reset to no rotation, then turned by the looping rotation tween below.
+            shine.transform.localRotation = Quaternion.identity;
             shineTweener = shine.transform.DOLocalRotate(new Vector3(0f, 0f, 180f), 3.8f, RotateMode.Fast)
                 .SetEase(Ease.Linear)
                 .SetLoops(-1)
