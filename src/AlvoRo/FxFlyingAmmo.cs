@@ -16,6 +16,9 @@ namespace AlvoRo
         public void Stop()
         {
             IsUsing = false;
+            // As in the other flying icons: the landing tween is killed so its OnComplete cannot
+            // run on a reused object.
+            DOTween.Kill(gameObject);
             gameObject.SetActive(false);
         }
 
