@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Text.RegularExpressions;
 using AlvoRo;
 using DG.Tweening;
 using UnityEngine;
@@ -120,10 +121,10 @@ public class ShopItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 	/// a spacer before the first digit and before the first non-separator symbol.
 	/// </summary>
 	public static string formatPrice(string text) {
-		text = text.Replace(",00", "");
-		text = text.Replace(",0", "");
-		text = text.Replace(".00", "");
-		text = text.Replace(".0", "");
+		text = Regex.Replace(text, ",00(?!\\d)", "");
+		text = Regex.Replace(text, ",0(?!\\d)", "");
+		text = Regex.Replace(text, "\\.00(?!\\d)", "");
+		text = Regex.Replace(text, "\\.0(?!\\d)", "");
 		text = text.Replace("RUB", "руб");
 
 		var str = text.ToCharArray();
@@ -268,6 +269,7 @@ public class ShopItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 	void OnDestroy() {
 		StopAllCoroutines();
 		DOTween.Kill(gameObject);
+		DOTween.Kill(mainImage);
 
 		// Handlers are removed on destroy so the shop handler does not call into a destroyed tile.
 		Singleton<ShopHandler>.Instance.extraCallbackOnCancel -= canceled;

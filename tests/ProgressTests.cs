@@ -171,6 +171,20 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
+		public void GoldBoxMenuLeftForTheShopNoLongerTakesTheBackKey()
+		{
+			Play.MainMenu(2, false, DailyTaken(DateTime.Now));
+			GlobalInventory.Instance.GoldBoxes = 1;
+			Play.Run("click shopButton");
+			Play.Run("click getGoldboxesButton");
+			Play.Run("click backButton");
+			Assert.True(MenuOpen<MainMenu>());
+			var handlers = (System.Collections.Generic.List<AndroidInputManager.EventHandler>)typeof(AndroidInputManager)
+				.GetField("handlers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.DoesNotContain(handlers, h => h.Target is OpenGoldboxMenu);
+		}
+
+		[Fact]
 		public void DailyRewardIsOfferedAfter18HoursAndGrantsTheDaysReward()
 		{
 			Play.MainMenu(2, false, DailyTaken(DateTime.Now.AddHours(-19)), ("DailyRewards.data2", 4));

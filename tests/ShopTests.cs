@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using AlvoRo.Host;
 using SA.CrossPlatform.InApp;
 using UnityEngine;
@@ -76,6 +77,33 @@ namespace AlvoRo.Tests
 			Assert.Equal("MercenarieCardUpgrade", ShopMenu.shoppingFrom);
 			Assert.Equal("", errors.ToString());
 		}
+
+		[Fact]
+		public void ShopOpenedBeforeItsPricesIsBuiltAgainWhenTheyComeAndStillClosesOnce()
+		{
+			// A new process has no prices yet (ShopHandler keeps them across starts).
+			typeof(ShopHandler).GetField("productsReceived", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+			Play.MainMenu(2, true, Rested);
+			var log = Printed(() =>
+			{
+				Play.Run("click basketButton");
+				Assert.Equal(2, Tiles);
+				Play.Run("online");
+				Play.Until(() => Tiles == 10);
+				Play.Run("click backButton");
+			});
+			Assert.False(ShopOpen);
+			Assert.Equal(1, log.Split("Amplitude event Shop_Visit").Length - 1);
+			Assert.DoesNotContain("Cannot close menu", log);
+			Assert.Equal("", errors.ToString());
+		}
+
+		[Theory]
+		[InlineData("$1,000.00", "1000")]
+		[InlineData("10,05 €", "1005")]
+		[InlineData("$5.00", "5")]
+		public void StorePriceDropsOnlyZeroDecimals(string price, string digits) =>
+			Assert.Equal(digits, string.Concat(Regex.Replace(ShopItem.formatPrice(price), "<[^>]*>", "").Where(char.IsDigit)));
 
 		[Fact]
 		public void UnpaidTileTakesTheFailurePathAndDnaTileSpendsDna()
@@ -171,6 +199,37 @@ namespace AlvoRo.Tests
 			Assert.False(Play.Shows("buyButton"));
 			Assert.False(PlayerProfile.AdsLocked);
 			Assert.Equal("", errors.ToString());
+		}
+
+		static float ListY => Placeholders.GetField<RectTransform>(UnityEngine.Object.FindObjectOfType<ShopMenu>(), "movingPart").anchoredPosition.y;
+
+		[Fact]
+		public void ListDraggedPastTheEndAndStoppedThereSpringsBack()
+		{
+			Play.MainMenu(2, false, Rested);
+			Play.Run("click basketButton");
+			Game.Drag("ShopMenu(Clone)", 0, 1500);
+			// A tap stops the list where it is.
+			Game.Click("ShopMenu(Clone)");
+			float stopped = ListY;
+			Play.Run("wait 3");
+			Assert.True(ListY < stopped - 100);
+		}
+
+		[Fact]
+		public void ListScrollsToALastRowOfOneTile()
+		{
+			Play.MainMenu(2, false, Rested);
+			Store.Instance.GetProducts().RemoveAt(0);
+			Play.Run("click basketButton");
+			Assert.Equal(9, Tiles);
+			Game.Drag("ShopMenu(Clone)", 0, 1500);
+			Play.Run("wait 10");
+			// Five rows, two on screen, below the trooper offer.
+			var storeItems = Placeholders.GetField<RectTransform>(UnityEngine.Object.FindObjectOfType<ShopMenu>(), "storeItems");
+			var grid = storeItems.GetComponent<UnityEngine.UI.GridLayoutGroup>();
+			float row = grid.cellSize.y + grid.spacing.y;
+			Assert.Equal(3 * row - 20 - storeItems.anchoredPosition.y, ListY, 1);
 		}
 
 		[Fact]

@@ -72,6 +72,7 @@ namespace AlvoRo
 					else
 					{
 						while (Input.GetMouseButton(0) && IsEnabled) yield return null;
+						IsSwiping = false;
 					}
 				}
 

@@ -50,7 +50,7 @@ namespace AlvoRo
 
             var trigger = new UM_TimeIntervalNotificationTrigger(seconds);
             var notification = new UM_Notification();
-            notification.SetTitle("AlvoRo");
+            notification.SetTitle(title);
             notification.SetBody(message);
             notification.SetSmallIconName("notify_icon_small.png");
             notification.SetSoundName("notification_wav.wav");

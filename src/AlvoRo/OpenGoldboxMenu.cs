@@ -126,6 +126,7 @@ namespace AlvoRo
 		{
 			base.OnDisable();
 			dragGoldbox.IsEnabled = false;
+			AndroidInputManager.removeEvent(androidBack);
 		}
 
 		private void OnGetGoldboxesButtonClicked()
@@ -224,7 +225,7 @@ namespace AlvoRo
 			activeGoldboxFade.DOFade(1f, 0.25f).SetTarget(gameObject);
 			shine.color = new Color(1f, 1f, 1f, 0f);
 			shine.DOFade(1f, 0.9f);
-			shine.transform.localRotation = new Quaternion(0f, 0f, 0f, 0f);
+			shine.transform.localRotation = Quaternion.identity;
 			Tweener rotateTweener = shine.transform.DOLocalRotate(new Vector3(0f, 0f, 180f), 3.8f, RotateMode.Fast)
 				.SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental).SetTarget(gameObject);
 			SharedPanel.Instance.setVisibleForMoneyBars(false, true, 0, false);

@@ -148,6 +148,8 @@ namespace AlvoRo
 
         private void OnDisable()
         {
+            // The pop-up's coroutine stops with the object, so the next completed quest shows.
+            isShowing = false;
             DOTween.Kill(this.gameObject);
         }
 

@@ -253,9 +253,9 @@ namespace AlvoRo {
             // Random.Range with int bounds excludes the upper bound, hence the +1, e.g. min 3 and
             // max 5 gives 3, 4 or 5.
             var progress = UnityEngine.Random.Range(data.MinProgress, data.MaxProgress + 1);
-            // Range(0, 100) yields 0..99, so a gold-box chance of 10 matches 11 values; credits
+            // Range(0, 100) yields 0..99, so a gold-box chance of 10 matches 10 values; credits
             // are counted before the GatherCredits scaling below.
-            var reward = UnityEngine.Random.Range(0, 100) <= data.GoldboxRewardChance ? -1 : progress * data.RewardPerProgressPt;
+            var reward = UnityEngine.Random.Range(0, 100) < data.GoldboxRewardChance ? -1 : progress * data.RewardPerProgressPt;
 
             // Credit quests count in hundreds, e.g. progress 4 means gathering 400 credits while
             // the reward stays 4 * RewardPerProgressPt.

@@ -35,6 +35,7 @@ namespace AlvoRo
         private int attempts;
 
         bool triedToReInitShopHandler = false;
+        bool started = false;
 
         public static string shoppingFrom = "";
 
@@ -81,8 +82,8 @@ namespace AlvoRo
         {
             if (ShopHandler.Instance.pricesAquired)
             {
-                // Each afterStart call adds the back button listeners again, so several successful
-                // builds leave duplicate listeners.
+                // A later afterStart call only builds the list again: the back button listeners and
+                // the visit event come from the first.
                 afterStart();
                 if (triedToReInitShopHandler)SingletonMonoBehaviour<SoundManager>.Instance.ArsenaReclick(1f);
             }
@@ -119,8 +120,11 @@ namespace AlvoRo
 
         void afterStart()
         {
-            backButton.onClick.AddListener(OnBackButtonClicked);
-            altBackButton.onClick.AddListener(OnBackButtonClicked);
+            if (!started)
+            {
+                backButton.onClick.AddListener(OnBackButtonClicked);
+                altBackButton.onClick.AddListener(OnBackButtonClicked);
+            }
             
             // Kept so that pixel drag deltas can be divided into canvas units in Update.
             canvasScaleFactor = canvas.scaleFactor;
@@ -131,7 +135,8 @@ namespace AlvoRo
             addStoreItems();
             SharedPanel.Instance.setVisibleForArsenalButton(false, true, 0f, 0.05f, true);
             SharedPanel.Instance.setVisibleForMoneyBars(true, true, 0f, true);
-            DOVirtual.DelayedCall(0.1f, sendAnalyticEvent).SetTarget(gameObject);
+            if (!started) DOVirtual.DelayedCall(0.1f, sendAnalyticEvent).SetTarget(this);
+            started = true;
 
             moveInitial();
         }
@@ -239,9 +244,10 @@ namespace AlvoRo
             var storage = storeItems.GetComponent<GridLayoutGroup>();
             lineHeight = storage.cellSize.y;
             space = storage.spacing.y;
-            // Uses one row per two items, less two visible rows. For example, 10 items with 96
-            // height and 8 spacing give 312. Fewer than 4 items give zero or a negative height.
-            contentHeight = (lineHeight + space) * (shopItems.Count / 2 - 2);
+            // Uses one row per two items (a last single item takes a row of its own), less two
+            // visible rows. For example, 10 items with 96 height and 8 spacing give 312. Fewer
+            // than 4 items give zero or a negative height.
+            contentHeight = (lineHeight + space) * ((shopItems.Count + 1) / 2 - 2);
             border = contentHeight + specialOffers.sizeDelta.y;
 
         }
@@ -299,10 +305,10 @@ namespace AlvoRo
             if (!Input.GetMouseButton(0))
             {
                 // Snapping runs only after release, while no tween is playing and the velocity has
-                // slowed into the range 0.1..10.
+                // slowed below 10 (a list stopped past an end has none left).
                 if (mover==null || (mover != null && mover.IsPlaying() == false))
                 {
-                    if (Mathf.Abs(delta) < 10f && Mathf.Abs(delta) >= 0.1f)
+                    if (Mathf.Abs(delta) < 10f)
                     {
                         if (edge <= 0f)
                         {
@@ -375,8 +381,8 @@ namespace AlvoRo
         }
         public void OnBeginDrag(PointerEventData data)
         {
-            // Kills every tween targeted at this object, including the delayed analytics call if
-            // it has not fired yet.
+            // Kills every tween targeted at this object; the delayed analytics call is targeted at
+            // the component, so it still fires.
             DOTween.Kill(gameObject);
             if (mover != null && mover.IsPlaying())
             {

@@ -100,13 +100,13 @@ namespace AlvoRo {
         }
 
         /// <summary>
-        /// These load and save lastDeathTimes, not speedUpTimes, under the speed-up key.
+        /// These load and save speedUpTimes under the speed-up key.
         /// </summary>
         public void LoadSpeedUpTimes() {
-            LoadTemplate("Timers.speedUpTimes", lastDeathTimes);
+            LoadTemplate("Timers.speedUpTimes", speedUpTimes);
         }
         public void SaveSpeedUpTimes() {
-            SaveTemplate("Timers.speedUpTimes", lastDeathTimes);
+            SaveTemplate("Timers.speedUpTimes", speedUpTimes);
         }
 
         public void setDoubleExpStartTime(DateTime time)
