@@ -38,8 +38,8 @@ public class FpsLabel : MonoBehaviour
                 // Frames over elapsed time, e.g. 31 frames in 0.52 s gives 59.6.
                 CurrentFPS = (Time.frameCount - frames) / (Time.unscaledTime - lastCountTime);
                 fpsTextLabel.text = CurrentFPS.ToString(fps_format, CultureInfo.InvariantCulture);
-                // Green at 30 or above, red above 10, yellow at 10 or below.
-                fpsTextLabel.color = CurrentFPS >= 30 ? Color.green : CurrentFPS > 10 ? Color.red : Color.yellow;
+                // Green at 30 or above, yellow above 10, red at 10 or below.
+                fpsTextLabel.color = CurrentFPS >= 30 ? Color.green : CurrentFPS > 10 ? Color.yellow : Color.red;
 
                 lastCountTime = Time.unscaledTime;
                 frames = Time.frameCount;

@@ -79,7 +79,7 @@ public class SharedPanel : MonoBehaviour
         moneyBardTouchZone.image.raycastTarget = true;
         moneyBars.gameObject.SetActive( value );
         // Input stays off during the fade and is enabled only in OnComplete once fully shown.
-        moneyBardTouchZone.interactable = moneyBarsGroup.interactable = moneyBarsGroup.blocksRaycasts = ( value && interactableAfterShow );
+        moneyBardTouchZone.interactable = moneyBarsGroup.interactable = moneyBarsGroup.blocksRaycasts = false;
 
         fadeTransformTo( moneyBarsGroup, to, (animated ? 0.35f : 0), delay )
             .OnComplete( () =>
@@ -96,9 +96,9 @@ public class SharedPanel : MonoBehaviour
     public void setVisibleForArsenalButton( bool value = true, bool animated = true, float delay = 0, float time = 0.05f, bool interactableAfterShow = true ) {
 
         float to = value ? 1 : 0;
-        // Compares with interactableAfterShow, so a hidden button whose group is non-interactable
-        // still reruns the hide.
-        if( to == arsenalButtonGroup.alpha && arsenalButtonGroup.interactable == interactableAfterShow) return;
+        // Compares with the state the call ends in, so a hidden button whose group is still
+        // interactable reruns the hide.
+        if( to == arsenalButtonGroup.alpha && arsenalButtonGroup.interactable == ( value && interactableAfterShow )) return;
 
         DOTween.Kill( arsenalButtonGroup, false );
 
@@ -208,8 +208,8 @@ public class SharedPanel : MonoBehaviour
 
 
     /// <summary>
-    /// Refreshes the cached timer and restarts itself by name while time remains; with zero or
-    /// fewer seconds left it stops.
+    /// Refreshes the cached timer and restarts itself by name a second later while time remains;
+    /// with zero or fewer seconds left it stops.
     /// </summary>
     public IEnumerator checkSpeedUpTimer() {
 
@@ -219,6 +219,7 @@ public class SharedPanel : MonoBehaviour
 
         if( seconds <= 0 ) yield break;
 
+        yield return new WaitForSeconds( 1 );
         StartCoroutine( "checkSpeedUpTimer" );
 
         yield break;

@@ -51,6 +51,17 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
+		public void SignInThatKeepsFailingEndsInOfflinePlay()
+		{
+			Play.Start(false, ("GDPR", 1), ("PlayerProgressManager.CurrentRaidId", 2), ShopTests.Rested);
+			SA.CrossPlatform.GameServices.UM_GameService.FailNextSignIns(8, 100);
+			Play.Boot();
+			Play.Until(() => MenuManager.Instance.IsOpenedMenu<MainMenu>());
+			Assert.False(Integration.IsConnected);
+			Assert.Equal(1, PlayerPrefs.GetInt("ConnectionRefused"));
+		}
+
+		[Fact]
 		public void ProgressGoesToTheCloudAndANewInstallLoadsIt()
 		{
 			var first = Play.MainMenu(2);
@@ -93,6 +104,9 @@ namespace AlvoRo.Tests
 			Assert.True(MenuManager.Instance.IsOpenedMenu<LoadingAdMenu>());
 			Assert.Equal(0f, Time.timeScale);
 			Assert.False(PlayerPrefs.HasKey("Timers.doubleExpTime"));
+			// The ad mutes the sound effects too.
+			SoundManager.Instance.ButtonClick();
+			Assert.All(Placeholders.GetField<AudioSource[]>(SoundManager.Instance, "soundSources").Where(s => s.isPlaying), s => Assert.Equal(0f, s.volume));
 
 			Play.Run("wait 1");
 			Assert.False(MenuManager.Instance.IsOpenedMenu<LoadingAdMenu>());

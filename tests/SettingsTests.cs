@@ -5,6 +5,7 @@ using System.Linq;
 using AlvoRo.Host;
 using SA.CrossPlatform.Notifications;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace AlvoRo.Tests
@@ -51,6 +52,32 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
+		public void MusicPlayedAgainAfterAStopGoesOnAsOneLoop()
+		{
+			Play.MainMenu(2, false, NoDailyReward);
+			var music = Placeholders.GetField<AudioSource>(SoundManager.Instance, "musicSource");
+			SoundManager.Instance.StopMusic();
+			Play.Run("wait 1");
+			SoundManager.Instance.PlayMusic();
+			var clip = music.clip;
+			Play.Run("wait 2");
+			Assert.NotSame(clip, music.clip);
+		}
+
+		[Fact]
+		public void MutedMusicStaysSilentOnTheNextTrack()
+		{
+			Play.MainMenu(2, false, NoDailyReward);
+			var music = Placeholders.GetField<AudioSource>(SoundManager.Instance, "musicSource");
+			SoundManager.Instance.SaveMusicSoundVolume();
+			SoundManager.Instance.SetMusicSoundVolumeTo0();
+			// Past the end of the track that plays.
+			Play.Run("wait 2");
+			Assert.Equal(0f, music.volume);
+			SoundManager.Instance.RestoreMusicSoundVolume();
+		}
+
+		[Fact]
 		public void StatsScreenShowsEveryTotal()
 		{
 			Play.MainMenu(4, false, NoDailyReward);
@@ -87,6 +114,20 @@ namespace AlvoRo.Tests
 			Assert.Contains("Local Player", Game.Look());
 			Play.Run("click yesButton");
 			Assert.Empty(Directory.GetFiles(cloud));
+		}
+
+		[Fact]
+		public void AButtonHeldPastItsDelayStillCallsTheListenersAddedLater()
+		{
+			Play.MainMenu(2, false, NoDailyReward);
+			Play.Run("click settingsButton");
+			Play.Run("click buttonCredits");
+			var button = Placeholders.GetField<Button>(UnityEngine.Object.FindObjectOfType<CreditsMenu>(), "buttonProgrammer");
+			Play.Run("hold buttonProgrammer 0.5");
+			int clicks = 0;
+			button.onClick.AddListener(() => clicks++);
+			Play.Run("click buttonProgrammer");
+			Assert.Equal(1, clicks);
 		}
 
 		[Fact]

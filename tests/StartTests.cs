@@ -46,6 +46,20 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
+		public void AFailedConnectionWhileLoadingRestartsTheLoadInsteadOfGoingOn()
+		{
+			Play.Start(false, ("GDPR", 1), ("PlayerProgressManager.CurrentRaidId", 2), ShopTests.Rested);
+			// The loader has just asked for sign-in and waits for it when the failure comes.
+			while (Integration.Instance == null || Integration.Instance.OnUnsuccessfulConnection == null) Game.Wait(Game.FrameTime);
+			Integration.Instance.OnUnsuccessfulConnection();
+			Game.Wait(2f);
+			Assert.Equal(0, PlayerPrefs.GetInt("Game.LaunchCount"));
+			Play.Boot();
+			Play.Until(() => MenuManager.Instance.IsOpenedMenu<MainMenu>());
+			Assert.Equal(1, PlayerPrefs.GetInt("Game.LaunchCount"));
+		}
+
+		[Fact]
 		public void ReturningPlayerGetsTheMainMenuWithTheMoneyBars()
 		{
 			Play.MainMenu(2, false, ("DailyRewards.data1", DateTime.Now.ToBinary().ToString()), ("Credits.data", ""));
@@ -57,6 +71,26 @@ namespace AlvoRo.Tests
 			Assert.False(Play.Shows("debugButton"));
 			Assert.NotNull(SharedPanel.Instance.GetCreditsBar());
 			Assert.NotNull(SharedPanel.Instance.GetDnaBar());
+		}
+
+		[Fact]
+		public void TheHiddenArsenalButtonTakesNoTaps()
+		{
+			Play.MainMenu(2, false, ShopTests.Rested);
+			var arsenal = SharedPanel.Instance.GetArsenalButton().GetComponent<CanvasGroup>();
+			Assert.Equal(0f, arsenal.alpha);
+			Assert.False(arsenal.blocksRaycasts);
+			Assert.False(arsenal.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void OpeningAMenuTellsItsListenersWhichOne()
+		{
+			Play.MainMenu(2, false, ShopTests.Rested);
+			CommonMenu opened = null;
+			MenuManager.Instance.MenuOpened += menu => opened = menu;
+			Play.Run("click settingsButton");
+			Assert.Same(MenuManager.Instance.GetOpenedMenu<SettingsMenu>(), opened);
 		}
 	}
 }

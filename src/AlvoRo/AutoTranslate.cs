@@ -15,7 +15,7 @@ namespace AlvoRo
         {
             // An empty key falls back to the label's current text, so the text typed in the scene
             // doubles as the key. A null key would throw here.
-            Text txt = cashedText ?? GetComponent<Text>();
+            Text txt = cashedText != null ? cashedText : GetComponent<Text>();
             if (textKey.Equals(""))
                 textKey = txt.text;
 
@@ -32,7 +32,7 @@ namespace AlvoRo
 
         void OnLangChanged()
         {
-            Text txt = cashedText ?? GetComponent<Text>();
+            Text txt = cashedText != null ? cashedText : GetComponent<Text>();
             string txtToSet = Singleton<LocalizationManager>.Instance.Get(textKey);
             if (checkLineBreaks)
             {

@@ -37,8 +37,8 @@ namespace AlvoRo
 
         protected override void Start()
         {
-            // Listeners are kept in this reference because onClick is replaced with an empty event
-            // after a delayed click.
+            // The same event as onClick, so listeners added or removed later still take part in
+            // the clicks invoked through it.
             backupClickEvent = onClick;
         }
 
@@ -71,7 +71,6 @@ namespace AlvoRo
                 if (enabled && interactable)
                 {
                     backupClickEvent.Invoke();
-                    onClick = new Button.ButtonClickedEvent();
                 }
             }, true).SetTarget(this);
         }

@@ -73,6 +73,7 @@ namespace AlvoRo
         public void Init(bool fromAchievements=false)
         {
             Debug.Log("Integration Init");
+            signInRetried = false;
             DSPopup.CreateSystem(
                 "Integration Init",
                 "StartIntegration",
@@ -148,13 +149,13 @@ namespace AlvoRo
                                 // прокачиваем ачивки
                                 Singleton<AchievManager>.Instance.Init();
                                 ShowAchievementsUI();
-                            });
+                            }).SetTarget(gameObject);
                         }
                         else
                         {
                             // A normal sign-in raises OnSuccessfulConnection after a one-second
                             // delay.
-                            DOVirtual.DelayedCall(1f, ActionPlayerConnected);
+                            DOVirtual.DelayedCall(1f, ActionPlayerConnected).SetTarget(gameObject);
                         }
                     } else {
                         
@@ -164,9 +165,10 @@ namespace AlvoRo
                             "code : " + result.Error.Code,
                             true);
 
-                        // Error code 8 starts sign-in again with no limit and no delay, and skips
-                        // UserRefused; other codes end in UserRefused.
-                        if (result.Error.Code == 8) {
+                        // Error code 8 starts sign-in once more, skipping UserRefused; a second
+                        // failure and other codes end in UserRefused.
+                        if (result.Error.Code == 8 && !signInRetried) {
+                            signInRetried = true;
                             StartIntegration(fromAchievements);
                             return;
                         } else if (result.Error.Code == 12501 || result.Error.Code == 16) {
@@ -204,6 +206,7 @@ namespace AlvoRo
 
         private DSPopup popup;
         private bool userAnswered;
+        private bool signInRetried;
 
         private void OnPlayerChanged()
         {

@@ -189,18 +189,18 @@ namespace AlvoRo
 
 
 
-			// Start can run more than once after an abort; the scene load is begun only on the
-			// first run so LoadSceneAsync isn't requested twice.
+			// Start can run more than once after an abort; the scene load, the loader animation
+			// (which no abort stops) and the analytics object are begun only on the first run.
 			if (sceneLoading == null) {
 				setLoadingStatus ("loading alvoro", "ffffff");
 				sceneLoading = SceneManager.LoadSceneAsync ("alvoro");
 				sceneLoading.allowSceneActivation = false;
 				startLoadingTime = DateTime.Now;
+				StartCoroutine (AnimateLoader ());
+				addAnalytics ();
 			}
 
 			StartCoroutine (Check ());
-			StartCoroutine (AnimateLoader ());
-			addAnalytics ();
 		}
 
 		private void addAnalytics ()
@@ -310,7 +310,9 @@ namespace AlvoRo
 			if (!InternetChecker.InternetIsON) {
 				yield break;
 			}
-			abortLoading = false;
+			if (abortLoading) {
+				yield break;
+			}
 
 			// Проверяем доступность сетей
 			yield return StartCoroutine (WaitForConnectionAttempted ());
@@ -488,7 +490,7 @@ namespace AlvoRo
 			// Reschedules itself every 0.02–0.1 s and runs until StopAllCoroutines in Check. About
 			// once a second it adds 0.004 to the bonus, so the bar keeps creeping forward during
 			// long waits.
-			progress = (_progress + additLoadingBonus) / delimeter;
+			progress = (sceneLoading.progress + additLoadingBonus) / delimeter;
 			StartCoroutine (AnimateLoader ());
 
 	

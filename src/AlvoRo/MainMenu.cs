@@ -139,9 +139,9 @@ namespace AlvoRo
          {
             if (MainMenu.lastMercenarie.Type == Mercenarie.MercType.DeltaScout)
             {
-               return;
+               // No offer is made for the DeltaScout.
             }
-            if (!Singleton<Mercenaries>.Instance.wasOfferViewed(MainMenu.lastMercenarie.Type))
+            else if (!Singleton<Mercenaries>.Instance.wasOfferViewed(MainMenu.lastMercenarie.Type))
             {
                Debug.Log("<color=yellow>showing</color>");
                // Marked viewed before showing, so a failure during the show still does not repeat

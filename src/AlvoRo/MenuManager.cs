@@ -99,9 +99,9 @@ namespace AlvoRo
 			// menu to show again.
 			menu_ref.transform.SetAsLastSibling();
 			menu_ref.Init(this, blackboard);
-			if (!IsAnyMenuOpened())
+			if (IsAnyMenuOpened())
 			{
-				MenuOpened(menu);
+				MenuOpened(menu_ref);
 			}
 			return menu_ref;
 		}

@@ -24,7 +24,7 @@ namespace AlvoRo
 
             shine.color = new Color(1, 1, 1, 0);
             shine.DOFade(1, 0.9f);
-            shine.transform.localRotation = new Quaternion(0, 0, 0, 0);
+            shine.transform.localRotation = Quaternion.identity;
             rateViewedThisSession = true;
         }
 

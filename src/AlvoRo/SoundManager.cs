@@ -107,6 +107,8 @@ namespace AlvoRo {
         public const string MusicVolumeKey = "SoundManager.MusicVolume";
         public const string SoundVolumeKey = "SoundManager.SoundVolume";
 
+        // The volumes last applied: 0 while SetMusicSoundVolumeTo0 mutes, though the prefs keep
+        // the saved ones.
         private float musicVolume;
         private float soundVolume;
 
@@ -131,6 +133,7 @@ namespace AlvoRo {
             set
             {
                 PlayerPrefs.SetFloat(MusicVolumeKey, value);
+                musicVolume = value;
                 SetMusicVolume(value);
             }
         }
@@ -163,6 +166,7 @@ namespace AlvoRo {
         private void Start()
         {
             // Music starts silent here. PlayMusic fades it up to the saved level.
+            musicVolume = MusicVolume;
             SetMusicVolume(0);
             SetSoundsVolume(SoundVolume);
         }
@@ -173,7 +177,7 @@ namespace AlvoRo {
             // Kills every tween targeted at this GameObject, so that a fade-out left over from
             // StopMusic cannot silence the new track.
             DOTween.Kill(gameObject, false);
-            StartCoroutine(ProcessPlayMusic());
+            StartCoroutine("ProcessPlayMusic");
         }
 
         public void RestoreMusic() {
@@ -184,9 +188,9 @@ namespace AlvoRo {
         {
             Debug.Log("<color=cyan>StopMusic</color>");
             DOTween.Kill(gameObject, false);
-            // A fresh iterator is passed here, not the one PlayMusic started, so this call does
-            // not stop the running music loop.
-            StopCoroutine(ProcessPlayMusic());
+            // Stops the music loop PlayMusic started, unless the clip is left playing (stop=false)
+            // for RestoreMusic, which goes on with the same loop.
+            if (stop) StopCoroutine("ProcessPlayMusic");
 
             musicSource.DOFade(0, 0.25f).SetTarget(gameObject);
             // Stop waits for the 0.25 s fade to finish. Passing stop=false only fades the music
@@ -205,11 +209,11 @@ namespace AlvoRo {
 
             while (true)
             {
-                // With music volume at 0 the fades are skipped, but the tracks still play and loop
-                // at silent volume.
-                if (this.MusicVolume != 0)
+                // With music volume at 0 (or muted by SetMusicSoundVolumeTo0) the fades are
+                // skipped, but the tracks still play and loop at silent volume.
+                if (this.musicVolume != 0)
                 {
-                    musicSource.DOFade(GetAudioSourceVolume(MaxMusicSourceVolume, MusicVolume), 1).SetTarget(this.gameObject);
+                    musicSource.DOFade(GetAudioSourceVolume(MaxMusicSourceVolume, musicVolume), 1).SetTarget(this.gameObject);
                 }
 
                 nextMusicTrack = getNewMusicTrackIndex;
@@ -224,7 +228,7 @@ namespace AlvoRo {
                     return musicSource.time + 1 < musicSource.clip.length;
                 });
 
-                if (this.MusicVolume != 0)
+                if (this.musicVolume != 0)
                 {
                     var fadeOutTween = musicSource.DOFade(0, 1).SetTarget(this.gameObject);
                     yield return fadeOutTween.WaitForCompletion();
@@ -490,7 +494,8 @@ namespace AlvoRo {
             {
                 if (!source.isPlaying)
                 {
-                    source.volume = GetAudioSourceVolume(MaxSoundSourceVolume, SoundVolume * 0.5f);
+                    source.volume = GetAudioSourceVolume(MaxSoundSourceVolume, soundVolume * 0.5f);
+                    source.pitch = 1f;
                     source.clip = slotRotateClip;
                     source.Play();
                 }
@@ -523,7 +528,7 @@ namespace AlvoRo {
 
             source.clip = clip;
             source.pitch = pitch;
-            source.volume = GetAudioSourceVolume(MaxSoundSourceVolume, SoundVolume * volume);
+            source.volume = GetAudioSourceVolume(MaxSoundSourceVolume, soundVolume * volume);
             source.Play();
         }
 
@@ -551,6 +556,7 @@ namespace AlvoRo {
 
         private void SetSoundsVolume(float volume)
         {
+            soundVolume = volume;
             foreach (AudioSource source in soundSources)
             {
                 source.volume = GetAudioSourceVolume(MaxSoundSourceVolume, volume);

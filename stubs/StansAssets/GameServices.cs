@@ -1,8 +1,8 @@
 // Stands in for Stan's Assets' cross-platform game services (SA.CrossPlatform.GameServices): Google Play / Game
 // Center sign-in, achievements and saved games. Instead: sign-in signs in one local player at once (each start of
-// the game begins signed out); achievements are recorded in memory and ShowUI prints them; saved games are files
-// in the save folder's "cloud" subfolder (<name>.bin holds the bytes, <name>.meta the metadata), so what is loaded
-// is what was saved.
+// the game begins signed out; a test may make the next sign-ins fail); achievements are recorded in memory and
+// ShowUI prints them; saved games are files in the save folder's "cloud" subfolder (<name>.bin holds the bytes,
+// <name>.meta the metadata), so what is loaded is what was saved.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,11 +52,20 @@ namespace SA.CrossPlatform.GameServices
         public SA_iEvent OnPlayerUpdated { get { return onPlayerUpdated; } }
         public UM_PlayerInfo PlayerInfo { get; private set; } = new UM_PlayerInfo(UM_PlayerState.SignedOut, null);
 
+        // For tests only: how many sign-ins still answer failed, and with which error code.
+        internal int failures, failureCode;
+
         // Signs in the one local player; the change and the success arrive on the next frame.
         public void SingIn(Action<SA_Result> callback)
         {
             SA_Later.NextFrame(() =>
             {
+                if (failures > 0)
+                {
+                    failures--;
+                    if (callback != null) callback(new SA_Result(new SA_Error(failureCode, "Sign-in failed")));
+                    return;
+                }
                 SetPlayer(new UM_PlayerInfo(UM_PlayerState.SignedIn, new UM_iPlayer("local-player", "Local Player")));
                 if (callback != null) callback(new SA_Result());
             });
@@ -291,6 +300,13 @@ namespace SA.CrossPlatform.GameServices
         }
 
         public static UM_iSignInClient SignInClient { get { return signInClient; } }
+
+        // For tests only: the next count sign-ins answer failed with this error code.
+        public static void FailNextSignIns(int code, int count)
+        {
+            signInClient.failureCode = code;
+            signInClient.failures = count;
+        }
         public static UM_iAchievementsClient AchievementsClient { get { return achievementsClient; } }
         public static UM_iSavedGamesClient SavedGamesClient { get { return savedGamesClient; } }
     }

@@ -98,7 +98,7 @@ namespace AlvoRo.Analytics
 			if (options != null) {
 				// Adds to the caller's dictionary. Passing the same dictionary twice throws on the
 				// duplicate timestamp key.
-				options.Add("timestamp", System.DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"));
+				options.Add("timestamp", System.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
 			}
 			// Filled only on the Amplitude path, so with amplitude false the Facebook popup lists
 			// no fields.
