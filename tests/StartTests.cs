@@ -46,13 +46,14 @@ namespace AlvoRo.Tests
 		}
 
 		[Fact]
-		public void AFailedConnectionWhileLoadingRestartsTheLoadInsteadOfGoingOn()
+		public void AFailedConnectionWhileLoadingStartsTheLoadOverInsteadOfGoingOn()
 		{
 			Play.Start(false, ("GDPR", 1), ("PlayerProgressManager.CurrentRaidId", 2), ShopTests.Rested);
 			// The loader has just asked for sign-in and waits for it when the failure comes.
-			while (Integration.Instance == null || Integration.Instance.OnUnsuccessfulConnection == null) Game.Wait(Game.FrameTime);
+			for (int i = 0; i < 900 && Integration.Instance?.OnUnsuccessfulConnection == null; i++) Game.Wait(Game.FrameTime);
 			Integration.Instance.OnUnsuccessfulConnection();
-			Game.Wait(2f);
+			// The aborted pass would be done by now; the new one is still loading.
+			Game.Wait(5f);
 			Assert.Equal(0, PlayerPrefs.GetInt("Game.LaunchCount"));
 			Play.Boot();
 			Play.Until(() => MenuManager.Instance.IsOpenedMenu<MainMenu>());
