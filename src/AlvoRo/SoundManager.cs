@@ -166,7 +166,6 @@ namespace AlvoRo {
         private void Start()
         {
             // Music starts silent here. PlayMusic fades it up to the saved level.
-            musicVolume = MusicVolume;
             SetMusicVolume(0);
             SetSoundsVolume(SoundVolume);
         }
@@ -177,6 +176,7 @@ namespace AlvoRo {
             // Kills every tween targeted at this GameObject, so that a fade-out left over from
             // StopMusic cannot silence the new track.
             DOTween.Kill(gameObject, false);
+            musicVolume = MusicVolume;
             StartCoroutine("ProcessPlayMusic");
         }
 
