@@ -354,7 +354,7 @@ namespace AlvoRo.Tests
 			Game.Click("continueButton");
 			Play.Run("back");
 			Play.Until(() => Open<MainMenu>());
-			Assert.Equal(1, typeof(AdsManager).GetField("currentRaidCount", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(AdsManager.Instance));
+			Assert.Equal(1, Placeholders.GetField<int>(AdsManager.Instance, "currentRaidCount"));
 			Assert.Equal(30, PlayerPrefs.GetInt("PlayerProgressManager.CurrentRaidId"));
 			Assert.True(Timers.Instance.secondsTillRespawn(Mercenarie.MercType.Trooper) > 0);
 		}
