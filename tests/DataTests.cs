@@ -1,5 +1,5 @@
 // The shipped data read through the game's own parsers, and the ids one table names found in the table it
-// points to (../shared/gaps/data.md §10).
+// points to.
 using System;
 using System.IO;
 using System.Linq;

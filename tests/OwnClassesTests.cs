@@ -1,6 +1,6 @@
-// Rules kept by the game's own classes that were missing from src (see ../shared/gaps/own.md): money and DNA,
-// the config parsers of locations, cards and map cards, achievements, and the Android back key. Each test
-// starts from cleared prefs in a save folder of its own and boots the managers in the loader's order.
+// Rules kept by the game's own classes: money and DNA, the config parsers of locations, cards and map cards,
+// achievements, and the Android back key. Each test starts from cleared prefs in a save folder of its own and
+// boots the managers in the loader's order.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// J11 to J13 and J16 to J18: the arsenal, the mercenaries, the spaceship, the gold box, the daily reward and
+// The arsenal, the mercenaries, the spaceship, the gold box, the daily reward and
 // the quests, driven through the host from the main menu of a returning player.
 using System;
 using System.Linq;

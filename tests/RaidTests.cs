@@ -1,4 +1,4 @@
-// J4 to J10: the raid loop as a player types it through the host: the first guided raid, choosing a raid, the
+// The raid loop as a player types it through the host: the first guided raid, choosing a raid, the
 // map, the card battle, the second life, game over and level complete. Raids are drawn at random: a test that
 // needs a given raid keeps a stored roll of the raid menu and seeds the draw as the raid starts.
 using System;

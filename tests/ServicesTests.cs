@@ -1,4 +1,4 @@
-// J23 to J27: achievements, cloud saves, rewarded video, pause and resume, and the connection, driven through
+// Achievements, cloud saves, rewarded video, pause and resume, and the connection, driven through
 // the host with the stand-ins of the outside services.
 using System;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// J19 to J22: settings and stats, the credits screen, the rate prompt and the update gifts, driven through the host.
+// Settings and stats, the credits screen, the rate prompt and the update gifts, driven through the host.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// J14 and J15: the shop, its tiles and the mercenary offers, driven through the host. Billing answers unpaid;
+// The shop, its tiles and the mercenary offers, driven through the host. Billing answers unpaid;
 // where a grant is checked, the test's own call makes the next purchase succeed, and the receipt validator's
 // refusal leaves ads unlocked.
 using System;

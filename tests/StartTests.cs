@@ -1,4 +1,4 @@
-// J1 to J3: the splash and consent, the loader, and the start of the game, driven through the host.
+// The splash and consent, the loader, and the start of the game, driven through the host.
 using System;
 using System.Linq;
 using AlvoRo.Host;
