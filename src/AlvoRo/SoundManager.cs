@@ -118,8 +118,8 @@ namespace AlvoRo {
         /// Process-wide backup of the two volumes, kept across scenes because it is static. A
         /// negative value means nothing has been saved yet, and RestoreMusicSoundVolume skips it.
         /// </summary>
-        private static float musicVolume__=-10;
-        private static float soundVolume__=-10;
+        private static float savedMusicVolume=-10;
+        private static float savedSoundVolume=-10;
         /// <summary>
         /// Reading this property goes to PlayerPrefs each time and defaults to 1. Setting it writes
         /// the pref and applies the value to the music source straight away.
@@ -570,16 +570,16 @@ namespace AlvoRo {
 
 
         public void SaveMusicSoundVolume() {
-            musicVolume__ = MusicVolume;
-            soundVolume__ = SoundVolume;
+            savedMusicVolume = MusicVolume;
+            savedSoundVolume = SoundVolume;
         }
 
         public void RestoreMusicSoundVolume() {
             Debug.Log("Restore Music!");
-            if(musicVolume__>=0)
-                MusicVolume = musicVolume__;
-            if(soundVolume__>=0)
-                SoundVolume = soundVolume__;
+            if(savedMusicVolume>=0)
+                MusicVolume = savedMusicVolume;
+            if(savedSoundVolume>=0)
+                SoundVolume = savedSoundVolume;
         }
 
         /// <summary>
@@ -591,8 +591,8 @@ namespace AlvoRo {
             Debug.Log("Music to zero!");
             MusicVolume = 0;
             SoundVolume = 0;
-            PlayerPrefs.SetFloat(MusicVolumeKey, musicVolume__);
-            PlayerPrefs.SetFloat(SoundVolumeKey, soundVolume__);
+            PlayerPrefs.SetFloat(MusicVolumeKey, savedMusicVolume);
+            PlayerPrefs.SetFloat(SoundVolumeKey, savedSoundVolume);
             // After 20 s the saved volumes come back. This delayed call has no tween target, so
             // the DOTween.Kill calls in this class do not cancel it.
             if(autoReturn)
