@@ -268,14 +268,14 @@ namespace AlvoRo
         {
 
             Debug.Log("Checking names!");
-            string __accountId = PlayerProfile.accountId;
+            string localAccountId = PlayerProfile.accountId;
             DSPopup.CreateSystem(
                 "Checking names",
-                __accountId+" и " + CurrentId,
+                localAccountId+" и " + CurrentId,
                 false);
             // Compared against CurrentId, which is empty when there is no player; an empty local
             // id with no signed-in player also lands in this branch.
-            if (__accountId == CurrentId){
+            if (localAccountId == CurrentId){
                 // текущий локальный в практике  PlayerProfile. на устройстве совпадает с привязанным юзером к платформе. все хорошо и нечего не надо делать
                 Debug.Log("Local Player Id == Remote Player Id. Everything is good to go.");
                 cloudIntegrationStatus=CloudIntegrationStatus.samePlayer;
@@ -283,7 +283,7 @@ namespace AlvoRo
                     "OK",
                     "Текущий локальный прогресс принадлежит "+PlayerProfile.accountName,
                     true);
-            } else if(__accountId.Equals(string.Empty))
+            } else if(localAccountId.Equals(string.Empty))
             {
                 DSPopup.CreateSystem(
                     "Attention",
@@ -314,16 +314,16 @@ namespace AlvoRo
             // Creates the popup only if none is open, so each retry does not stack another dialog.
             if (popup == null)
             {
-                string __message = string.Format(
+                string message = string.Format(
                     Singleton<LocalizationManager>.Instance.Get("cloud_message"),
                     "<color=#fed004ff>"+PlayerProfile.accountName+"</color>",
                     "<color=#fed004ff>"+CurrentDisplayName+"</color>");
                 // The localized text uses ## for line breaks.
-                __message = __message.Replace("##", "\n");
+                message = message.Replace("##", "\n");
 
                 popup = DSPopup.Create(
                     Singleton<LocalizationManager>.Instance.Get("cloud_title"),
-                    __message,
+                    message,
                     Singleton<LocalizationManager>.Instance.Get("cloud_clear"),
                     Singleton<LocalizationManager>.Instance.Get("ui.gameover.continue"),
                     true,
