@@ -71,31 +71,31 @@ public class Bubble : MonoBehaviour
 		return globalRandom;
 	}
 
-	private float xx = 0;
-	float t;
-	float a;
-	float b = 1;
+	private float exactX = 0;
+	float phase;
+	float speed;
+	float driftPeriod = 1;
 	float deltaY;
 	float defaultY;
 	bool popping;
 
 	void reset(bool initial = false)
 	{
-		t = 0;
-		a = Random.Range(0.02f, 0.02f);
-		b = Random.Range(1f, 3f);
+		phase = 0;
+		speed = Random.Range(0.02f, 0.02f);
+		driftPeriod = Random.Range(1f, 3f);
 		defaultY = Random.Range(-2f, 2f) - 1;
 		deltaY = 0;
 		rect.sizeDelta = defaultSize;
 		if (!initial)
 		{
-			xx = -halfSize - Random.Range(0f, 1f);
+			exactX = -halfSize - Random.Range(0f, 1f);
 		}
 		else
 		{
 			// With a bar width of 100, the spawn order 0,1,2,3,4,-1 places bubbles at
 			// 0,20,40,60,80,-20.
-			xx = (parentBar.sizeDelta.x / 5) * getGlobalRandom();
+			exactX = (parentBar.sizeDelta.x / 5) * getGlobalRandom();
 		}
 		popping = false;
 	}
@@ -103,16 +103,16 @@ public class Bubble : MonoBehaviour
 	// Update is called once per frame
 	void Update()
 	{
-		t += a;
+		phase += speed;
 		if (!popping)
 		{
 			rect.sizeDelta =
 				 defaultSize
-				 + Vector2.one * xx / 10
-				 + new Vector2(Mathf.RoundToInt(Mathf.Sin(t) / 1), Mathf.RoundToInt(Mathf.Cos(t * 1.1f) / 1)) * 0.5f;
-			xx += a;
-			deltaY = (Mathf.Sin(t / b * 1) * 3 + (Mathf.Cos(t / b * 1.1f) * (xx / 25f)));
-			x = (Mathf.RoundToInt(xx * 4)) / 4f;
+				 + Vector2.one * exactX / 10
+				 + new Vector2(Mathf.RoundToInt(Mathf.Sin(phase) / 1), Mathf.RoundToInt(Mathf.Cos(phase * 1.1f) / 1)) * 0.5f;
+			exactX += speed;
+			deltaY = (Mathf.Sin(phase / driftPeriod * 1) * 3 + (Mathf.Cos(phase / driftPeriod * 1.1f) * (exactX / 25f)));
+			x = (Mathf.RoundToInt(exactX * 4)) / 4f;
 			// At the right edge the bubble doubles in size, then respawns just left of the bar.
 			if (x >= parentBar.sizeDelta.x)
 			{
