@@ -70,16 +70,15 @@ namespace AlvoRo
 
         void OnProgrammerButtonClicked()
         {
-            var r = RoundWithCount.CreateRound(buttonMusic.transform,
+            var round = RoundWithCount.CreateRound(buttonMusic.transform,
                     new Vector2(50 + UnityEngine.Random.Range(0, 15), 65 + UnityEngine.Random.Range(-1, 6)),
                     1,
                     false);
             
-            r.instantStart = true;
-            var a = new[] { ";)", ":)", "^_^", "=)", "*.*", "=]", "!!" };
-            var b = a[UnityEngine.Random.Range(0, a.Length)];
-            r.SetText(b);
-            r.autoDestroyTimer =2 + UnityEngine.Random.Range(-.5f, .5f);
+            round.instantStart = true;
+            var smileys = new[] { ";)", ":)", "^_^", "=)", "*.*", "=]", "!!" };
+            round.SetText(smileys[UnityEngine.Random.Range(0, smileys.Length)]);
+            round.autoDestroyTimer =2 + UnityEngine.Random.Range(-.5f, .5f);
 
             timesClicked++;
 
