@@ -149,17 +149,17 @@ namespace AlvoRo.Analytics
 				Amplitude.Instance.logRevenue(productId, 1, relativeUSD, "receipt", signature, "inapp", new Dictionary<string, object>{{"shop_from", ShopMenu.shoppingFrom}});
 
 			//фб эвент 
-			float relativeUSDFloat = Convert.ToSingle(price);
+			float priceFloat = Convert.ToSingle(price);
 
 			Dictionary<string, object> parameters = new Dictionary<string, object>();
 			parameters["shop_from"] = ShopMenu.shoppingFrom; 
 			parameters["SKU"] = productId; 	//product id 
 
-			Facebook.Unity.FB.LogPurchase(relativeUSDFloat, currency, parameters);
+			Facebook.Unity.FB.LogPurchase(priceFloat, currency, parameters);
 
 
 			Dictionary<string, string> log_items = new Dictionary<string, string>();
-			log_items.Add("af_revenue", relativeUSDFloat.ToString());
+			log_items.Add("af_revenue", priceFloat.ToString());
 			log_items.Add("af_currency", currency);
 			log_items.Add("af_content_id", productId);
 			log_items.Add("af_quantity", quantity.ToString());
