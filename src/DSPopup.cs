@@ -80,8 +80,7 @@ public class DSPopup : MonoBehaviour {
 
     void hideAll() {
         messageText.GetComponent<CanvasGroup>().alpha = 0f;
-        RectTransform yB = yesButton, nB = noButton, tT = titleText.rectTransform;
-        tT.localScale = nB.localScale = yB.localScale = new Vector3(1, 0, 1);
+        titleText.rectTransform.localScale = noButton.localScale = yesButton.localScale = new Vector3(1, 0, 1);
         bg.localScale = fg.localScale = Vector2.zero;
         // Subtracting the current alpha leaves the fade colour at alpha 0 while keeping its RGB.
         fade.color -= new Color(0, 0, 0, fade.color.a);

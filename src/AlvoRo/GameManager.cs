@@ -272,16 +272,14 @@ namespace AlvoRo
                     // немного странноватый но внимательно все проверил и должно работать правильно
                     if (longest < clone_speed * 2) longest /= 2;
                     else longest -= clone_speed;
-                    TimeSpan d = TimeSpan.FromSeconds(clone_speed);
                     NotificationManager.SendNotification(
                         "notification.cloning_boost",
-                        d
+                        TimeSpan.FromSeconds(clone_speed)
                     );
                 }
-                TimeSpan timetillSpawn = TimeSpan.FromSeconds(longest);
                 NotificationManager.SendNotification(
                     "notification.energyrestored",
-                    timetillSpawn
+                    TimeSpan.FromSeconds(longest)
                 );
             }
             Debug.Log("<color=cyan> Time before mercs respawn </color> " + longest + "\nspan = " + span_1_day.TotalMinutes);

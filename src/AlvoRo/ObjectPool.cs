@@ -11,8 +11,7 @@ namespace AlvoRo {
 		public GameObject Get() {
 			// An empty pool makes a new instance from extendPref rather than failing.
 			if(objects.Count == 0) {
-				GameObject newObj = Instantiate(extendPref);
-				return newObj;
+				return Instantiate(extendPref);
 			}
 			GameObject obj = objects[objects.Count-1];
 			objects.RemoveAt(objects.Count-1);
