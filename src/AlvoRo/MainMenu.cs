@@ -228,7 +228,7 @@ namespace AlvoRo
 			}
             else
             {
-				ShopMenu shop = ShopMenu.CreateFrom("MainMenu", null, 0) as ShopMenu;
+				ShopMenu shop = ShopMenu.CreateFrom("MainMenu", null, 0);
 				shop.OnClose = delegate ()
 				{
 					SharedPanel.Instance.setVisibleForMoneyBars(true, true, 0f, true);

@@ -99,7 +99,7 @@ namespace AlvoRo
             // Korean is treated as the last language and wraps to English; otherwise the next enum
             // value is used, so the enum order sets the cycle order.
             if (lang == LocalizationManager.Lang.Korean) lang = LocalizationManager.Lang.English;
-            else lang = (LocalizationManager.Lang)((byte)(lang + 1));
+            else lang = lang + 1;
             LocalizationManager.Instance.ChangeLang(lang);
             langIcon.sprite = langIconSpHolder.GetSprite("lang_" + LocalizationManager.Instance.CurrentLang.ToString().ToLower() + "_icon");
         }
