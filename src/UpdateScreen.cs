@@ -151,8 +151,8 @@ public class UpdateScreen : CommonMenu
 		Vector2 localPoint;
 		// Turns the icon's world position into canvas-local coordinates, which is where the flying
 		// coins start.
-		Vector2 viewportPoint = canvas.worldCamera.WorldToScreenPoint(RewardIcon.GetComponent<RectTransform>().position);
-		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvas.GetComponent<RectTransform>(), viewportPoint, canvas.worldCamera, out localPoint);
+		Vector2 screenPoint = canvas.worldCamera.WorldToScreenPoint(RewardIcon.GetComponent<RectTransform>().position);
+		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvas.GetComponent<RectTransform>(), screenPoint, canvas.worldCamera, out localPoint);
 		FlyingObjsManager.Instance.SpawnCredits(localPoint, Vector2.zero);
 		// Sets the flag before the delayed step5, so needToRewardGold is already false when
 		// anything reads it later.
@@ -190,8 +190,8 @@ public class UpdateScreen : CommonMenu
 		DNAs.Instance.setValue(DNAs.Instance.Value + 300, 0.3f);
 		SharedPanel.Instance.setVisibleForMoneyBars(true, true);
 		Vector2 localPoint;
-		Vector2 viewportPoint = canvas.worldCamera.WorldToScreenPoint(RewardIcon.GetComponent<RectTransform>().position);
-		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvas.GetComponent<RectTransform>(), viewportPoint, canvas.worldCamera, out localPoint);
+		Vector2 screenPoint = canvas.worldCamera.WorldToScreenPoint(RewardIcon.GetComponent<RectTransform>().position);
+		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvas.GetComponent<RectTransform>(), screenPoint, canvas.worldCamera, out localPoint);
 		FlyingObjsManager.Instance.SpawnDna(localPoint, Vector2.zero, 300);
 		PlayerPrefs.SetInt("UpdateDnaRewarded", 1);
 		DOVirtual.DelayedCall(0.5f, () =>
