@@ -52,17 +52,17 @@ namespace AlvoRo
          SharedPanel.Instance.setVisibleForArsenalButton(false, true, 0f, 0.05f, true);
          ArsenalButton.Instance.touchable = true;
          this.adsManager = this.blackboard.GetObject<AdsManager>();
-         this.debugButton.onClick.AddListener(new UnityAction(this.OnDebugButtonClicked));
-         this.questsButton.onClick.AddListener(new UnityAction(this.OnQuestButtonClicked));
-         this.shopButton.onClick.AddListener(new UnityAction(this.OnShopButtonClicked));
-         this.settingsButton.onClick.AddListener(new UnityAction(this.OnButtonSettingsClicked));
-         this.achievsButton.onClick.AddListener(new UnityAction(this.OnButtonAchievsClicked));
-         this.rssButton.onClick.AddListener(new UnityAction(this.OnButtonRssClicked));
-         this.basketButton.onClick.AddListener(new UnityAction(this.OnButtonBasketClicked));
+         this.debugButton.onClick.AddListener(this.OnDebugButtonClicked);
+         this.questsButton.onClick.AddListener(this.OnQuestButtonClicked);
+         this.shopButton.onClick.AddListener(this.OnShopButtonClicked);
+         this.settingsButton.onClick.AddListener(this.OnButtonSettingsClicked);
+         this.achievsButton.onClick.AddListener(this.OnButtonAchievsClicked);
+         this.rssButton.onClick.AddListener(this.OnButtonRssClicked);
+         this.basketButton.onClick.AddListener(this.OnButtonBasketClicked);
          this.OnGoldBoxesChanged(Singleton<GlobalInventory>.Instance.GoldBoxes);
          // Seeded with the current count before subscribing so the label is right at once;
          // OnDestroy removes this same handler.
-         Singleton<GlobalInventory>.Instance.OnGoldBoxesChanged += new Action<int>(this.OnGoldBoxesChanged);
+         Singleton<GlobalInventory>.Instance.OnGoldBoxesChanged += this.OnGoldBoxesChanged;
 
             this.startFade.gameObject.SetActive(true);
          this.startFade.color = new Color(1f, 1f, 1f, 1f);
@@ -106,7 +106,7 @@ namespace AlvoRo
          }
          else
          {
-            DOVirtual.DelayedCall(2f, new TweenCallback(this.AfterStart));
+            DOVirtual.DelayedCall(2f, this.AfterStart);
          }
          UpdateScreen.Show();
          ScreenManager screenManager = this.blackboard.GetObject<ScreenManager>();
@@ -160,7 +160,7 @@ namespace AlvoRo
             NotificationManager.RequestAuth();
          }
          Debug.Log("just before CheckAchievements()");
-         DOVirtual.DelayedCall(2f, new TweenCallback(Singleton<AchievManager>.Instance.CheckAchievements));
+         DOVirtual.DelayedCall(2f, Singleton<AchievManager>.Instance.CheckAchievements);
       }
 
       protected override void OnEnable()
@@ -177,7 +177,7 @@ namespace AlvoRo
             this.mercenariesList.UpdateMercs();
          }).SetTarget(this.gameObject);
          // Every registration is removed in OnDisable; OnDestroy removes it once more as well.
-         AndroidInputManager.addEvent(new AndroidInputManager.EventHandler(this.exit));
+         AndroidInputManager.addEvent(this.exit);
       }
 
       void exit()
@@ -188,7 +188,7 @@ namespace AlvoRo
       {
          base.OnDisable();
           
-         AndroidInputManager.removeEvent(new AndroidInputManager.EventHandler(this.exit));
+         AndroidInputManager.removeEvent(this.exit);
       }
 
       private void Update()
@@ -199,8 +199,8 @@ namespace AlvoRo
       {
          base.OnDestroy();
          this.mercenariesList.MainMenuDestroyed();
-         Singleton<GlobalInventory>.Instance.OnGoldBoxesChanged -= new Action<int>(this.OnGoldBoxesChanged);
-         AndroidInputManager.removeEvent(new AndroidInputManager.EventHandler(this.exit));
+         Singleton<GlobalInventory>.Instance.OnGoldBoxesChanged -= this.OnGoldBoxesChanged;
+         AndroidInputManager.removeEvent(this.exit);
       }
 
       private void OnGoldBoxesChanged(int actualCount)
