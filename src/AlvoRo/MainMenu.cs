@@ -82,7 +82,7 @@ namespace AlvoRo
             // Achievement sync is allowed only from here, once the hub is visible.
             AchievManager.readyToSync = true;
             Singleton<AchievManager>.Instance.checkSyncIsNeeded();
-         }).SetTarget<Tweener>(this.startFade.gameObject);
+         }).SetTarget(this.startFade.gameObject);
          this.spaceshipIcon.Init(this.menuManager);
          this.mercenariesList.Init(this.menuManager);
          this.debugButton.gameObject.SetActive(!BuildConfiguration.Release);

@@ -168,7 +168,7 @@ namespace AlvoRo
 			MenuClosed(menu);
 			CommonMenu topMenu = null;
 			int index = 0;
-			if (openedMenus.Count<KeyValuePair<Type, CommonMenu>>() > 0)
+			if (openedMenus.Count > 0)
 			{
 				foreach (var item in openedMenus.Values)
 				{
