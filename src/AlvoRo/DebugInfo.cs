@@ -52,11 +52,11 @@ namespace AlvoRo {
         }
 
         private void addAchievementsSelectively() {
-			var currentProgress1 = Singleton<AchievManager>.Instance.currentProgressForAch(AchievManager.Achiev.DawnOfTheDead);
-			var currentProgress2 = Singleton<AchievManager>.Instance.currentProgressForAch(AchievManager.Achiev.AtAnyCost);
+			var dawnOfTheDeadProgress = Singleton<AchievManager>.Instance.currentProgressForAch(AchievManager.Achiev.DawnOfTheDead);
+			var atAnyCostProgress = Singleton<AchievManager>.Instance.currentProgressForAch(AchievManager.Achiev.AtAnyCost);
             debugText.text += "-------------------------------\n";
-            debugText.text += "zombies "+currentProgress1+"\n";
-            debugText.text += "corpses "+currentProgress2+"\n";
+            debugText.text += "zombies "+dawnOfTheDeadProgress+"\n";
+            debugText.text += "corpses "+atAnyCostProgress+"\n";
             debugText.text += "-------------------------------\n";
 
             debugText.text += PlayerPrefs.GetString("AchievManager.data1")+"\n";

@@ -22,7 +22,7 @@ namespace AlvoRo
 		/// Cached after the first successful lookup so later toggles skip FindObjectOfType; stays
 		/// null, and is retried, while no DebugInfo exists.
 		/// </summary>
-		static DebugInfo di = null;
+		static DebugInfo debugInfo = null;
 
 		[SerializeField]
 		private Button page1Button;
@@ -319,8 +319,8 @@ namespace AlvoRo
 
         public void ToggleDebugInfo() {
             debugInfoVisible = !debugInfoVisible;
-            if (di == null) di = FindObjectOfType<DebugInfo>();
-            if (di != null) di.gameObject.SetActive(debugInfoVisible);
+            if (debugInfo == null) debugInfo = FindObjectOfType<DebugInfo>();
+            if (debugInfo != null) debugInfo.gameObject.SetActive(debugInfoVisible);
         }
 
         public void NextDailyReward() {
