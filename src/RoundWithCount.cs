@@ -24,11 +24,11 @@ public class RoundWithCount : MonoBehaviour {
 
         if (prefab == null) prefab = Resources.Load("Prefabs/Round");
 
-        GameObject _round = Instantiate(prefab as GameObject);
-        _round.transform.SetParent(parent);
-        _round.transform.localScale = Vector3.one * scale;
-        _round.transform.localPosition = pos;
-        RoundWithCount round = _round.GetComponent<RoundWithCount>();
+        GameObject roundObject = Instantiate(prefab as GameObject);
+        roundObject.transform.SetParent(parent);
+        roundObject.transform.localScale = Vector3.one * scale;
+        roundObject.transform.localPosition = pos;
+        RoundWithCount round = roundObject.GetComponent<RoundWithCount>();
         round.instantStart = instantStart;
         return round;
     }
