@@ -114,7 +114,7 @@ namespace AlvoRo
         {
             var url = "";
 
-            url = url = @"http://www.talrinix.com/games/"; // total fallback
+            url = @"http://www.talrinix.com/games/"; // total fallback
             // Overrides the web fallback, so the store search is always the link opened.
             url = @"market://search?q=talrinix ltd";
 
