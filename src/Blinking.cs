@@ -65,8 +65,7 @@ public class Blinking : MonoBehaviour
 		{
 			currentColor = 0;
 		}
-		Color c = colors[currentColor];
-		image.DOColor(c, time).SetTarget(image.gameObject);
+		image.DOColor(colors[currentColor], time).SetTarget(image.gameObject);
 		yield return new WaitForSeconds(time);
 		currentStep++;
 		// Negative steps loop forever; zero runs one step; a positive count runs that many.
