@@ -265,16 +265,16 @@ namespace AlvoRo
 
             if (longest > 0)
             {
-                int clone_speed = Singleton<Timers>.Instance.speedTimeLeft;
+                int speedTimeLeft = Singleton<Timers>.Instance.speedTimeLeft;
 
-                if (clone_speed > 0)
+                if (speedTimeLeft > 0)
                 {
                     // немного странноватый но внимательно все проверил и должно работать правильно
-                    if (longest < clone_speed * 2) longest /= 2;
-                    else longest -= clone_speed;
+                    if (longest < speedTimeLeft * 2) longest /= 2;
+                    else longest -= speedTimeLeft;
                     NotificationManager.SendNotification(
                         "notification.cloning_boost",
-                        TimeSpan.FromSeconds(clone_speed)
+                        TimeSpan.FromSeconds(speedTimeLeft)
                     );
                 }
                 NotificationManager.SendNotification(
