@@ -265,23 +265,21 @@ namespace AlvoRo
 
             if (longest > 0)
             {
-                int clone_speed = Singleton<Timers>.Instance.speedTimeLeft;
+                int speedTimeLeft = Singleton<Timers>.Instance.speedTimeLeft;
 
-                if (clone_speed > 0)
+                if (speedTimeLeft > 0)
                 {
                     // немного странноватый но внимательно все проверил и должно работать правильно
-                    if (longest < clone_speed * 2) longest /= 2;
-                    else longest -= clone_speed;
-                    TimeSpan d = TimeSpan.FromSeconds(clone_speed);
+                    if (longest < speedTimeLeft * 2) longest /= 2;
+                    else longest -= speedTimeLeft;
                     NotificationManager.SendNotification(
                         "notification.cloning_boost",
-                        d
+                        TimeSpan.FromSeconds(speedTimeLeft)
                     );
                 }
-                TimeSpan timetillSpawn = TimeSpan.FromSeconds(longest);
                 NotificationManager.SendNotification(
                     "notification.energyrestored",
-                    timetillSpawn
+                    TimeSpan.FromSeconds(longest)
                 );
             }
             Debug.Log("<color=cyan> Time before mercs respawn </color> " + longest + "\nspan = " + span_1_day.TotalMinutes);
