@@ -24,19 +24,19 @@ public class ProgressBar : MonoBehaviour, IPointerDownHandler
 	private Sprite defaultSprite = null;
 
 	/// <summary>
-	/// Fills the bar by var1/var2. Text divides both by delimeter, and only var1 is floored:
-	/// 1500/2000 with delimeter 1000 reads "1/2" and fills 75%.
+	/// Fills the bar by value/max. Text divides both by divisor, and only value is floored:
+	/// 1500/2000 with divisor 1000 reads "1/2" and fills 75%.
 	/// </summary>
-	public void Init(int var1, int var2, string suffix = "", float delimeter = 1f, bool changeSprite = true)
+	public void Init(int value, int max, string suffix = "", float divisor = 1f, bool changeSprite = true)
 	{
 		rect = GetComponent<RectTransform>();
 		if (defaultSprite == (Sprite)null)
 		{
 			defaultSprite = mask.GetComponentInChildren<Image>().sprite;
 		}
-		count.text = Mathf.Floor(var1 / delimeter) + suffix + "/" + (var2 / delimeter) + suffix;
-		// Float division; a var2 of 0 gives Infinity or NaN.
-		percent = var1 / (float)var2;
+		count.text = Mathf.Floor(value / divisor) + suffix + "/" + (max / divisor) + suffix;
+		// Float division; a max of 0 gives Infinity or NaN.
+		percent = value / (float)max;
 		// The 0.01 keeps the mask width above zero when percent is 0.
 		mask.sizeDelta = new Vector2(percent * rect.sizeDelta.x + 0.01f, mask.sizeDelta.y);
 		arrow.gameObject.SetActive(percent >= 1);
