@@ -29,14 +29,14 @@ public class TitleDoubleValue : MonoBehaviour
 	/// <summary>
 	/// An empty title keeps the current title text, while the values are always overwritten.
 	/// </summary>
-	public void Init(string titleStr, string val1, string val2)
+	public void Init(string titleStr, string currentStr, string nextStr)
 	{
 		if (!titleStr.Equals(""))
 		{
 			title.text = titleStr;
 		}
-		current.text = val1;
-		next.text = val2;
+		current.text = currentStr;
+		next.text = nextStr;
 	}
 
 	public string setTitle
