@@ -36,19 +36,19 @@ namespace AlvoRo
 
         #region Private Methods
 
-        public void Init(Perks.PerkType perkType, Mercenarie mercType)
+        public void Init(Perks.PerkType perkType, Mercenarie mercenarie)
         {
             perk = perkType;
-            merc = mercType;
+            merc = mercenarie;
             if (perk == Perks.PerkType.WeaponBonus)
             {
                 // WeaponBonus uses sprite suffix "1" and SkillCooldown uses "2". Any other perk
                 // type keeps whatever sprite the icon already had.
-                icon.sprite = spHolder.GetSprite("perk_" + mercType.Type.ToString().ToLower() + "1");
+                icon.sprite = spHolder.GetSprite("perk_" + mercenarie.Type.ToString().ToLower() + "1");
             }
             if (perk == Perks.PerkType.SkillCooldown)
             {
-                icon.sprite = spHolder.GetSprite("perk_" + mercType.Type.ToString().ToLower() + "2");
+                icon.sprite = spHolder.GetSprite("perk_" + mercenarie.Type.ToString().ToLower() + "2");
             }
 
             Refresh();
