@@ -366,11 +366,11 @@ namespace AlvoRo
                 return;
             }
 
-            float zero = Singleton<Spaceship>.Instance.BaseCredits;
-            float mi = Singleton<Spaceship>.Instance.NextLevelCredits - zero;
-            float current = Singleton<Spaceship>.Instance.CurrentCredits - zero;
+            float baseCredits = Singleton<Spaceship>.Instance.BaseCredits;
+            float levelRange = Singleton<Spaceship>.Instance.NextLevelCredits - baseCredits;
+            float current = Singleton<Spaceship>.Instance.CurrentCredits - baseCredits;
             upgradeProgress.text = Singleton<Spaceship>.Instance.CurrentCredits + "/" + Singleton<Spaceship>.Instance.NextLevelCredits;
-            upgradeBarProgress.fillAmount = current / mi;
+            upgradeBarProgress.fillAmount = current / levelRange;
 
             // The credit icon follows the label's right edge, offset 3 units, which assumes the
             // label is centred on its anchor.
