@@ -397,8 +397,8 @@ namespace AlvoRo {
                 return;
             Debug.Log("Mercenaries load save file");
             string raw = PlayerPrefs.GetString("Mercenaries.data", string.Empty);
-            string temp = B64X.Decrypt(raw,EncriptionPassword);
-            ParseMercs(temp);
+            string decrypted = B64X.Decrypt(raw,EncriptionPassword);
+            ParseMercs(decrypted);
             Unlock(Mercenarie.MercType.Trooper, false);
         }
 
@@ -413,8 +413,8 @@ namespace AlvoRo {
             if (empty == true) {
                 return false;
             }
-            string temp = B64X.Decrypt(raw, EncriptionPassword);
-            string[] parsed = temp.Split(new char[]
+            string decrypted = B64X.Decrypt(raw, EncriptionPassword);
+            string[] parsed = decrypted.Split(new char[]
             {
                 ' '
             }, StringSplitOptions.RemoveEmptyEntries);
@@ -422,23 +422,23 @@ namespace AlvoRo {
             {
                 return false;
             }
-            foreach (string mercXXX in parsed)
+            foreach (string merc in parsed)
             {
-                string[] parsedMerc = mercXXX.Split(new char[]
+                string[] parsedMerc = merc.Split(new char[]
                 {
                     '&'
                 });
 
-                Debug.Log("parsing merc : " + mercXXX+" "+parsedMerc[0]);
+                Debug.Log("parsing merc : " + merc+" "+parsedMerc[0]);
 
-                Mercenarie.MercType MercTypeIs = (Mercenarie.MercType)System.Convert.ToInt32(parsedMerc[0]);
+                Mercenarie.MercType type = (Mercenarie.MercType)System.Convert.ToInt32(parsedMerc[0]);
                 bool unlocked = System.Convert.ToBoolean(System.Convert.ToInt32(parsedMerc[1]));
                 // Mirrors the Trooper rule in ParseMercs so both readers agree.
-                if (!unlocked && MercTypeIs == Mercenarie.MercType.Trooper)
+                if (!unlocked && type == Mercenarie.MercType.Trooper)
                 {
                     unlocked = true;
                 }
-                if (mt == MercTypeIs)
+                if (mt == type)
                 {
                     if (unlocked)
                     {
@@ -459,7 +459,7 @@ namespace AlvoRo {
 
         public Dictionary<Perks.PerkType,int> cachedPerkLevels { get; private set; }
         
-        private void ParseMercs(string temp)
+        private void ParseMercs(string data)
         {
             if (!inited) { Init(); }
             cachedPerkLevels = new Dictionary<Perks.PerkType, int>();
@@ -470,7 +470,7 @@ namespace AlvoRo {
             // twice does not double them.
             fullPerkLevelsCount = fullUpgradeGoldReward = 0;
             Debug.Log("Parsing merks");
-            string[] parsed = temp.Split(new char[]
+            string[] parsed = data.Split(new char[]
             {
                 ' '
             }, StringSplitOptions.RemoveEmptyEntries);
@@ -540,21 +540,21 @@ namespace AlvoRo {
 
                 // A fresh instance is built from config at the stored level and replaces the
                 // dictionary entry; types with no config row keep their previous entry.
-                Mercenarie minor = GetMercenarieByTypeAndLevel(type, GetLevelForMercType(type));
-                if (minor != null) {
-                    minor.PerkLevels[Perks.PerkType.Health] = healthLevel;
-                    minor.PerkLevels[Perks.PerkType.WeaponBonus] = dmgLevel;
-                    minor.PerkLevels[Perks.PerkType.SkillCooldown] = cooldownLevel;
+                Mercenarie mercenarie = GetMercenarieByTypeAndLevel(type, GetLevelForMercType(type));
+                if (mercenarie != null) {
+                    mercenarie.PerkLevels[Perks.PerkType.Health] = healthLevel;
+                    mercenarie.PerkLevels[Perks.PerkType.WeaponBonus] = dmgLevel;
+                    mercenarie.PerkLevels[Perks.PerkType.SkillCooldown] = cooldownLevel;
 
-                    minor.ExpCurrent = exp;
-                    minor.IsUnlocked = unlocked;
+                    mercenarie.ExpCurrent = exp;
+                    mercenarie.IsUnlocked = unlocked;
                     if (unlocked) {
                         Debug.Log ("открыт "+type + " level " + level + " exp"+exp);
                         // Unlock returns early when the merc is already unlocked, so this call
                         // only hands out starting gear and fires OnUnlocked without saving.
                         Unlock(type, false);
                     }
-                    mercenaries[type] = minor;
+                    mercenaries[type] = mercenarie;
                 }
             }
             Debug.Log("<color=white>fullPerkLevelsCount </color>"+fullPerkLevelsCount) ;
