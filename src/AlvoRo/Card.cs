@@ -190,7 +190,7 @@ public class Card : MonoBehaviour
         UpdateCover("card_gold", "card_gold");
 	}
 
-	public void InitItem(IngameItem item, bool letit = false)
+	public void InitItem(IngameItem item, bool flying = false)
 	{
 		caption.text = Singleton<LocalizationManager>.Instance.Get("item."+item.Type.ToString().ToLower());
         mainImage.sprite = itemSpriteHolder.GetSprite("item_" + item.Type.ToString().ToLower());
@@ -208,10 +208,10 @@ public class Card : MonoBehaviour
 
            
             
-            // Only with letit does an ammo item become collectable. The ammo count comes from the
+            // Only with flying set does an ammo item become collectable. The ammo count comes from the
             // item table, and the weapon linked to it is stored so the arsenal button can be
             // refreshed.
-            if (letit) {
+            if (flying) {
                 this.isFlying = true;
                 this.ammoType = item.GetAmmoType();
                 needToRefreshArsenalButton = true;
@@ -242,10 +242,10 @@ public class Card : MonoBehaviour
     }
 
 	/// <summary>
-	/// Credits and DNA cards are always collectable. Their letit or animate arguments are never
+	/// Credits and DNA cards are always collectable. Their flying or animate arguments are never
 	/// read.
 	/// </summary>
-	public void InitCredits(int value, bool letit = false)
+	public void InitCredits(int value, bool flying = false)
 	{
         isFlying = true;
         this.count = value;
@@ -280,7 +280,7 @@ public class Card : MonoBehaviour
     public Weapon GetWeapon() { return weapon; }
    
 
-    public void InitWeapon(Weapon weapon, Mercenarie currentMercenarie = null, bool letit = false)
+    public void InitWeapon(Weapon weapon, Mercenarie currentMercenarie = null, bool flying = false)
 	{
 
         UnityEngine.Debug.Log("init weapon card "+weapon.Type);
@@ -327,7 +327,7 @@ public class Card : MonoBehaviour
             bars[0].Init("icon_target", weapon.Damage, new(1f, 1f, 1f, 1f));
         }
 
-        if (letit) {
+        if (flying) {
             this.isFlying = true;
             this.ammoType = weapon.AmmoType;
             needToRefreshArsenalButton = true;
