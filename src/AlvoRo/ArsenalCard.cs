@@ -116,11 +116,11 @@ namespace AlvoRo
 		/// Every name must end in a character that has matching "card_&lt;index&gt;" sprites.
 		/// </summary>
 		public static string GetColorIndexByWeaponType(Weapon.WpType type){
-			string a =  type.ToString().Substring(type.ToString().Length - 1);
-			if (a == "3") {
-				a = "2";
+			string colorIndex =  type.ToString().Substring(type.ToString().Length - 1);
+			if (colorIndex == "3") {
+				colorIndex = "2";
 			}
-			return a;
+			return colorIndex;
 		}
 
         /// <summary>
