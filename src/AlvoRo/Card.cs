@@ -152,9 +152,9 @@ public class Card : MonoBehaviour
 
           // The card shows the player's current instance of this fighter type, not the passed
           // object. Rarity sorting later reads that instance's level and experience.
-          Mercenarie merc_ = Singleton<Mercenaries>.Instance.getCurrentMercenarieByType(merc.Type);
-            this.merc = merc_;
-            mercenarieCard.Init(merc_, false);
+          Mercenarie currentMerc = Singleton<Mercenaries>.Instance.getCurrentMercenarieByType(merc.Type);
+            this.merc = currentMerc;
+            mercenarieCard.Init(currentMerc, false);
             mercenarieCard.touchable = false;
             cover.gameObject.SetActive(false);
 
