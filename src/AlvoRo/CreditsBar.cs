@@ -121,21 +121,21 @@ namespace AlvoRo
 
         string FormatMoney(int val)
         {
-            var step1 = val.ToString(CultureInfo.InvariantCulture);
+            var digits = val.ToString(CultureInfo.InvariantCulture);
 
             // One separator per full group of three digits after the first: 7 digits gives 7 + 6/3
             // = 9 chars, so 1234567 becomes "1 234 567".
-            var output = new char[step1.Length + (step1.Length - 1) / 3];
+            var output = new char[digits.Length + (digits.Length - 1) / 3];
             int j = 0;
-            for (int i = 0; i < step1.Length; i++)
-                if ((step1.Length - i) % 3 == 0 && i != 0)
+            for (int i = 0; i < digits.Length; i++)
+                if ((digits.Length - i) % 3 == 0 && i != 0)
                 {
                     output[j++] = ' ';
-                    output[j++] = step1[i];
+                    output[j++] = digits[i];
                 }
                 else
                 {
-                    output[j++] = step1[i];
+                    output[j++] = digits[i];
                 }
 
             return new string(output);
