@@ -212,7 +212,7 @@ namespace AlvoRo
 		/// </summary>
 		public Weapon GetActualWeapon(Mercenarie.MercType merc)
 		{
-			List<Weapon> boxedList = new List<Weapon>();
+			List<Weapon> weapons = new List<Weapon>();
 			List<Weapon.WpType> types = GetAllWeaponsTypes(merc);
 
 			int withAmmoIndex = -1;
@@ -225,22 +225,22 @@ namespace AlvoRo
 				weap.Level = getCurrentLevelForWeaponType(type);
 
 				int ammo = GetAmmo(weap.AmmoType);
-				boxedList.Add(weap);
+				weapons.Add(weap);
 
 				if (weap.EndlessAmmo)
 				{
-					withEndlessAmmoIndex = boxedList.IndexOf(weap);
+					withEndlessAmmoIndex = weapons.IndexOf(weap);
 				}
 				else
 				{
 					if ((withAmmoIndex == -1) && (ammo > 0))
 					{
-						withAmmoIndex = boxedList.IndexOf(weap);
+						withAmmoIndex = weapons.IndexOf(weap);
 					}
 				}								
 			}
 
-			return boxedList[(withAmmoIndex != -1) ? (withAmmoIndex) : (withEndlessAmmoIndex)];
+			return weapons[(withAmmoIndex != -1) ? (withAmmoIndex) : (withEndlessAmmoIndex)];
 		}
 
 		public void setLevelForWeaponType(Weapon.WpType type, int level)
@@ -459,11 +459,11 @@ namespace AlvoRo
 				string[] parsed = decrypted.Split(' ');
 				foreach (string line in parsed)
 				{
-					string[] its = line.Split('*');
+					string[] parts = line.Split('*');
 					ammo.Add(
 							new Pair<IngameItem.AmmoType, int>(
-								(IngameItem.AmmoType)Enum.Parse(typeof(IngameItem.AmmoType), its[0]),
-								Convert.ToInt32(its[1])
+								(IngameItem.AmmoType)Enum.Parse(typeof(IngameItem.AmmoType), parts[0]),
+								Convert.ToInt32(parts[1])
 								)
 					);
 				}
