@@ -30,7 +30,7 @@ public class ProgressBar : MonoBehaviour, IPointerDownHandler
 	public void Init(int value, int max, string suffix = "", float divisor = 1f, bool changeSprite = true)
 	{
 		rect = GetComponent<RectTransform>();
-		if (defaultSprite == (Sprite)null)
+		if (defaultSprite == null)
 		{
 			defaultSprite = mask.GetComponentInChildren<Image>().sprite;
 		}

@@ -290,7 +290,7 @@ namespace AlvoRo
 
 				arsenalCardBackPrefab = Resources.Load("Prefabs/ArsenalCardBack");
 			}
-			GameObject backGo = GameObject.Instantiate (arsenalCardBackPrefab as GameObject) as GameObject;
+			GameObject backGo = GameObject.Instantiate (arsenalCardBackPrefab as GameObject);
 			// The back is parented two levels up, so it sits outside the card's own layout
 			// container and is centred there.
 			backGo.transform.SetParent (transform.parent.parent);

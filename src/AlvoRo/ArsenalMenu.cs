@@ -357,7 +357,7 @@ namespace AlvoRo
                 this.arsenalCardPrefab = Resources.Load("Prefabs/ArsenalCard");
             }
 
-            GameObject instance = (UnityEngine.GameObject.Instantiate(this.arsenalCardPrefab as GameObject)) as GameObject;
+            GameObject instance = UnityEngine.GameObject.Instantiate(this.arsenalCardPrefab as GameObject);
             instance.transform.SetParent(this.content);
             instance.transform.localScale = Vector3.one;
             instance.transform.localPosition = Vector3.zero;

@@ -143,7 +143,7 @@ public class Card : MonoBehaviour
 
          // A new sub-card is created on every call. A card must go through reset between
          // initialisations, or the earlier sub-card stays attached but untracked.
-         mercenarieCardGameobject = Instantiate(mercenarieCardPrefab as GameObject) as GameObject;
+         mercenarieCardGameobject = Instantiate(mercenarieCardPrefab as GameObject);
          mercenarieCardGameobject.transform.SetParent(transform);
          mercenarieCardGameobject.transform.localScale = Vector3.one;
          mercenarieCardGameobject.transform.localPosition = Vector3.zero;
@@ -266,7 +266,7 @@ public class Card : MonoBehaviour
         this.count = value;
 		// The DNA sprite name is built from the amount, so each amount used here needs a matching
 		// sprite.
-		mainImage.sprite = itemSpriteHolder.GetSprite("item_dna"+(int)value);
+		mainImage.sprite = itemSpriteHolder.GetSprite("item_dna"+value);
 		mainImage.SetNativeSize();
 		CardType= CdType.Dna;
 		CardRarity = Rarity.Common;
@@ -289,7 +289,7 @@ public class Card : MonoBehaviour
                 arsenalCardPrefab = Resources.Load("Prefabs/ArsenalCard");
          }
 
-         arsenalCardGameobject = Instantiate(arsenalCardPrefab as GameObject) as GameObject;
+         arsenalCardGameobject = Instantiate(arsenalCardPrefab as GameObject);
          arsenalCardGameobject.transform.SetParent(transform);
          arsenalCardGameobject.transform.localScale = Vector3.one;
          arsenalCardGameobject.transform.localPosition = Vector3.zero;

@@ -127,7 +127,7 @@ namespace AlvoRo
                 return;
             }
 
-            var cardInstance = Instantiate(mercenarieCardPrefab as GameObject) as GameObject;
+            var cardInstance = Instantiate(mercenarieCardPrefab as GameObject);
             // The card is parented under the fade, so hiding the fade hides the card too.
             cardInstance.transform.SetParent(fade.transform);
             cardInstance.transform.localScale = Vector3.one;
