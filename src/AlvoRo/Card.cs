@@ -204,7 +204,7 @@ public class Card : MonoBehaviour
         }
         if (itemKind == IngameItem.ItKind.Ammo) {
             bars[0].gameObject.SetActive(true);
-            bars[0].Init("icon_ammo_"+item.GetAmmoType().ToString().ToLower(), Singleton<Items>.Instance.GetAmmoValue(item.Type).ToString(), new(1f, 1f, 1f, 1f));
+            bars[0].Init("icon_ammo_"+item.GetAmmoType().ToString().ToLower(), Singleton<Items>.Instance.GetAmmoValue(item.Type).ToString(), Color.white);
 
            
             
@@ -255,7 +255,7 @@ public class Card : MonoBehaviour
 		CardRarity = Rarity.Common;
 		caption.text = Singleton<LocalizationManager>.Instance.Get("ui.card.credits");
 		bars[0].gameObject.SetActive(true);
-		bars[0].Init("icon_credits", value, new(1f, 1f, 1f, 1f));
+		bars[0].Init("icon_credits", value, Color.white);
 
         UpdateCover("card_credits", "card_credits");
 	}
@@ -272,7 +272,7 @@ public class Card : MonoBehaviour
 		CardRarity = Rarity.Common;
 		caption.text = Singleton<LocalizationManager>.Instance.Get("item.dna");
 		bars[0].gameObject.SetActive(true);
-		bars[0].Init("icon_dna", value, new(1f, 1f, 1f, 1f));
+		bars[0].Init("icon_dna", value, Color.white);
 
         UpdateCover("card_gold", "card_credits");
 	}
@@ -324,7 +324,7 @@ public class Card : MonoBehaviour
 		  bars[0].Init("icon_target", weapon.Damage+currentMercenarie.BonusDamage, new(0.72f, 0.97f, 0.09f, 1f));
         }
         else {
-            bars[0].Init("icon_target", weapon.Damage, new(1f, 1f, 1f, 1f));
+            bars[0].Init("icon_target", weapon.Damage, Color.white);
         }
 
         if (flying) {
@@ -358,9 +358,9 @@ public class Card : MonoBehaviour
         int difficultyIndex = Singleton<PlayerProgressManager>.Instance.CurrentRaidId; 
 
         bars[0].gameObject.SetActive(true);
-        bars[0].Init("icon_health", Singleton<DifficultyManager>.Instance.ModifiedHealth(monster.Health, difficultyIndex), new(1, 1, 1, 1));  //health
+        bars[0].Init("icon_health", Singleton<DifficultyManager>.Instance.ModifiedHealth(monster.Health, difficultyIndex), Color.white);  //health
         bars[1].gameObject.SetActive(true);
-        bars[1].Init("icon_target",Singleton<DifficultyManager>.Instance.ModifiedDamage(monster.Damage, difficultyIndex), new(1f, 1f, 1f, 1f));
+        bars[1].Init("icon_target",Singleton<DifficultyManager>.Instance.ModifiedDamage(monster.Damage, difficultyIndex), Color.white);
 
       
 
