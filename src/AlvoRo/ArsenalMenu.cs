@@ -208,9 +208,7 @@ namespace AlvoRo
 
         private void updateArsenalButton()
         {
-            Weapon equipedWeapon = null;
-
-            equipedWeapon = Singleton<GlobalInventory>.Instance.GetActualWeaponNew(currentMercenarie);
+            Weapon equipedWeapon = Singleton<GlobalInventory>.Instance.GetActualWeaponNew(currentMercenarie);
 
             ArsenalButton.Instance.Init(equipedWeapon, currentMercenarie, null, false);
         }

@@ -186,9 +186,8 @@ namespace AlvoRo
         public override string ToString()
         {
             string space = " ";
-            string str = Type + space + Level + space + ExpCurrent + "exp/" + expToUpgrade + space + perkValue + space + Health + space
+            return Type + space + Level + space + ExpCurrent + "exp/" + expToUpgrade + space + perkValue + space + Health + space
             + weaponBonus + space + axeDamage + space + skillCooldown + space + upgradeCost + space + respawnTime;
-            return str;
         }
 
         /// <summary>
