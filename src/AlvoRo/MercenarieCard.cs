@@ -187,9 +187,9 @@ namespace AlvoRo
             timeBar.gameObject.SetActive(!isAlive && !explorerMode);
             
             healthBar.gameObject.SetActive(isAlive || explorerMode);
-            var _internet = _touchable && InternetChecker.InternetIsON;
-            doubleExpButton.gameObject.SetActive(isAlive && _internet);
-            speedUpButton.gameObject.SetActive(!isAlive && _internet);
+            var hasInternet = _touchable && InternetChecker.InternetIsON;
+            doubleExpButton.gameObject.SetActive(isAlive && hasInternet);
+            speedUpButton.gameObject.SetActive(!isAlive && hasInternet);
 
             if (currentMercenarie.Level < Mercenarie.MaxLevel)
             {
