@@ -311,7 +311,7 @@ namespace AlvoRo
             }
             else
             {
-                str = string.Format("{0:00}"+sep+"{1:00}", Mathf.FloorToInt((float)t.Minutes), t.Seconds);
+                str = string.Format("{0:00}"+sep+"{1:00}", Mathf.FloorToInt(t.Minutes), t.Seconds);
             }
 
             return str;
