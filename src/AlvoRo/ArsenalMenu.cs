@@ -208,9 +208,7 @@ namespace AlvoRo
 
         private void updateArsenalButton()
         {
-            Weapon equipedWeapon = null;
-
-            equipedWeapon = Singleton<GlobalInventory>.Instance.GetActualWeaponNew(currentMercenarie);
+            Weapon equipedWeapon = Singleton<GlobalInventory>.Instance.GetActualWeaponNew(currentMercenarie);
 
             ArsenalButton.Instance.Init(equipedWeapon, currentMercenarie, null, false);
         }
@@ -357,7 +355,7 @@ namespace AlvoRo
                 this.arsenalCardPrefab = Resources.Load("Prefabs/ArsenalCard");
             }
 
-            GameObject instance = (UnityEngine.GameObject.Instantiate(this.arsenalCardPrefab as GameObject)) as GameObject;
+            GameObject instance = UnityEngine.GameObject.Instantiate(this.arsenalCardPrefab as GameObject);
             instance.transform.SetParent(this.content);
             instance.transform.localScale = Vector3.one;
             instance.transform.localPosition = Vector3.zero;

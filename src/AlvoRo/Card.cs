@@ -143,7 +143,7 @@ public class Card : MonoBehaviour
 
          // A new sub-card is created on every call. A card must go through reset between
          // initialisations, or the earlier sub-card stays attached but untracked.
-         mercenarieCardGameobject = Instantiate(mercenarieCardPrefab as GameObject) as GameObject;
+         mercenarieCardGameobject = Instantiate(mercenarieCardPrefab as GameObject);
          mercenarieCardGameobject.transform.SetParent(transform);
          mercenarieCardGameobject.transform.localScale = Vector3.one;
          mercenarieCardGameobject.transform.localPosition = Vector3.zero;
@@ -152,9 +152,9 @@ public class Card : MonoBehaviour
 
           // The card shows the player's current instance of this fighter type, not the passed
           // object. Rarity sorting later reads that instance's level and experience.
-          Mercenarie merc_ = Singleton<Mercenaries>.Instance.getCurrentMercenarieByType(merc.Type);
-            this.merc = merc_;
-            mercenarieCard.Init(merc_, false);
+          Mercenarie currentMerc = Singleton<Mercenaries>.Instance.getCurrentMercenarieByType(merc.Type);
+            this.merc = currentMerc;
+            mercenarieCard.Init(currentMerc, false);
             mercenarieCard.touchable = false;
             cover.gameObject.SetActive(false);
 
@@ -190,7 +190,7 @@ public class Card : MonoBehaviour
         UpdateCover("card_gold", "card_gold");
 	}
 
-	public void InitItem(IngameItem item, bool letit = false)
+	public void InitItem(IngameItem item, bool flying = false)
 	{
 		caption.text = Singleton<LocalizationManager>.Instance.Get("item."+item.Type.ToString().ToLower());
         mainImage.sprite = itemSpriteHolder.GetSprite("item_" + item.Type.ToString().ToLower());
@@ -204,14 +204,14 @@ public class Card : MonoBehaviour
         }
         if (itemKind == IngameItem.ItKind.Ammo) {
             bars[0].gameObject.SetActive(true);
-            bars[0].Init("icon_ammo_"+item.GetAmmoType().ToString().ToLower(), Singleton<Items>.Instance.GetAmmoValue(item.Type).ToString(), new(1f, 1f, 1f, 1f));
+            bars[0].Init("icon_ammo_"+item.GetAmmoType().ToString().ToLower(), Singleton<Items>.Instance.GetAmmoValue(item.Type).ToString(), Color.white);
 
            
             
-            // Only with letit does an ammo item become collectable. The ammo count comes from the
+            // Only with flying set does an ammo item become collectable. The ammo count comes from the
             // item table, and the weapon linked to it is stored so the arsenal button can be
             // refreshed.
-            if (letit) {
+            if (flying) {
                 this.isFlying = true;
                 this.ammoType = item.GetAmmoType();
                 needToRefreshArsenalButton = true;
@@ -242,10 +242,10 @@ public class Card : MonoBehaviour
     }
 
 	/// <summary>
-	/// Credits and DNA cards are always collectable. Their letit or animate arguments are never
+	/// Credits and DNA cards are always collectable. Their flying or animate arguments are never
 	/// read.
 	/// </summary>
-	public void InitCredits(int value, bool letit = false)
+	public void InitCredits(int value, bool flying = false)
 	{
         isFlying = true;
         this.count = value;
@@ -255,7 +255,7 @@ public class Card : MonoBehaviour
 		CardRarity = Rarity.Common;
 		caption.text = Singleton<LocalizationManager>.Instance.Get("ui.card.credits");
 		bars[0].gameObject.SetActive(true);
-		bars[0].Init("icon_credits", value, new(1f, 1f, 1f, 1f));
+		bars[0].Init("icon_credits", value, Color.white);
 
         UpdateCover("card_credits", "card_credits");
 	}
@@ -266,13 +266,13 @@ public class Card : MonoBehaviour
         this.count = value;
 		// The DNA sprite name is built from the amount, so each amount used here needs a matching
 		// sprite.
-		mainImage.sprite = itemSpriteHolder.GetSprite("item_dna"+(int)value);
+		mainImage.sprite = itemSpriteHolder.GetSprite("item_dna"+value);
 		mainImage.SetNativeSize();
 		CardType= CdType.Dna;
 		CardRarity = Rarity.Common;
 		caption.text = Singleton<LocalizationManager>.Instance.Get("item.dna");
 		bars[0].gameObject.SetActive(true);
-		bars[0].Init("icon_dna", value, new(1f, 1f, 1f, 1f));
+		bars[0].Init("icon_dna", value, Color.white);
 
         UpdateCover("card_gold", "card_credits");
 	}
@@ -280,7 +280,7 @@ public class Card : MonoBehaviour
     public Weapon GetWeapon() { return weapon; }
    
 
-    public void InitWeapon(Weapon weapon, Mercenarie currentMercenarie = null, bool letit = false)
+    public void InitWeapon(Weapon weapon, Mercenarie currentMercenarie = null, bool flying = false)
 	{
 
         UnityEngine.Debug.Log("init weapon card "+weapon.Type);
@@ -289,7 +289,7 @@ public class Card : MonoBehaviour
                 arsenalCardPrefab = Resources.Load("Prefabs/ArsenalCard");
          }
 
-         arsenalCardGameobject = Instantiate(arsenalCardPrefab as GameObject) as GameObject;
+         arsenalCardGameobject = Instantiate(arsenalCardPrefab as GameObject);
          arsenalCardGameobject.transform.SetParent(transform);
          arsenalCardGameobject.transform.localScale = Vector3.one;
          arsenalCardGameobject.transform.localPosition = Vector3.zero;
@@ -324,10 +324,10 @@ public class Card : MonoBehaviour
 		  bars[0].Init("icon_target", weapon.Damage+currentMercenarie.BonusDamage, new(0.72f, 0.97f, 0.09f, 1f));
         }
         else {
-            bars[0].Init("icon_target", weapon.Damage, new(1f, 1f, 1f, 1f));
+            bars[0].Init("icon_target", weapon.Damage, Color.white);
         }
 
-        if (letit) {
+        if (flying) {
             this.isFlying = true;
             this.ammoType = weapon.AmmoType;
             needToRefreshArsenalButton = true;
@@ -358,9 +358,9 @@ public class Card : MonoBehaviour
         int difficultyIndex = Singleton<PlayerProgressManager>.Instance.CurrentRaidId; 
 
         bars[0].gameObject.SetActive(true);
-        bars[0].Init("icon_health", Singleton<DifficultyManager>.Instance.ModifiedHealth(monster.Health, difficultyIndex), new(1, 1, 1, 1));  //health
+        bars[0].Init("icon_health", Singleton<DifficultyManager>.Instance.ModifiedHealth(monster.Health, difficultyIndex), Color.white);  //health
         bars[1].gameObject.SetActive(true);
-        bars[1].Init("icon_target",Singleton<DifficultyManager>.Instance.ModifiedDamage(monster.Damage, difficultyIndex), new(1f, 1f, 1f, 1f));
+        bars[1].Init("icon_target",Singleton<DifficultyManager>.Instance.ModifiedDamage(monster.Damage, difficultyIndex), Color.white);
 
       
 

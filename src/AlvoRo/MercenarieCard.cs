@@ -187,9 +187,9 @@ namespace AlvoRo
             timeBar.gameObject.SetActive(!isAlive && !explorerMode);
             
             healthBar.gameObject.SetActive(isAlive || explorerMode);
-            var _internet = _touchable && InternetChecker.InternetIsON;
-            doubleExpButton.gameObject.SetActive(isAlive && _internet);
-            speedUpButton.gameObject.SetActive(!isAlive && _internet);
+            var hasInternet = _touchable && InternetChecker.InternetIsON;
+            doubleExpButton.gameObject.SetActive(isAlive && hasInternet);
+            speedUpButton.gameObject.SetActive(!isAlive && hasInternet);
 
             if (currentMercenarie.Level < Mercenarie.MaxLevel)
             {
@@ -311,7 +311,7 @@ namespace AlvoRo
             }
             else
             {
-                str = string.Format("{0:00}"+sep+"{1:00}", Mathf.FloorToInt((float)t.Minutes), t.Seconds);
+                str = string.Format("{0:00}"+sep+"{1:00}", Mathf.FloorToInt(t.Minutes), t.Seconds);
             }
 
             return str;
