@@ -213,16 +213,16 @@ namespace AlvoRo {
             lastDeathTimes.GetEnumerator();
             // Iterates a snapshot because setLastDeathTime writes to the dictionary, which would
             // break a live enumeration.
-            foreach (var key in lastDeathTimes.ToArray())
+            foreach (var entry in lastDeathTimes.ToArray())
             {
-                var k = key.Key;
-                var date = lastDeathTimes[k];
+                var type = entry.Key;
+                var date = lastDeathTimes[type];
                 // MinValue entries are skipped so they are not pushed below the minimum date.
                 if (date != DateTime.MinValue)
                 {
                     date = Timers.DateWithTimeSpan(date, TimeSpan.FromSeconds(-seconds));
 
-                    setLastDeathTime(k, date);
+                    setLastDeathTime(type, date);
                 }
             }
             // Resets the reference point so the same span is not applied twice.
@@ -287,8 +287,8 @@ namespace AlvoRo {
         /// Format is "Type:binary/Type:binary/"; an empty string leaves the dictionary as it is,
         /// and an unknown type name throws.
         /// </summary>
-        public void LoadTemplate(String loadString, Dictionary<Mercenarie.MercType, DateTime> dic) {
-            string saved = PlayerPrefs.GetString(loadString, string.Empty);
+        public void LoadTemplate(String prefsKey, Dictionary<Mercenarie.MercType, DateTime> dic) {
+            string saved = PlayerPrefs.GetString(prefsKey, string.Empty);
 
             if (saved.Equals(string.Empty)) {
 
@@ -304,13 +304,13 @@ namespace AlvoRo {
             }
         }
 
-        public void SaveTemplate(String saveString, Dictionary<Mercenarie.MercType, DateTime> dic) {
+        public void SaveTemplate(String prefsKey, Dictionary<Mercenarie.MercType, DateTime> dic) {
             string save = "";
             foreach (var key in dic.Keys) {
                 save += key + ":" + Convert.ToInt64(dic[key].ToBinary()) + "/";
             }
 
-            PlayerPrefs.SetString(saveString, save);
+            PlayerPrefs.SetString(prefsKey, save);
         }
 
         /// <summary>
