@@ -131,7 +131,6 @@ namespace AlvoRo {
         {
             get
             {
-                var enterTime = doubleExpTimeGlobal;
                 var timeSpent = DateTime.Now - doubleExpTimeGlobal;
 
                 return boostUpSeconds - (int)timeSpent.TotalSeconds;
@@ -181,7 +180,6 @@ namespace AlvoRo {
   
         public int speedTimeLeft{
             get {
-                var enterTime = speedUpTimeGlobal;
                 var timeSpent = DateTime.Now - speedUpTimeGlobal;
 
                 return boostUpSeconds - (int)timeSpent.TotalSeconds;
@@ -198,7 +196,6 @@ namespace AlvoRo {
         public void cacheUpTimeNow()
         {
            
-            var enterTime = lastSpeedUpCacheTimeGlobal;
             var timeSpent = DateTime.Now - lastSpeedUpCacheTimeGlobal;
 
             var seconds = timeSpent.TotalSeconds;
@@ -210,7 +207,6 @@ namespace AlvoRo {
 
             if (seconds>10) Debug.Log("<color=white>cacheUpTimeNow "+ seconds+"</color>  lastDeathTimes.Keys  "+ lastDeathTimes.Keys.Count);
 
-            lastDeathTimes.GetEnumerator();
             // Iterates a snapshot because setLastDeathTime writes to the dictionary, which would
             // break a live enumeration.
             foreach (var entry in lastDeathTimes.ToArray())
@@ -246,7 +242,6 @@ namespace AlvoRo {
 
             Mercenarie merc = Singleton<Mercenaries>.Instance.getCurrentMercenarieByType(type);
 
-            var enterTime = time.Value;
             var timeSpent = DateTime.Now - time.Value;
 
             return merc.RespawnTime - (int)timeSpent.TotalSeconds;
