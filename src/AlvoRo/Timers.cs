@@ -112,7 +112,7 @@ namespace AlvoRo {
         public void setDoubleExpStartTime(DateTime time)
         {
             doubleExpTimeGlobal = time;
-            PlayerPrefs.SetString("Timers.doubleExpTime", Convert.ToInt64(time.ToBinary()).ToString());
+            PlayerPrefs.SetString("Timers.doubleExpTime", time.ToBinary().ToString());
 
 
         }
@@ -140,14 +140,14 @@ namespace AlvoRo {
         }
         public void setSpeedUpStartTime(DateTime time) {
             speedUpTimeGlobal = time;
-            PlayerPrefs.SetString("Timers.speedUpTime", Convert.ToInt64(time.ToBinary()).ToString());
+            PlayerPrefs.SetString("Timers.speedUpTime", time.ToBinary().ToString());
             setLastSpeedUpCacheTime(time);
         }
 
         public void setLastSpeedUpCacheTime(DateTime time)
         {
             lastSpeedUpCacheTimeGlobal = time;
-            PlayerPrefs.SetString("Timers.lastSpeedUpCacheTime", Convert.ToInt64(time.ToBinary()).ToString());
+            PlayerPrefs.SetString("Timers.lastSpeedUpCacheTime", time.ToBinary().ToString());
         }
         void LoadSpeedUpTime() {
             speedUpTimeGlobal = loadTimePref("Timers.speedUpTime");
@@ -302,7 +302,7 @@ namespace AlvoRo {
         public void SaveTemplate(String prefsKey, Dictionary<Mercenarie.MercType, DateTime> dic) {
             string save = "";
             foreach (var key in dic.Keys) {
-                save += key + ":" + Convert.ToInt64(dic[key].ToBinary()) + "/";
+                save += key + ":" + dic[key].ToBinary() + "/";
             }
 
             PlayerPrefs.SetString(prefsKey, save);
