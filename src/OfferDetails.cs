@@ -116,7 +116,7 @@ public class OfferDetails : CommonMenu
 			{
 				// Each item pops in from zero scale, staggered 0.1 s apart after a 0.1 s lead.
 				items[i].DOScale(Vector3.zero, 0.25f).From().SetEase(Ease.OutBack)
-					.SetDelay(0.1f + (float)i * 0.1f);
+					.SetDelay(0.1f + i * 0.1f);
 			}
 			buyButton.GetComponentInChildren<Text>().text = Singleton<ShopHandler>.Instance.GetProductCost(info.inapp);
 		}

@@ -66,7 +66,7 @@ public class ShopItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 			if (product.productType == ProductTypes.Case || product.productType == ProductTypes.Dna) {
 				// Discount is measured against the highest per-unit price. Example: USD 10 for 20
 				// units gives 0.5 per unit; with a maximum of 1.0 the badge reads -50%.
-				var priceCountPerOne = ((float) product.USD / (float) product.productCount);
+				var priceCountPerOne = ((float) product.USD / product.productCount);
 				var maximalPrice = product.productType == ProductTypes.Case
 					? Store.maximalChestPrice
 					: Store.maximalDnaPrice;

@@ -93,7 +93,7 @@ namespace AlvoRo
             // Fill duration is proportional to progress, and the delay covers the rest of one
             // second, so every bar ends together. Example: 3 of 4 gives a 0.75 second fill after a
             // 0.25 second delay.
-            float filledAmount = (float)quest.CurrentProgress / (float)quest.MaxProgress;
+            float filledAmount = (float)quest.CurrentProgress / quest.MaxProgress;
             progressFilled.DOFillAmount(filledAmount, 1 * filledAmount).SetEase(Ease.OutCubic).SetDelay(1 - filledAmount).SetTarget(gameObject);
 
             completedText.gameObject.SetActive(quest.IsCompleted);

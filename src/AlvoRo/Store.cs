@@ -80,7 +80,7 @@ namespace AlvoRo {
 
             // Price per unit, e.g. USD 10 for 5 items gives 2.0; a productCount of 0 yields
             // infinity or NaN, not an exception.
-            var ppt = (float)USD / (float)productCount;
+            var ppt = (float)USD / productCount;
 
             if (productType == ProductTypes.Case)
             {
