@@ -24,9 +24,7 @@ public class CloudAnimation : MonoBehaviour
 
 	public void PlayAnimation(bool up)
 	{
-		string text = "";
-		text = ((!up) ? "CloudLoading" : "CloudSaving");
-		animator.Play(text);
+		animator.Play((!up) ? "CloudLoading" : "CloudSaving");
 		startDigits(up);
 	}
 

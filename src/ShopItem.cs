@@ -76,7 +76,7 @@ public class ShopItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 				// the best-priced item never shows -0%.
 				if (priceCountPerOne < maximalPrice) {
 					var sale = RoundWithCount.CreateRound(transform, new Vector2(20, 15));
-					sale.SetText(("-" + percent + "%").ToString());
+					sale.SetText("-" + percent + "%");
 				}
 			}
 		}
