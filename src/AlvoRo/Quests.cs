@@ -151,7 +151,7 @@ namespace AlvoRo {
         public void Load() {
             string word = "";
             ActualQuests = new List<Quest>();
-            for (int i = 1; i <= 3; ++i) {
+            for (int i = 1; i <= MaxActiveQuests; ++i) {
                 var quest = Load(i);
                 word += quest.ToString(" ")+"\n";
             }
