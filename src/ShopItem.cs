@@ -127,33 +127,33 @@ public class ShopItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 		text = Regex.Replace(text, "\\.0(?!\\d)", "");
 		text = text.Replace("RUB", "руб");
 
-		var str = text.ToCharArray();
-		var cusText = "";
-		var dotPos = -1;
-		var numPos = -1;
-		for (int i = 0; i < str.Length; i++) {
-			var t = str[i];
+		var chars = text.ToCharArray();
+		var richText = "";
+		var firstDigitPos = -1;
+		var firstSymbolPos = -1;
+		for (int i = 0; i < chars.Length; i++) {
+			var c = chars[i];
 
-			int s;
-			if (int.TryParse(t.ToString(), out s)) {
-				if (dotPos == -1) {
-					dotPos = i;
-					cusText += "<size=5>  </size>";
+			int digit;
+			if (int.TryParse(c.ToString(), out digit)) {
+				if (firstDigitPos == -1) {
+					firstDigitPos = i;
+					richText += "<size=5>  </size>";
 				}
-				cusText += "<size=10><b>" + t + "</b></size>";
+				richText += "<size=10><b>" + c + "</b></size>";
 			}
 			else {
-				if (!t.ToString().Equals(",") && !t.ToString().Equals(".")) {
-					if (numPos == -1) {
-						numPos = i;
-						cusText += "<size=3>  </size>";
+				if (!c.ToString().Equals(",") && !c.ToString().Equals(".")) {
+					if (firstSymbolPos == -1) {
+						firstSymbolPos = i;
+						richText += "<size=3>  </size>";
 					}
 				}
-				cusText += "<size=8>" + t + "</size>";
+				richText += "<size=8>" + c + "</size>";
 			}
 		}
 
-		return cusText;
+		return richText;
 	}
 
 	public void OnPointerDown(PointerEventData data) {
