@@ -224,7 +224,7 @@ namespace AlvoRo
 
             shopItems = new List<ShopItem>();
 
-            string a = "";
+            string productKeys = "";
 
             for (int i = 0; i < productDescriptions.Count; i++)
             {
@@ -234,13 +234,13 @@ namespace AlvoRo
                 if (Store.isPresented(pd.inapp) && !ShopHandler.Instance.pricesAquired && Application.internetReachability == NetworkReachability.NotReachable) continue;
 
                 ShopItem shopItem = createShopItem();
-                a += "shop." + pd.key + "\n";
+                productKeys += "shop." + pd.key + "\n";
                 shopItem.setProductInfo(pd);
                 shopItems.Add(shopItem);
                 shopItem.clickAction = () => Debug.Log("shopitem " + shopItem);
             }
 
-            Debug.Log(a);
+            Debug.Log(productKeys);
             var storage = storeItems.GetComponent<GridLayoutGroup>();
             lineHeight = storage.cellSize.y;
             space = storage.spacing.y;
