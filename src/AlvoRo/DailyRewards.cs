@@ -48,10 +48,10 @@ namespace AlvoRo
         {
             get
             {
-                string nextRewardString = PlayerPrefs.GetString("DailyRewards.data1", string.Empty);
-                if (!string.IsNullOrEmpty(nextRewardString))
+                string lastTakeRewardString = PlayerPrefs.GetString("DailyRewards.data1", string.Empty);
+                if (!string.IsNullOrEmpty(lastTakeRewardString))
                 {
-                    long binaryDate = Convert.ToInt64(nextRewardString);
+                    long binaryDate = Convert.ToInt64(lastTakeRewardString);
                     return DateTime.FromBinary(binaryDate);
                 }
                 else
