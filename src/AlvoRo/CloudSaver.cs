@@ -601,8 +601,8 @@ namespace AlvoRo
 			return getTaggedValueFromData(currentRaidIdTag, data);
 		}
 
-		private string separate(string key) {
-			return smallSeparator + key + bigSeparator;
+		private string separate(string value) {
+			return smallSeparator + value + bigSeparator;
 		}
 		private string insert(string key, string value)
 		{
