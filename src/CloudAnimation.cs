@@ -13,7 +13,7 @@ public class CloudAnimation : MonoBehaviour
 
 	public RectTransform zero;
 
-	private Vector2 random = new Vector2(-2f, 3f);
+	private Vector2 xRange = new Vector2(-2f, 3f);
 
 	private List<RectTransform> digits;
 
@@ -58,8 +58,8 @@ public class CloudAnimation : MonoBehaviour
 				rectTransform.SetParent(base.transform);
 				rectTransform.localScale = Vector3.one;
 				rectTransform.gameObject.SetActive(value: true);
-				Text tt = rectTransform.GetComponent<Text>();
-				refreshText(tt);
+				Text digitText = rectTransform.GetComponent<Text>();
+				refreshText(digitText);
 				float startValue = -1f;
 				float endValue = -1f;
 				if (up)
@@ -70,13 +70,13 @@ public class CloudAnimation : MonoBehaviour
 				{
 					endValue = -10f;
 				}
-				rectTransform.anchoredPosition = new Vector2(getRandomFromVector, startValue);
+				rectTransform.anchoredPosition = new Vector2(randomX, startValue);
 				// Loops forever; each loop restarts the digit at a fresh random x (between -2 and
 				// 3) and the start y, and rerolls its text.
 				rectTransform.DOAnchorPosY(endValue, UnityEngine.Random.Range(0.5f, 1.5f), snapping: true).SetLoops(-1).OnStepComplete(delegate
 				{
-					rectTransform.anchoredPosition = new Vector2(getRandomFromVector, startValue);
-					refreshText(tt);
+					rectTransform.anchoredPosition = new Vector2(randomX, startValue);
+					refreshText(digitText);
 				})
 					.SetTarget(rectTransform.gameObject);
 				digits.Add(rectTransform);
@@ -86,7 +86,7 @@ public class CloudAnimation : MonoBehaviour
 		}
 	}
 
-	private float getRandomFromVector => UnityEngine.Random.Range(random.x, random.y);
+	private float randomX => UnityEngine.Random.Range(xRange.x, xRange.y);
 
 	private void refreshText(Text t)
 	{
