@@ -62,9 +62,9 @@ namespace AlvoRo
             TargetType = targetType;
         }
         
-        public void changeType(int newType)
+        public void changeTargetType(int newTargetType)
         {
-            TargetType = newType;
+            TargetType = newTargetType;
         }
 
         /// <summary>

@@ -196,7 +196,7 @@ namespace AlvoRo {
                 var newMonster = Singleton<Monsters>.Instance.GetRandomUnlockedMonsterTypeConsideringWeight(Singleton<PlayerProgressManager>.Instance.CurrentRaidId, GetExceptMonsters(true));
                 Debug.LogWarning("Change Monster Quest from " + quest.TargetType + " " + newMonster);
 
-                quest.changeType((int)newMonster);
+                quest.changeTargetType((int)newMonster);
             }
             
             return quest;
