@@ -80,21 +80,21 @@ namespace AlvoRo {
 
             // Price per unit, e.g. USD 10 for 5 items gives 2.0; a productCount of 0 yields
             // infinity or NaN, not an exception.
-            var ppt = (float)USD / productCount;
+            var pricePerUnit = (float)USD / productCount;
 
             if (productType == ProductTypes.Case)
             {
-                if (maximalChestPrice == -1 || maximalChestPrice < ppt)
+                if (maximalChestPrice == -1 || maximalChestPrice < pricePerUnit)
                 {
-                    maximalChestPrice = ppt;
+                    maximalChestPrice = pricePerUnit;
                 }
 
             }
             if (productType == ProductTypes.Dna)
             {
-                if (maximalDnaPrice == -1 || maximalDnaPrice < ppt)
+                if (maximalDnaPrice == -1 || maximalDnaPrice < pricePerUnit)
                 {
-                    maximalDnaPrice = ppt;
+                    maximalDnaPrice = pricePerUnit;
                 }
 
             }
