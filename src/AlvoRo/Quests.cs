@@ -222,7 +222,7 @@ namespace AlvoRo {
         /// </summary>
         public Quest GenerateQuest() {
             var dropInfos = new List<Pair<float, Quest.QtType>>();
-            int currentMonsterQuest = -1;
+            int currentMonsterTarget = -1;
             bool isMonsterQuest = false;
             // Only the first active monster quest's target is recorded, so a new monster quest
             // avoids that one target.
@@ -230,7 +230,7 @@ namespace AlvoRo {
                 if (!isMonsterQuest) {
                     foreach (var quest in ActualQuests) {
                         if (quest.Type == Quest.QtType.KillMonster) {
-                            currentMonsterQuest = quest.TargetType;
+                            currentMonsterTarget = quest.TargetType;
 
                             isMonsterQuest = true;
                             break;
@@ -264,7 +264,7 @@ namespace AlvoRo {
             if (questType == Quest.QtType.KillMonster)
             {
                 targetValue = (int)Singleton<Monsters>.Instance.GetRandomUnlockedMonsterTypeConsideringWeight(Singleton<PlayerProgressManager>.Instance.CurrentRaidId, GetExceptMonsters(true));
-                if (targetValue == currentMonsterQuest) return GenerateQuest();
+                if (targetValue == currentMonsterTarget) return GenerateQuest();
             }
 
             if (questType == Quest.QtType.GatherAmmo) {
