@@ -69,8 +69,8 @@ namespace AlvoRo
 			for (var i = 0; i < questPanels.Length; i++)
 			{
 				var questPanel = questPanels[i];
-				var quest2 = Singleton<Quests>.Instance.ActualQuests[i];
-				questPanel.Init(quest2);
+				var actualQuest = Singleton<Quests>.Instance.ActualQuests[i];
+				questPanel.Init(actualQuest);
 			}
 		}
     }
