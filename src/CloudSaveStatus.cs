@@ -63,12 +63,12 @@ public class CloudSaveStatus : SingletonMonoBehaviour<CloudSaveStatus>
 			if (lastLoadingStatus != cloudSaver.loadingRightNow)
 			{
 				lastLoadingStatus = cloudSaver.loadingRightNow;
-				playAnimationName(up: false, cloudSaver.loadingRightNow, 10f);
+				playAnimation(up: false, cloudSaver.loadingRightNow, 10f);
 			}
 			if (lastSavingStatus != cloudSaver.savingRightNow)
 			{
 				lastSavingStatus = cloudSaver.savingRightNow;
-				playAnimationName(up: true, cloudSaver.savingRightNow, 10f);
+				playAnimation(up: true, cloudSaver.savingRightNow, 10f);
 			}
 		}
 		// Without internet, nothing is updated; the poll just waits and repeats.
@@ -84,7 +84,7 @@ public class CloudSaveStatus : SingletonMonoBehaviour<CloudSaveStatus>
 		}
 	}
 
-	private void playAnimationName(bool up, bool isEnabled = true, float resetIn = 0f)
+	private void playAnimation(bool up, bool isEnabled = true, float resetIn = 0f)
 	{
 		if (!isEnabled)
 		{
