@@ -35,9 +35,9 @@ namespace AlvoRo {
             var rewards = new List<Pair<int, string>>();
             // Rewards come as "name count" pairs, e.g. "Credits 500 Exp 20" gives (500,"Credits")
             // and (20,"Exp"); a trailing odd token is skipped by the Length - 1 bound.
-            var splita = parsed[5].Split(' ');
-            for (int i = 0; i < splita.Length - 1; i+=2) {
-                var reward = new Pair<int, string>(Convert.ToInt32(splita[i+1]), splita[i]);
+            var rewardTokens = parsed[5].Split(' ');
+            for (int i = 0; i < rewardTokens.Length - 1; i+=2) {
+                var reward = new Pair<int, string>(Convert.ToInt32(rewardTokens[i+1]), rewardTokens[i]);
                 rewards.Add(reward);
             }
 
