@@ -59,9 +59,9 @@ namespace AlvoRo
             }
             notification.SetLargeIcon(notificationLargeIcon);
             
-            UM_NotificationRequest request1 = new UM_NotificationRequest(getNextRequestId, notification, trigger);
+            UM_NotificationRequest notificationRequest = new UM_NotificationRequest(getNextRequestId, notification, trigger);
             
-            Client.AddNotificationRequest(request1, (result) => {
+            Client.AddNotificationRequest(notificationRequest, (result) => {
                 if (!result.IsSucceeded) {
                     var error = result.Error;
                     UnityEngine.Debug.Log(error.FullMessage);
