@@ -586,9 +586,9 @@ namespace AlvoRo
 							string value = keyValue[i+1];
 							
 							if (key == tag) {
-								int level = 1;
-								int.TryParse(value, out level);
-								return level;
+								int taggedValue = 1;
+								int.TryParse(value, out taggedValue);
+								return taggedValue;
 							}							
 						}						
 					}
