@@ -66,7 +66,7 @@ public class ShopItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 			if (product.productType == ProductTypes.Case || product.productType == ProductTypes.Dna) {
 				// Discount is measured against the highest per-unit price. Example: USD 10 for 20
 				// units gives 0.5 per unit; with a maximum of 1.0 the badge reads -50%.
-				var priceCountPerOne = ((float) product.USD / (float) product.productCount);
+				var priceCountPerOne = ((float) product.USD / product.productCount);
 				var maximalPrice = product.productType == ProductTypes.Case
 					? Store.maximalChestPrice
 					: Store.maximalDnaPrice;
@@ -76,7 +76,7 @@ public class ShopItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 				// the best-priced item never shows -0%.
 				if (priceCountPerOne < maximalPrice) {
 					var sale = RoundWithCount.CreateRound(transform, new Vector2(20, 15));
-					sale.SetText(("-" + percent + "%").ToString());
+					sale.SetText("-" + percent + "%");
 				}
 			}
 		}
@@ -127,33 +127,33 @@ public class ShopItem : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 		text = Regex.Replace(text, "\\.0(?!\\d)", "");
 		text = text.Replace("RUB", "руб");
 
-		var str = text.ToCharArray();
-		var cusText = "";
-		var dotPos = -1;
-		var numPos = -1;
-		for (int i = 0; i < str.Length; i++) {
-			var t = str[i];
+		var chars = text.ToCharArray();
+		var richText = "";
+		var firstDigitPos = -1;
+		var firstSymbolPos = -1;
+		for (int i = 0; i < chars.Length; i++) {
+			var c = chars[i];
 
-			int s;
-			if (int.TryParse(t.ToString(), out s)) {
-				if (dotPos == -1) {
-					dotPos = i;
-					cusText += "<size=5>  </size>";
+			int digit;
+			if (int.TryParse(c.ToString(), out digit)) {
+				if (firstDigitPos == -1) {
+					firstDigitPos = i;
+					richText += "<size=5>  </size>";
 				}
-				cusText += "<size=10><b>" + t + "</b></size>";
+				richText += "<size=10><b>" + c + "</b></size>";
 			}
 			else {
-				if (!t.ToString().Equals(",") && !t.ToString().Equals(".")) {
-					if (numPos == -1) {
-						numPos = i;
-						cusText += "<size=3>  </size>";
+				if (!c.ToString().Equals(",") && !c.ToString().Equals(".")) {
+					if (firstSymbolPos == -1) {
+						firstSymbolPos = i;
+						richText += "<size=3>  </size>";
 					}
 				}
-				cusText += "<size=8>" + t + "</size>";
+				richText += "<size=8>" + c + "</size>";
 			}
 		}
 
-		return cusText;
+		return richText;
 	}
 
 	public void OnPointerDown(PointerEventData data) {

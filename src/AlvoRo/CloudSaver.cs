@@ -586,9 +586,9 @@ namespace AlvoRo
 							string value = keyValue[i+1];
 							
 							if (key == tag) {
-								int level = 1;
-								int.TryParse(value, out level);
-								return level;
+								int taggedValue = 1;
+								int.TryParse(value, out taggedValue);
+								return taggedValue;
 							}							
 						}						
 					}
@@ -601,8 +601,8 @@ namespace AlvoRo
 			return getTaggedValueFromData(currentRaidIdTag, data);
 		}
 
-		private string separate(string key) {
-			return smallSeparator + key + bigSeparator;
+		private string separate(string value) {
+			return smallSeparator + value + bigSeparator;
 		}
 		private string insert(string key, string value)
 		{

@@ -151,7 +151,7 @@ namespace AlvoRo {
         public void Load() {
             string word = "";
             ActualQuests = new List<Quest>();
-            for (int i = 1; i <= 3; ++i) {
+            for (int i = 1; i <= MaxActiveQuests; ++i) {
                 var quest = Load(i);
                 word += quest.ToString(" ")+"\n";
             }
@@ -196,7 +196,7 @@ namespace AlvoRo {
                 var newMonster = Singleton<Monsters>.Instance.GetRandomUnlockedMonsterTypeConsideringWeight(Singleton<PlayerProgressManager>.Instance.CurrentRaidId, GetExceptMonsters(true));
                 Debug.LogWarning("Change Monster Quest from " + quest.TargetType + " " + newMonster);
 
-                quest.changeType((int)newMonster);
+                quest.changeTargetType((int)newMonster);
             }
             
             return quest;
@@ -222,7 +222,7 @@ namespace AlvoRo {
         /// </summary>
         public Quest GenerateQuest() {
             var dropInfos = new List<Pair<float, Quest.QtType>>();
-            int currentMonsterQuest = -1;
+            int currentMonsterTarget = -1;
             bool isMonsterQuest = false;
             // Only the first active monster quest's target is recorded, so a new monster quest
             // avoids that one target.
@@ -230,7 +230,7 @@ namespace AlvoRo {
                 if (!isMonsterQuest) {
                     foreach (var quest in ActualQuests) {
                         if (quest.Type == Quest.QtType.KillMonster) {
-                            currentMonsterQuest = quest.TargetType;
+                            currentMonsterTarget = quest.TargetType;
 
                             isMonsterQuest = true;
                             break;
@@ -264,7 +264,7 @@ namespace AlvoRo {
             if (questType == Quest.QtType.KillMonster)
             {
                 targetValue = (int)Singleton<Monsters>.Instance.GetRandomUnlockedMonsterTypeConsideringWeight(Singleton<PlayerProgressManager>.Instance.CurrentRaidId, GetExceptMonsters(true));
-                if (targetValue == currentMonsterQuest) return GenerateQuest();
+                if (targetValue == currentMonsterTarget) return GenerateQuest();
             }
 
             if (questType == Quest.QtType.GatherAmmo) {

@@ -112,7 +112,7 @@ namespace AlvoRo {
         public void setDoubleExpStartTime(DateTime time)
         {
             doubleExpTimeGlobal = time;
-            PlayerPrefs.SetString("Timers.doubleExpTime", Convert.ToInt64(time.ToBinary()).ToString());
+            PlayerPrefs.SetString("Timers.doubleExpTime", time.ToBinary().ToString());
 
 
         }
@@ -131,7 +131,6 @@ namespace AlvoRo {
         {
             get
             {
-                var enterTime = doubleExpTimeGlobal;
                 var timeSpent = DateTime.Now - doubleExpTimeGlobal;
 
                 return boostUpSeconds - (int)timeSpent.TotalSeconds;
@@ -141,14 +140,14 @@ namespace AlvoRo {
         }
         public void setSpeedUpStartTime(DateTime time) {
             speedUpTimeGlobal = time;
-            PlayerPrefs.SetString("Timers.speedUpTime", Convert.ToInt64(time.ToBinary()).ToString());
+            PlayerPrefs.SetString("Timers.speedUpTime", time.ToBinary().ToString());
             setLastSpeedUpCacheTime(time);
         }
 
         public void setLastSpeedUpCacheTime(DateTime time)
         {
             lastSpeedUpCacheTimeGlobal = time;
-            PlayerPrefs.SetString("Timers.lastSpeedUpCacheTime", Convert.ToInt64(time.ToBinary()).ToString());
+            PlayerPrefs.SetString("Timers.lastSpeedUpCacheTime", time.ToBinary().ToString());
         }
         void LoadSpeedUpTime() {
             speedUpTimeGlobal = loadTimePref("Timers.speedUpTime");
@@ -181,7 +180,6 @@ namespace AlvoRo {
   
         public int speedTimeLeft{
             get {
-                var enterTime = speedUpTimeGlobal;
                 var timeSpent = DateTime.Now - speedUpTimeGlobal;
 
                 return boostUpSeconds - (int)timeSpent.TotalSeconds;
@@ -198,7 +196,6 @@ namespace AlvoRo {
         public void cacheUpTimeNow()
         {
            
-            var enterTime = lastSpeedUpCacheTimeGlobal;
             var timeSpent = DateTime.Now - lastSpeedUpCacheTimeGlobal;
 
             var seconds = timeSpent.TotalSeconds;
@@ -210,19 +207,18 @@ namespace AlvoRo {
 
             if (seconds>10) Debug.Log("<color=white>cacheUpTimeNow "+ seconds+"</color>  lastDeathTimes.Keys  "+ lastDeathTimes.Keys.Count);
 
-            lastDeathTimes.GetEnumerator();
             // Iterates a snapshot because setLastDeathTime writes to the dictionary, which would
             // break a live enumeration.
-            foreach (var key in lastDeathTimes.ToArray())
+            foreach (var entry in lastDeathTimes.ToArray())
             {
-                var k = key.Key;
-                var date = lastDeathTimes[k];
+                var type = entry.Key;
+                var date = lastDeathTimes[type];
                 // MinValue entries are skipped so they are not pushed below the minimum date.
                 if (date != DateTime.MinValue)
                 {
                     date = Timers.DateWithTimeSpan(date, TimeSpan.FromSeconds(-seconds));
 
-                    setLastDeathTime(k, date);
+                    setLastDeathTime(type, date);
                 }
             }
             // Resets the reference point so the same span is not applied twice.
@@ -246,7 +242,6 @@ namespace AlvoRo {
 
             Mercenarie merc = Singleton<Mercenaries>.Instance.getCurrentMercenarieByType(type);
 
-            var enterTime = time.Value;
             var timeSpent = DateTime.Now - time.Value;
 
             return merc.RespawnTime - (int)timeSpent.TotalSeconds;
@@ -287,8 +282,8 @@ namespace AlvoRo {
         /// Format is "Type:binary/Type:binary/"; an empty string leaves the dictionary as it is,
         /// and an unknown type name throws.
         /// </summary>
-        public void LoadTemplate(String loadString, Dictionary<Mercenarie.MercType, DateTime> dic) {
-            string saved = PlayerPrefs.GetString(loadString, string.Empty);
+        public void LoadTemplate(String prefsKey, Dictionary<Mercenarie.MercType, DateTime> dic) {
+            string saved = PlayerPrefs.GetString(prefsKey, string.Empty);
 
             if (saved.Equals(string.Empty)) {
 
@@ -304,13 +299,13 @@ namespace AlvoRo {
             }
         }
 
-        public void SaveTemplate(String saveString, Dictionary<Mercenarie.MercType, DateTime> dic) {
+        public void SaveTemplate(String prefsKey, Dictionary<Mercenarie.MercType, DateTime> dic) {
             string save = "";
             foreach (var key in dic.Keys) {
-                save += key + ":" + Convert.ToInt64(dic[key].ToBinary()) + "/";
+                save += key + ":" + dic[key].ToBinary() + "/";
             }
 
-            PlayerPrefs.SetString(saveString, save);
+            PlayerPrefs.SetString(prefsKey, save);
         }
 
         /// <summary>
