@@ -160,20 +160,20 @@ namespace AlvoRo
                 return;
             }
 
-            // Each flag is true when the other list is empty. When chosenHorizontal ends true, the
+            // Each flag is true when the other list is empty. When useVertical ends true, the
             // vertical list is used, and the reverse.
-            bool chosenVertical = presetsToVertical.Count == 0;
-            bool chosenHorizontal = presetsToHorizontal.Count == 0;
+            bool useHorizontal = presetsToVertical.Count == 0;
+            bool useVertical = presetsToHorizontal.Count == 0;
 
-            if (!chosenHorizontal && !chosenVertical)
+            if (!useVertical && !useHorizontal)
             {
                 // 0 to 99 above 50 is 49 of 100 values, so this is slightly less than an even
                 // choice.
-                chosenHorizontal = Random.Range(0,100) > 50;
+                useVertical = Random.Range(0,100) > 50;
             }
 
             AvailablePreset presetForInsert; 
-            if (chosenHorizontal)
+            if (useVertical)
             {
                 presetForInsert = GetAvailablePreset(presetsToVertical);
 
