@@ -71,7 +71,7 @@ namespace AlvoRo
             {
                 // Growth can start from any placed template, not only the newest, so the layout
                 // branches.
-                MainCircle(InsertedPresets[Random.Range(0, InsertedPresets.Count)]); 
+                GrowFrom(InsertedPresets[Random.Range(0, InsertedPresets.Count)]); 
             }
 
             // Must run last. Joints that never got a neighbour stay at -1 until here and would
@@ -108,7 +108,7 @@ namespace AlvoRo
             MaxVolume = Random.Range(Config.volumeLimit.X, Config.volumeLimit.Y + 1);
         }
 
-        private void MainCircle(InsertedPreset insertedPreset)
+        private void GrowFrom(InsertedPreset insertedPreset)
         {
             var presetsToHorizontal = new List<AvailablePreset>();
             var presetsToVertical = new List<AvailablePreset>();
