@@ -97,7 +97,7 @@ namespace AlvoRo
             {
                 for (int j = 0; j < CanvasWidth; j++)
                 {
-                    Canvas[j, i] = 0;
+                    Canvas[j, i] = Preset.EmptyCell;
                 }
             }
             InsertedPresets.Clear();
@@ -210,7 +210,7 @@ namespace AlvoRo
                 {
                     int horizontalPos = Mathf.Clamp(startPos.X + i, 0, CanvasWidth - 1);
                     int verticalPos = Mathf.Clamp(startPos.Y + j, 0, CanvasHeight - 1);
-                    if (mapPreset.Body[i, j] != 0)
+                    if (mapPreset.Body[i, j] != Preset.EmptyCell)
                     {                       
                         Canvas[horizontalPos, verticalPos] = mapPreset.Body[i, j];
                     }
@@ -243,11 +243,11 @@ namespace AlvoRo
         private void ApplyJoint(Pair<int, int> jointPosition)
         {
             Canvas[jointPosition.X, jointPosition.Y] = 1;
-            if (Canvas[jointPosition.X + 1, jointPosition.Y] == -1)
+            if (Canvas[jointPosition.X + 1, jointPosition.Y] == Preset.JointCell)
             {
                 Canvas[jointPosition.X + 1, jointPosition.Y] = 1;
             }
-            if (Canvas[jointPosition.X, jointPosition.Y + 1] == -1)
+            if (Canvas[jointPosition.X, jointPosition.Y + 1] == Preset.JointCell)
             {
                 Canvas[jointPosition.X, jointPosition.Y + 1] = 1;
             }
@@ -259,9 +259,9 @@ namespace AlvoRo
             {
                 for (int j = 0; j < CanvasWidth; j++)
                 {
-                    if (Canvas[j, i] == -1)
+                    if (Canvas[j, i] == Preset.JointCell)
                     {
-                        Canvas[j, i] = 0;
+                        Canvas[j, i] = Preset.EmptyCell;
                     }
                 }
             }
@@ -296,12 +296,12 @@ namespace AlvoRo
             {
                 for (int j = 0; j < preset.Height; j++)
                 {
-                    if (preset.Body[i, j] != 0)
+                    if (preset.Body[i, j] != Preset.EmptyCell)
                     {
                         int horizontal = insertedPreset.Position.X + (insertedJoint.X - presetJoint.X) + i;
                         int vertical = insertedPreset.Position.Y + (insertedJoint.Y - presetJoint.Y) + j;
 
-                        if(horizontal < 0 || vertical < 0 || horizontal >= CanvasWidth || vertical >= CanvasHeight || Canvas[horizontal, vertical] != 0 && Canvas[horizontal, vertical] != -1)
+                        if(horizontal < 0 || vertical < 0 || horizontal >= CanvasWidth || vertical >= CanvasHeight || Canvas[horizontal, vertical] != Preset.EmptyCell && Canvas[horizontal, vertical] != Preset.JointCell)
                         {
                             return false;
                         }
@@ -321,7 +321,7 @@ namespace AlvoRo
             {
                 for (int j = position.Y - 1; j <= position.Y; j++)
                 {
-                    if (Canvas[i, j] != 0 && Canvas[i, j] != -1)
+                    if (Canvas[i, j] != Preset.EmptyCell && Canvas[i, j] != Preset.JointCell)
                     {
                         return false;
                     }
