@@ -66,7 +66,7 @@ namespace AlvoRo
             // Ids start at 100 so they stay distinct from the small cell codes written into Canvas
             // by FillRect. That temporary canvas is cleared before ids are stamped into it.
             IdCounter = 100;
-            Canvas = new int[100, 100];
+            Canvas = new int[ShellFormer.CanvasWidth, ShellFormer.CanvasHeight];
             Objects = new List<Explorable>();
         }
 
@@ -80,7 +80,7 @@ namespace AlvoRo
             stateKeeper.PrepareForNextUse();
             IdCounter = 100;
             Objects.Clear();
-            Canvas = new int[100, 100];
+            Canvas = new int[ShellFormer.CanvasWidth, ShellFormer.CanvasHeight];
         }
 
         /// <summary>
