@@ -198,31 +198,31 @@ namespace AlvoRo
             // header holds the monster stat rows.
             if (currentHeader.Contains("doubleshell"))
             {
-                Monster.MnType spielMonster = (Monster.MnType)System.Enum.Parse(typeof(Monster.MnType), parsed[0]);
+                Monster.MnType monster = (Monster.MnType)System.Enum.Parse(typeof(Monster.MnType), parsed[0]);
                 Monster.MnType doubleMonster = (Monster.MnType)System.Enum.Parse(typeof(Monster.MnType), parsed[1]);
-                doubleShellInfo.Add(spielMonster, doubleMonster);
+                doubleShellInfo.Add(monster, doubleMonster);
             }
             else
             {
                 Monster.MnType type = (Monster.MnType)System.Enum.Parse(typeof(Monster.MnType), parsed[0]);
                 int mHealth = System.Convert.ToInt32(parsed[1]);
                 int mDamage = System.Convert.ToInt32(parsed[2]);
-                int mFrequency = System.Convert.ToInt32(parsed[3]);
-                int mLevel = System.Convert.ToInt32(parsed[4]);
-                List<Monster.AbilityType> mAltAbils = new List<Monster.AbilityType>();
+                int mAbilityChance = System.Convert.ToInt32(parsed[3]);
+                int mDropChance = System.Convert.ToInt32(parsed[4]);
+                List<Monster.AbilityType> mAbilities = new List<Monster.AbilityType>();
                 // Column 5 is a space-separated ability list, or the literal "none" for no
                 // abilities.
                 if (!parsed[5].Equals("none"))
                 {
                     foreach (string abilString in parsed[5].Split(' '))
                     {
-                        mAltAbils.Add((Monster.AbilityType)System.Enum.Parse(typeof(Monster.AbilityType), abilString));
+                        mAbilities.Add((Monster.AbilityType)System.Enum.Parse(typeof(Monster.AbilityType), abilString));
                     }
                 }
-                int mChance = System.Convert.ToInt32(parsed[6]);
-                // The third numeric column is passed as frequency, and column 6 as chance, which
-                // is the weight used for random picks.
-                monsters.Add(new Monster(type, mHealth, mDamage, mFrequency, mLevel, mAltAbils, mChance));
+                int mMinLevel = System.Convert.ToInt32(parsed[6]);
+                // Column 4, the drop chance, is also the weight used for random picks; column 6 is
+                // the minimum level.
+                monsters.Add(new Monster(type, mHealth, mDamage, mAbilityChance, mDropChance, mAbilities, mMinLevel));
             }
         }
 
