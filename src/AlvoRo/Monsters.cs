@@ -133,16 +133,16 @@ namespace AlvoRo
         /// Weighted pick by ItemDropChance among unlocked monsters allowed at minLevel and not in
         /// the excluded list; MinLevel below zero always excludes a monster.
         /// </summary>
-        public Monster.MnType GetRandomUnlockedMonsterTypeConsideringWeight(int minLevel = 1, List<Monster.MnType> exсept = null) {
+        public Monster.MnType GetRandomUnlockedMonsterTypeConsideringWeight(int minLevel = 1, List<Monster.MnType> except = null) {
             int sumFrequency = 0;
             SortedList<int, int> limits = new SortedList<int, int>();
             SortedList<int, Monster> limitToMonster = new SortedList<int, Monster>();
             int counter = 0;
             for (int i = 0; i < unlockedMonsters.Count; i++) {
                 Monster.MnType monsterType = unlockedMonsters[i];
-                if (exсept != null)
+                if (except != null)
                 {
-                    if (exсept.Contains(monsterType))
+                    if (except.Contains(monsterType))
                     {
                         continue;
                     }
