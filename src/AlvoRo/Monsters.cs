@@ -110,8 +110,7 @@ namespace AlvoRo
         public int GetDifficultyByMonsterType(Monster.MnType mType)
         {
             Monster monster = Singleton<Monsters>.Instance.GetMonsterByType(mType);
-            int diff = monster.Health * monster.Damage;
-            return diff;
+            return monster.Health * monster.Damage;
         }
 
         public Monster GetMonsterByType(Monster.MnType mType)
@@ -260,13 +259,12 @@ namespace AlvoRo
         public void Load()
         {
             string str = PlayerPrefs.GetString(PATH_MONSTERS, string.Empty);
-            string Passworded = str;
             if (string.IsNullOrEmpty(str))
             {
                 return;
             }
 
-            str = B64X.Decrypt(Passworded, EncriptionPassword);
+            str = B64X.Decrypt(str, EncriptionPassword);
             // The save holds space-separated enum integers; Load appends to the current lists, so
             // it must follow Clear to avoid duplicates.
             unlockedMonsters.AddRange(str.Split(' ').Select(l => (Monster.MnType)System.Convert.ToInt32(l)).ToArray());
