@@ -233,7 +233,7 @@ namespace AlvoRo
 
         private void SaveViewedMonsters()
         {
-            PlayerPrefs.SetString(PATH_MONSTERS2, B64X.Encrypt(string.Join(" ",
+            PlayerPrefs.SetString(PATH_VIEWED_MONSTERS, B64X.Encrypt(string.Join(" ",
                 viewedMonsters.Select(l => ((int)l).ToString()).ToArray()), EncriptionPassword));
         }
 
@@ -273,7 +273,7 @@ namespace AlvoRo
 
         private void LoadViewedMonsters()
         {
-            string str = PlayerPrefs.GetString(PATH_MONSTERS2, string.Empty);
+            string str = PlayerPrefs.GetString(PATH_VIEWED_MONSTERS, string.Empty);
             if (string.IsNullOrEmpty(str))
             {
                 return;
@@ -312,7 +312,7 @@ namespace AlvoRo
         private List<Monster.MnType> viewedMonsters;
         private Dictionary<Monster.MnType, Monster.MnType> doubleShellInfo;
         private const string PATH_MONSTERS = "Monsters.data";
-        private const string PATH_MONSTERS2 = "Monsters.data2";
+        private const string PATH_VIEWED_MONSTERS = "Monsters.data2";
         private const string EncriptionPassword = "ad!@qDS3DS$#f1@3";
     }
 }
