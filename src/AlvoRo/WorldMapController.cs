@@ -249,22 +249,22 @@ namespace AlvoRo
 
         private void AddSection()
         {
-            bool largeFinded = false;
+            bool smallFound = false;
 
             foreach (var s in Sections)
             {
-                // Despite its name, the flag is set when a small (width 48) section exists. In
-                // that case the next section is always large.
+                // The flag is set when a small (width 48) section exists. In that case the next
+                // section is always large.
                 if (s.Width < 160)
                 {
-                    largeFinded = true;
+                    smallFound = true;
                     break;
                 }
             }
 
             int probability = 70;
 
-            if (largeFinded)
+            if (smallFound)
                 probability = 100;
 
             int topSectionPos = GetTopSectionPosition();
