@@ -181,20 +181,20 @@ namespace AlvoRo
         {
             CurrentPosition = PlayerPrefs.GetInt("WorldMapController.data1", 0);
 
-            var data2 = PlayerPrefs.GetString("WorldMapController.data2", string.Empty);
+            var sectionsData = PlayerPrefs.GetString("WorldMapController.data2", string.Empty);
 
-            if (!string.IsNullOrEmpty(data2))
-                Sections.AddRange(LoadMapSections(data2));
+            if (!string.IsNullOrEmpty(sectionsData))
+                Sections.AddRange(LoadMapSections(sectionsData));
 
-            var data3 = PlayerPrefs.GetString("WorldMapController.data3", string.Empty);
+            var locationsData = PlayerPrefs.GetString("WorldMapController.data3", string.Empty);
 
-            if (!string.IsNullOrEmpty(data3))
-                Locations.AddRange(LoadMapObjects(data3));
+            if (!string.IsNullOrEmpty(locationsData))
+                Locations.AddRange(LoadMapObjects(locationsData));
 
-            var data4 = PlayerPrefs.GetString("WorldMapController.data4", string.Empty);
+            var pointsData = PlayerPrefs.GetString("WorldMapController.data4", string.Empty);
 
-            if (!string.IsNullOrEmpty(data4))
-                Points.AddRange(LoadMapObjects(data4));
+            if (!string.IsNullOrEmpty(pointsData))
+                Points.AddRange(LoadMapObjects(pointsData));
         }
 
         private List<WorldMapObject> LoadMapObjects(string source)
