@@ -354,7 +354,7 @@ namespace AlvoRo
 
         private WorldMapSection GenerateSection(bool small, int position)
         {
-            int backroundId = 0;
+            int backroundId = WorldMapSection.SmallBackgroundId;
             int stationId = 0;
             int width = 48;
 
@@ -363,7 +363,7 @@ namespace AlvoRo
                 width = 160;
 
                 backroundId = UnityEngine.Random.Range(1, WorldMapSection.MaxBackgroundId + 1);
-                stationId = UnityEngine.Random.Range(1, WorldMapSection.MaxStationId + 1);
+                stationId = UnityEngine.Random.Range(WorldMapSection.MinStationId, WorldMapSection.MaxStationId + 1);
             }
 
             var outSection = new WorldMapSection(backroundId, stationId, width, position);

@@ -477,11 +477,11 @@ namespace AlvoRo
 
         private void UpdateBackgrounds()
         {
-            for (int s = 0; s < 6; s++)
+            for (int s = 0; s < WorldMapController.SectionsMaxCount; s++)
             {
                 backgrounds[s].Init(worldMapController.Sections[s], worldMapController.CurrentPosition);
             }
-            for (int p = 0; p < 4; p++)
+            for (int p = 0; p < WorldMapController.PointsMaxCount; p++)
             {
                 points[p].sprite = worldMapController.Points[p].Position == 0
                     ? startPointSprite : normalPointSprite;
@@ -492,7 +492,7 @@ namespace AlvoRo
 
         private void RecheckButtons(int currentRaidId)
         {
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < WorldMapController.LocationsMaxCount; i++)
             {
                 var raidWorldObject = worldMapController.Locations[i];
                 // Converts the location offset into a slot index. Even slots sit at x=21 and odd
