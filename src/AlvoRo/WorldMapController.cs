@@ -366,9 +366,7 @@ namespace AlvoRo
                 stationId = UnityEngine.Random.Range(WorldMapSection.MinStationId, WorldMapSection.MaxStationId + 1);
             }
 
-            var outSection = new WorldMapSection(backroundId, stationId, width, position);
-
-            return outSection;
+            return new WorldMapSection(backroundId, stationId, width, position);
         }
 
         private void reFillSectionsAndPoints()
