@@ -558,9 +558,9 @@ namespace AlvoRo
             // invisible until each face-down card reveals one.
             for (int i=cardsIdsCount-1;i>=0;i--)
             {
-               Card cardId = GetMapCard(raidId, i);
-               cardId.transform.localScale = new Vector3(0f, 1f, 1f);
-               tempCards.Add(cardId);
+               Card card = GetMapCard(raidId, i);
+               card.transform.localScale = new Vector3(0f, 1f, 1f);
+               tempCards.Add(card);
             }
 
             tempCards.Sort((Card c1, Card c2)=>
