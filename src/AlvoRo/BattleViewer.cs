@@ -337,7 +337,7 @@ public class BattleViewer : CommonScreen {
 
         float x = panel.transform.localPosition.x + panel.contentIcon.transform.localPosition.x;
         float y = panel.transform.localPosition.y + panel.contentIcon.transform.localPosition.y;
-        var canvasktoPos = Vector2.zero;
+        var canvasTargetPos = Vector2.zero;
 
         // The target stays at zero for every kind except Medkit, which flies toward the hero icon.
         var canvas = SharedPanel.Canvas;
@@ -346,16 +346,16 @@ public class BattleViewer : CommonScreen {
             // Project the hero icon to screen space and nudge it 5 pixels down, then convert it
             // into canvas-local space for the flying medkit.
             Vector2 worldCoordCanvasPos = canvas.worldCamera.WorldToScreenPoint (mercIcon.transform.position) + Vector3.down * 5f;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle (canvas.GetComponent<RectTransform> (), worldCoordCanvasPos, canvas.worldCamera, out canvasktoPos);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle (canvas.GetComponent<RectTransform> (), worldCoordCanvasPos, canvas.worldCamera, out canvasTargetPos);
         }
 
-        FlyingObjsManager.Instance.SpawnInGame(kind, item.Type, new Vector2(x, y), canvasktoPos);
+        FlyingObjsManager.Instance.SpawnInGame(kind, item.Type, new Vector2(x, y), canvasTargetPos);
 
         if (kind == IngameItem.ItKind.Ammo) {
             // Ammo counters are spawned only when the pickup matches the ammo type of the merc's
             // current weapon.
             if (Singleton<GlobalInventory>.Instance.GetActualWeaponNew (raidData.CurrentMerc).AmmoType == item.GetAmmoType ()) {
-                FlyingObjsManager.Instance.SpawnAmmos(Singleton<Items>.Instance.GetAmmoValue(item.Type), new Vector2(x, y), canvasktoPos, item.GetAmmoType());
+                FlyingObjsManager.Instance.SpawnAmmos(Singleton<Items>.Instance.GetAmmoValue(item.Type), new Vector2(x, y), canvasTargetPos, item.GetAmmoType());
             }
         }
 
