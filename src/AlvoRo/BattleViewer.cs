@@ -345,8 +345,8 @@ public class BattleViewer : CommonScreen {
         if (kind == IngameItem.ItKind.Medkit) {
             // Project the hero icon to screen space and nudge it 5 pixels down, then convert it
             // into canvas-local space for the flying medkit.
-            Vector2 worldCoordCanvasPos = canvas.worldCamera.WorldToScreenPoint (mercIcon.transform.position) + Vector3.down * 5f;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle (canvas.GetComponent<RectTransform> (), worldCoordCanvasPos, canvas.worldCamera, out canvasTargetPos);
+            Vector2 heroScreenPos = canvas.worldCamera.WorldToScreenPoint (mercIcon.transform.position) + Vector3.down * 5f;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle (canvas.GetComponent<RectTransform> (), heroScreenPos, canvas.worldCamera, out canvasTargetPos);
         }
 
         FlyingObjsManager.Instance.SpawnInGame(kind, item.Type, new Vector2(x, y), canvasTargetPos);
