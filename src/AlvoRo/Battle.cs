@@ -565,9 +565,9 @@ namespace AlvoRo {
 		void GiveExpirienceForMonster(MonsterAvatar monster) {
 			// Experience is health times damage halved with integer division, for example 45
 			// health and 3 damage give 67.
-			int expNeeded = (monster.MaxHealth * monster.Damage) / 2;
-			raidData.CurrentAvatar.mercenarie.ExpCurrent += expNeeded;
-			Singleton<Mercenaries>.Instance.increaseExpForMercType(raidData.CurrentAvatar.mercenarie.Type, expNeeded);
+			int expGained = (monster.MaxHealth * monster.Damage) / 2;
+			raidData.CurrentAvatar.mercenarie.ExpCurrent += expGained;
+			Singleton<Mercenaries>.Instance.increaseExpForMercType(raidData.CurrentAvatar.mercenarie.Type, expGained);
 		}
 
 		bool IsBattleEnded() {
