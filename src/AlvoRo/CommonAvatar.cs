@@ -422,28 +422,28 @@ namespace AlvoRo
 		/// </summary>
 		List<MonsterAvatar> GetCorpses()
 		{
-			List<MonsterAvatar> allies=new List<MonsterAvatar>();
+			List<MonsterAvatar> corpses=new List<MonsterAvatar>();
 			foreach(MonsterAvatar m in this.allies)
 			{
 				if(!m.IsAlive)
 				{
-					allies.Add(m);
+					corpses.Add(m);
 				}
 			}
-			return allies;
+			return corpses;
 		}
 
 		List<MonsterAvatar> GetAliveAllies()
 		{
-			List<MonsterAvatar> allies=new List<MonsterAvatar>();
+			List<MonsterAvatar> aliveAllies=new List<MonsterAvatar>();
 			foreach(MonsterAvatar m in this.allies)
 			{
 				if(m.IsAlive&&m!=this)
 				{
-					allies.Add(m);
+					aliveAllies.Add(m);
 				}
 			}
-			return allies;
+			return aliveAllies;
 		}
 
 		#endregion
