@@ -57,15 +57,15 @@ namespace AlvoRo
 
         public int GetDnaValue(IngameItem.ItType type)
         {
-            string types = type.ToString();
+            string typeName = type.ToString();
 
-            if (types.StartsWith("Dna"))
+            if (typeName.StartsWith("Dna"))
             {
                 int value = 1;
 
                 // The DNA amount is taken from the final digit of the enum name. For example, Dna2
                 // gives 2. A non-digit ending gives 0, because TryParse overwrites the default.
-                char c = types.LastOrDefault();
+                char c = typeName.LastOrDefault();
 
                 int.TryParse(c.ToString(), out value);
 
