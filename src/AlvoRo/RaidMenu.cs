@@ -278,17 +278,17 @@ namespace AlvoRo
             {
                 Debug.LogError("ERROR, raid monsters != 3 " + lastMonsters.Count);
             }
-            float d_m_perc = 0;
+            float d_m_avg = 0;
             foreach (Monster.MnType t in lastMonsters)
             {
-                d_m_perc += Monsters.Instance.GetDifficultyByMonsterType(t);
+                d_m_avg += Monsters.Instance.GetDifficultyByMonsterType(t);
             }
-            d_m_perc = d_m_perc / lastMonsters.Count;
-            debugText.text += $"d_m_avg\t{d_m_perc}\t";
+            d_m_avg = d_m_avg / lastMonsters.Count;
+            debugText.text += $"d_m_avg\t{d_m_avg}\t";
 
             // Example: expectedDiff 189, average monster difficulty 3 and d_const 2 give (int)(189
             // / 6) = 31 rooms with monsters.
-            var rooms_w_monsters = (int)(expectedDiff / (d_m_perc * d_const));
+            var rooms_w_monsters = (int)(expectedDiff / (d_m_avg * d_const));
             debugText.text += $"r_w_m\t{rooms_w_monsters}\t";
 
             // Scales by the location's monster-room percentage. With 50, 31 rooms with monsters
