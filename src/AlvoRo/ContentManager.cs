@@ -246,22 +246,22 @@ namespace AlvoRo
                 string content = GetContentForCorridor();
                 if(content == "monsters")
                 {
-                    List<Monster.MnType> monster = BattleContentGenerator.Generate(raidData);
+                    List<Monster.MnType> monsters = BattleContentGenerator.Generate(raidData);
                     // One monster type is picked at random to serve as the room's label.
-                    Monster.MnType monsterType = monster[UnityEngine.Random.Range(0, monster.Count)];
+                    Monster.MnType monsterType = monsters[UnityEngine.Random.Range(0, monsters.Count)];
                     string label = monsterType.ToString().ToLower();
                     bool questLabel = false;
 
-                    raidData.CountMonsterDifficultyForRoom(monster);
+                    raidData.CountMonsterDifficultyForRoom(monsters);
 
-                    foreach (Monster.MnType m in monster)
+                    foreach (Monster.MnType m in monsters)
                         questLabel |= Singleton<Quests>.Instance.IsQuestMonster(m);
 
-                    raidData.IncreaseMonsterCount(monster.Count);
-                    battleContent.Add(id, monster);
+                    raidData.IncreaseMonsterCount(monsters.Count);
+                    battleContent.Add(id, monsters);
                     this.content.Add(new Content(id, Content.CnType.Ambush, label));
                     OnContentAdded(id, Content.CnType.Ambush, label);   
-                    OnRoomMonsterCountChanged(id, monster.Count, questLabel);    
+                    OnRoomMonsterCountChanged(id, monsters.Count, questLabel);    
                 }
                 else if(content == "boxes")
                 {
