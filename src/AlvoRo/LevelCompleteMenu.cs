@@ -543,24 +543,24 @@ namespace AlvoRo
             // pick order.
             for (int i = 0; i < clickedSlots.Count; i++)
             {
-                var slotMenu = clickedSlots[i];
+                var slot = clickedSlots[i];
                 
                 var finalItem = finalItems[i];
-                Debug.Log("<color=yellow> slot "+slotMenu.name+"</color>");
+                Debug.Log("<color=yellow> slot "+slot.name+"</color>");
                 if (finalItem == IngameItem.ItType.Goldbox) {
                     // Goldboxes go straight into inventory, with no flying animation.
                     ++Singleton<GlobalInventory>.Instance.GoldBoxes;
-                    slotMenu.hideIcon();
+                    slot.hideIcon();
                 } else {
                     continueButton.interactable = false;
                     foreach (var image in (continueButton.GetComponentsInChildren<Image>()))
                     {
                         image.DOFade(0f, 0.25f).SetTarget(gameObject);
                     }
-                    slotMenu.hideIcon();
+                    slot.hideIcon();
                     Vector2 flyingPoint = Vector2.zero;
                     var canvas = SharedPanel.Canvas;
-                    var startPos = (Vector2)canvas.worldCamera.WorldToScreenPoint(slotMenu.transform.position);
+                    var startPos = (Vector2)canvas.worldCamera.WorldToScreenPoint(slot.transform.position);
                     RectTransformUtility.ScreenPointToLocalPointInRectangle(canvas.GetComponent<RectTransform>(), startPos, canvas.worldCamera, out flyingPoint);
 
 
