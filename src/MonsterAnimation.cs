@@ -71,8 +71,8 @@ public class MonsterAnimation : MonoBehaviour
 			// also gives 5.
 			frames = ((textureRect.width == 120f) ? 5 : ((!(textureRect.width <= 128f)) ? 5 : 4));
 			// One cell wide: a 160-pixel sheet at 4 frames gives a 40-pixel image.
-			image.rectTransform.sizeDelta = new Vector2(textureRect.width / (float)frames, textureRect.height);
-			Vector2 textureScale = new Vector2(1f / (float)frames, 1f);
+			image.rectTransform.sizeDelta = new Vector2(textureRect.width / frames, textureRect.height);
+			Vector2 textureScale = new Vector2(1f / frames, 1f);
 			image.material.SetTextureScale("_MainTex", textureScale);
 			frame = 0;
 		}

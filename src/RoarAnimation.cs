@@ -43,10 +43,10 @@ public class RoarAnimation : MonoBehaviour
 			{
 				if (i + j == currentStep)
 				{
-					addBlock(new Vector2((float)i * cellSize.x, (float)j * cellSize.y));
-					addBlock(new Vector2((float)(-i) * cellSize.x, (float)j * cellSize.y));
-					addBlock(new Vector2((float)i * cellSize.x, (float)(-j) * cellSize.y));
-					addBlock(new Vector2((float)(-i) * cellSize.x, (float)(-j) * cellSize.y));
+					addBlock(new Vector2(i * cellSize.x, j * cellSize.y));
+					addBlock(new Vector2(-i * cellSize.x, j * cellSize.y));
+					addBlock(new Vector2(i * cellSize.x, -j * cellSize.y));
+					addBlock(new Vector2(-i * cellSize.x, -j * cellSize.y));
 				}
 			}
 		}

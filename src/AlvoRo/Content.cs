@@ -56,7 +56,7 @@ namespace AlvoRo
         {
             // source must have at least three elements; an out-of-range type number is cast
             // without any check.
-            return new Content(Convert.ToInt32(source[0]), (CnType)((byte)(Convert.ToInt32(source[1]))), source[2]);
+            return new Content(Convert.ToInt32(source[0]), (CnType)Convert.ToInt32(source[1]), source[2]);
         }
     }
 }

@@ -156,14 +156,14 @@ namespace AlvoRo {
             nymericHeroHealth.text = currentHealth.ToString();
             // The bar is 46 units wide when full. For example, 30 of 60 health gives a width of
             // 23. A maxHealth of 0 produces infinity or NaN.
-            heroHealthBar.rectTransform.sizeDelta = new Vector2(46f * ((float)currentHealth / (float)maxHealth), heroHealthBar.rectTransform.sizeDelta.y);
+            heroHealthBar.rectTransform.sizeDelta = new Vector2(46f * ((float)currentHealth / maxHealth), heroHealthBar.rectTransform.sizeDelta.y);
         }
 
         public void OnPlayerPoisonLevelChanged(int poisonLevel, int maxHealth)
         {
             // Poison is scaled against max health on the same 46-unit bar, so poison equal to max
             // health fills it completely.
-            heroPoisonBar.rectTransform.sizeDelta = new Vector2(46f * ((float)poisonLevel / (float)maxHealth), heroPoisonBar.rectTransform.sizeDelta.y);
+            heroPoisonBar.rectTransform.sizeDelta = new Vector2(46f * ((float)poisonLevel / maxHealth), heroPoisonBar.rectTransform.sizeDelta.y);
         }
 
         public void OpenAmmoTerminal(IngameItem.ItType ammoType) {
