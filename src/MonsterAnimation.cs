@@ -35,15 +35,15 @@ public class MonsterAnimation : MonoBehaviour
 		{
 			_prefab = Resources.Load("Prefabs/MonsterAnimation");
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(_prefab) as GameObject;
-		MonsterAnimation monsterAnimation = gameObject.GetComponent<MonsterAnimation>();
+		GameObject animationObject = UnityEngine.Object.Instantiate(_prefab) as GameObject;
+		MonsterAnimation monsterAnimation = animationObject.GetComponent<MonsterAnimation>();
 		monsterAnimation.name = keyWord + "_animation";
 		monsterAnimation.transform.SetParent(parent);
 		monsterAnimation.transform.rotation = Quaternion.identity;
 		monsterAnimation.targetPos = position;
 		// Z of -1 sets depth; the anchored position is applied after Play, below.
 		monsterAnimation.transform.localPosition = new Vector3(0f, 0f, -1f);
-		RectTransform rectTransform = gameObject.GetComponent<RectTransform>();
+		RectTransform rectTransform = animationObject.GetComponent<RectTransform>();
 		monsterAnimation.SetKeyword(keyWord);
 		monsterAnimation.destroyOnFinish = _destroyOnFinish;
 		monsterAnimation.Play();

@@ -62,11 +62,11 @@ public class RoarAnimation : MonoBehaviour
 
 	private void addBlock(Vector2 pos)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(Initial as GameObject);
-		gameObject.transform.SetParent(base.transform);
-		gameObject.transform.localScale = Vector3.one;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.GetComponent<RectTransform>().anchoredPosition = pos;
+		GameObject block = UnityEngine.Object.Instantiate(Initial as GameObject);
+		block.transform.SetParent(base.transform);
+		block.transform.localScale = Vector3.one;
+		block.transform.localPosition = Vector3.zero;
+		block.GetComponent<RectTransform>().anchoredPosition = pos;
 	}
 
 	private void Update()
