@@ -62,9 +62,7 @@ public class MonsterAnimation : MonoBehaviour
 			// origMaterial.
 			image.material = UnityEngine.Object.Instantiate(origMaterial);
 			keyword = _keyword;
-			_ = sprite.rect;
 			Rect textureRect = sprite.textureRect;
-			_ = sprite.border;
 			image.texture = sprite.texture;
 			Debug.Log("sprite.texture.width = " + textureRect.width);
 			// Frame count from the sheet width: 4 up to 128 pixels wide, else 5, and exactly 120

@@ -54,12 +54,6 @@ namespace UnityEngine
 		public override string ToString() => $"({x:F1}, {y:F1}, {z:F1})";
 	}
 
-	public struct Vector4
-	{
-		public float x, y, z, w;
-		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-	}
-
 	/// <summary>Rotation kept as Euler angles (the game only resets and reads them back).</summary>
 	public struct Quaternion
 	{

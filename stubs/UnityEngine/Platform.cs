@@ -129,9 +129,7 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		public Rect rect => new Rect(0, 0, 100, 100);
-		public Rect textureRect => rect;
-		public Vector4 border => new Vector4();
+		public Rect textureRect => new Rect(0, 0, 100, 100);
 		public Texture2D texture => null;
 	}
 
