@@ -245,7 +245,6 @@ namespace AlvoRo
 			if (this.keyword == "")
 				return;
 
-			var rect = this.monsterAnimation.GetComponent<RectTransform>();
 			this.monsterAnimation.image.color = Color.white;
 			this.toshowContent = false;
 			this.monsterAnimation.Play(1, () => { 
