@@ -158,14 +158,14 @@ namespace AlvoRo
             }
         }
 
-        public void SpawnAmmo(Vector2 startPosition, Vector2 endPosition, IngameItem.AmmoType itType)
+        public void SpawnAmmo(Vector2 startPosition, Vector2 endPosition, IngameItem.AmmoType ammoType)
         {
             foreach (var x in flyingAmmo)
             {
                 if (!x.IsUsing)
                 {
                     x.gameObject.SetActive(true);
-                    x.Init(startPosition, endPosition, itType);
+                    x.Init(startPosition, endPosition, ammoType);
                     break;
                 }
             }
@@ -175,10 +175,10 @@ namespace AlvoRo
         /// Each spawn takes one pool slot, so a count larger than the number of idle ammo objects
         /// spawns fewer.
         /// </summary>
-        public void SpawnAmmos(int count, Vector2 startPosition, Vector2 endPosition, IngameItem.AmmoType itType) {
+        public void SpawnAmmos(int count, Vector2 startPosition, Vector2 endPosition, IngameItem.AmmoType ammoType) {
             endPosition = SharedPanel.Instance.GetArsenalButton().GetComponent<RectTransform>().anchoredPosition + new Vector2(18.5f, 6);
             for(int i = 0; i < count; i ++) {
-                SpawnAmmo(startPosition, endPosition, itType);
+                SpawnAmmo(startPosition, endPosition, ammoType);
             }
         }
 

@@ -30,12 +30,12 @@ namespace AlvoRo
             Stop();
         }
 
-        public void Init(Vector2 startPosition, Vector2 endPosition, IngameItem.AmmoType itType)
+        public void Init(Vector2 startPosition, Vector2 endPosition, IngameItem.AmmoType ammoType)
         {
             destination = endPosition;
             // Sprite name is built from the enum name in lower case, so sprite names must follow
             // that pattern.
-            icon.sprite = itemSpHolder.GetSprite("icon_ammo_" + itType.ToString().ToLower());
+            icon.sprite = itemSpHolder.GetSprite("icon_ammo_" + ammoType.ToString().ToLower());
             icon.SetNativeSize();
             Init(startPosition, endPosition);
             StartCoroutine(ProcessFlying());
