@@ -58,15 +58,15 @@ namespace AlvoRo
 
         private IEnumerator ProcessFlyingLoop(float flyingTime, Vector3 start, Vector3 middle, Vector3 end, float step)
         {
-            var elapsedTime = 0f;
+            var progress = 0f;
 
             // Takes about 1/step points. Each point waits flyingTime·step seconds of wall-clock
             // time, so the flight ignores timeScale. For example, step 0.05 and time 1 gives 21
             // points about 0.05 s apart.
-            while (elapsedTime <= 1f)
+            while (progress <= 1f)
             {
-                rect.anchoredPosition = GetPoint(start, middle, end, elapsedTime);
-                elapsedTime += step;
+                rect.anchoredPosition = GetPoint(start, middle, end, progress);
+                progress += step;
 
                 var waitTime = flyingTime * step;
                 var startTime = DateTime.Now;
