@@ -70,8 +70,8 @@ namespace AlvoRo
         /// when the roll is 0, and 100 or more always gives one.
         /// </summary>
         private int goldboxChance;
-        public void SetGoldboxChance(int goldbox){
-            goldboxChance = goldbox;
+        public void SetGoldboxChance(int chance){
+            goldboxChance = chance;
         }
 
         private RaidData raidData;
