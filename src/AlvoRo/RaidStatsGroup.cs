@@ -103,12 +103,12 @@ namespace AlvoRo
             for (var i = 0; i < fromToArray.Count; i++)
             {
                 var ft = fromToArray[i];
-                float fromX = ft.x;
-                float toY = ft.y;
+                float fromExp = ft.x;
+                float toExp = ft.y;
 
                 Vector2 percent = ft / ExpToUpgrade;
 
-                Debug.Log("<color=white>from</color>:" + fromX + " y:" + toY);
+                Debug.Log("<color=white>from</color>:" + fromExp + " y:" + toExp);
 
                 yield return new WaitForSeconds(0.5f);
 
@@ -138,7 +138,7 @@ namespace AlvoRo
 
                 // The label shows the total gain since the pre-raid value, not just this segment's
                 // gain.
-                expPanel.initBarFromTo("+" + (toY - (current - x1Exp)).ToString(),
+                expPanel.initBarFromTo("+" + (toExp - (current - x1Exp)).ToString(),
                     -1, -1);
 
                 // A fraction above 1 means the gain passes the level threshold. A segment that
