@@ -246,7 +246,7 @@ namespace AlvoRo
 				return;
 
 			this.monsterAnimation.image.color = Color.white;
-			this.toshowContent = false;
+			this.showContentIcon = false;
 			this.monsterAnimation.Play(1, () => { 
 
 				RemoveMonsterAnimation();
@@ -257,7 +257,7 @@ namespace AlvoRo
 		/// Switches between the static icon and the animation image so exactly one of them is
 		/// visible.
 		/// </summary>
-		bool toshowContent
+		bool showContentIcon
 		{
 			set
 			{ 
@@ -269,21 +269,21 @@ namespace AlvoRo
 
 		public void RemoveMonsterAnimation()
 		{
-			this.toshowContent = true;
+			this.showContentIcon = true;
 		}
 
 		IEnumerator changeAnimation()
 		{
-			this.toshowContent = false;
+			this.showContentIcon = false;
 			for (int i = 1; i <= 3; i++)
 			{
-				this.toshowContent = true;
+				this.showContentIcon = true;
 				yield return new WaitForSeconds(0.07f - i / 100f);
-				this.toshowContent = false;
+				this.showContentIcon = false;
 				yield return new WaitForSeconds(0.07f - i / 100f);
 			}
 			
-			this.toshowContent = true;
+			this.showContentIcon = true;
 		}
 
 		public void SetHealthBar(float value, float delta = 0)
