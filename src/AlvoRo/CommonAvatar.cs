@@ -568,8 +568,8 @@ namespace AlvoRo
 			}
 			else
 			{
-				int ammoNow=Singleton<GlobalInventory>.Instance.GetAmmo(CurrentWeapon.AmmoType);
-				raidData.CurrentAmmo[currentWeapon.Type]=ammoNow>=CurrentWeapon.AmmoCapacity?CurrentWeapon.AmmoCapacity:ammoNow;
+				int ammoInStock=Singleton<GlobalInventory>.Instance.GetAmmo(CurrentWeapon.AmmoType);
+				raidData.CurrentAmmo[currentWeapon.Type]=ammoInStock>=CurrentWeapon.AmmoCapacity?CurrentWeapon.AmmoCapacity:ammoInStock;
 			}
 			OnAmmoSpend();
 		}
