@@ -498,10 +498,10 @@ namespace AlvoRo
                 // Converts the location offset into a slot index. Even slots sit at x=21 and odd
                 // slots at x=-39, so the route zigzags. The button's raid id is the slot index
                 // plus one.
-                var pos = raidWorldObject.Position / raidWorldObject.Width;
-                buttons[i].transform.localPosition = new Vector3(pos % 2 == 0 ? 21 : -39, raidWorldObject.Position + 39
+                var slot = raidWorldObject.Position / raidWorldObject.Width;
+                buttons[i].transform.localPosition = new Vector3(slot % 2 == 0 ? 21 : -39, raidWorldObject.Position + 39
                      - worldMapController.CurrentPosition, 0f);
-                int raidId = pos + 1;
+                int raidId = slot + 1;
                 buttons[i].Init(raidId, currentRaidId);
             }
             
