@@ -72,8 +72,8 @@ namespace AlvoRo
 
             // Unlocked sprite names join the type and spriteIndex with no separator, for example
             // "unit_trooper" plus index 2 gives "unit_trooper2". Locked art has no index.
-            var prefix = "unit_" + MercenarieType.ToString().ToLower() + merc.spriteIndex;
-            icon.sprite = unitSpriteHolder.GetSprite(isUnlocked ? prefix : "unit_" + MercenarieType.ToString().ToLower() + "_locked");
+            var unlockedSpriteName = "unit_" + MercenarieType.ToString().ToLower() + merc.spriteIndex;
+            icon.sprite = unitSpriteHolder.GetSprite(isUnlocked ? unlockedSpriteName : "unit_" + MercenarieType.ToString().ToLower() + "_locked");
             icon.SetNativeSize();
         }
 
