@@ -372,10 +372,10 @@ namespace AlvoRo
                 var currentSlot = rewardSlots[i];
                 if (isClickedThisSlot(currentSlot))
                     continue;
-                var animationDirection = 0f;
+                var targetX = 0f;
 
                 // Only the last started tween is awaited; all of them share the 0.1s duration.
-                tweenerToWait = currentSlot.transform.DOLocalMoveX(animationDirection, 0.1f)
+                tweenerToWait = currentSlot.transform.DOLocalMoveX(targetX, 0.1f)
                     .SetTarget(gameObject);
             }
             if (tweenerToWait!=null)
@@ -387,9 +387,9 @@ namespace AlvoRo
                 if (isClickedThisSlot(currentSlot))
                     continue;
                 // Spreads the slots around the middle one: index 0 goes to +38, 1 to 0, 2 to -38.
-                var animationDirection = -38f*(i-1);
+                var targetX = -38f*(i-1);
 
-                tweenerToWait = currentSlot.transform.DOLocalMoveX(animationDirection, 0.1f)
+                tweenerToWait = currentSlot.transform.DOLocalMoveX(targetX, 0.1f)
                     .SetTarget(gameObject);
             }
             if (tweenerToWait!=null)
