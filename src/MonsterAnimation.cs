@@ -35,15 +35,15 @@ public class MonsterAnimation : MonoBehaviour
 		{
 			_prefab = Resources.Load("Prefabs/MonsterAnimation");
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(_prefab) as GameObject;
-		MonsterAnimation monsterAnimation = gameObject.GetComponent<MonsterAnimation>();
+		GameObject animationObject = UnityEngine.Object.Instantiate(_prefab) as GameObject;
+		MonsterAnimation monsterAnimation = animationObject.GetComponent<MonsterAnimation>();
 		monsterAnimation.name = keyWord + "_animation";
 		monsterAnimation.transform.SetParent(parent);
 		monsterAnimation.transform.rotation = Quaternion.identity;
 		monsterAnimation.targetPos = position;
 		// Z of -1 sets depth; the anchored position is applied after Play, below.
 		monsterAnimation.transform.localPosition = new Vector3(0f, 0f, -1f);
-		RectTransform rectTransform = gameObject.GetComponent<RectTransform>();
+		RectTransform rectTransform = animationObject.GetComponent<RectTransform>();
 		monsterAnimation.SetKeyword(keyWord);
 		monsterAnimation.destroyOnFinish = _destroyOnFinish;
 		monsterAnimation.Play();
@@ -62,17 +62,15 @@ public class MonsterAnimation : MonoBehaviour
 			// origMaterial.
 			image.material = UnityEngine.Object.Instantiate(origMaterial);
 			keyword = _keyword;
-			_ = sprite.rect;
 			Rect textureRect = sprite.textureRect;
-			_ = sprite.border;
 			image.texture = sprite.texture;
 			Debug.Log("sprite.texture.width = " + textureRect.width);
 			// Frame count from the sheet width: 4 up to 128 pixels wide, else 5, and exactly 120
 			// also gives 5.
 			frames = ((textureRect.width == 120f) ? 5 : ((!(textureRect.width <= 128f)) ? 5 : 4));
 			// One cell wide: a 160-pixel sheet at 4 frames gives a 40-pixel image.
-			image.rectTransform.sizeDelta = new Vector2(textureRect.width / (float)frames, textureRect.height);
-			Vector2 textureScale = new Vector2(1f / (float)frames, 1f);
+			image.rectTransform.sizeDelta = new Vector2(textureRect.width / frames, textureRect.height);
+			Vector2 textureScale = new Vector2(1f / frames, 1f);
 			image.material.SetTextureScale("_MainTex", textureScale);
 			frame = 0;
 		}

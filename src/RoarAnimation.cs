@@ -43,10 +43,10 @@ public class RoarAnimation : MonoBehaviour
 			{
 				if (i + j == currentStep)
 				{
-					addBlock(new Vector2((float)i * cellSize.x, (float)j * cellSize.y));
-					addBlock(new Vector2((float)(-i) * cellSize.x, (float)j * cellSize.y));
-					addBlock(new Vector2((float)i * cellSize.x, (float)(-j) * cellSize.y));
-					addBlock(new Vector2((float)(-i) * cellSize.x, (float)(-j) * cellSize.y));
+					addBlock(new Vector2(i * cellSize.x, j * cellSize.y));
+					addBlock(new Vector2(-i * cellSize.x, j * cellSize.y));
+					addBlock(new Vector2(i * cellSize.x, -j * cellSize.y));
+					addBlock(new Vector2(-i * cellSize.x, -j * cellSize.y));
 				}
 			}
 		}
@@ -62,11 +62,11 @@ public class RoarAnimation : MonoBehaviour
 
 	private void addBlock(Vector2 pos)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(Initial as GameObject);
-		gameObject.transform.SetParent(base.transform);
-		gameObject.transform.localScale = Vector3.one;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.GetComponent<RectTransform>().anchoredPosition = pos;
+		GameObject block = UnityEngine.Object.Instantiate(Initial as GameObject);
+		block.transform.SetParent(base.transform);
+		block.transform.localScale = Vector3.one;
+		block.transform.localPosition = Vector3.zero;
+		block.GetComponent<RectTransform>().anchoredPosition = pos;
 	}
 
 	private void Update()

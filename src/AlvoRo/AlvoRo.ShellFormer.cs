@@ -71,7 +71,7 @@ namespace AlvoRo
             {
                 // Growth can start from any placed template, not only the newest, so the layout
                 // branches.
-                MainCircle(InsertedPresets[Random.Range(0, InsertedPresets.Count)]); 
+                GrowFrom(InsertedPresets[Random.Range(0, InsertedPresets.Count)]); 
             }
 
             // Must run last. Joints that never got a neighbour stay at -1 until here and would
@@ -97,7 +97,7 @@ namespace AlvoRo
             {
                 for (int j = 0; j < CanvasWidth; j++)
                 {
-                    Canvas[j, i] = 0;
+                    Canvas[j, i] = Preset.EmptyCell;
                 }
             }
             InsertedPresets.Clear();
@@ -108,7 +108,7 @@ namespace AlvoRo
             MaxVolume = Random.Range(Config.volumeLimit.X, Config.volumeLimit.Y + 1);
         }
 
-        private void MainCircle(InsertedPreset insertedPreset)
+        private void GrowFrom(InsertedPreset insertedPreset)
         {
             var presetsToHorizontal = new List<AvailablePreset>();
             var presetsToVertical = new List<AvailablePreset>();
@@ -160,20 +160,20 @@ namespace AlvoRo
                 return;
             }
 
-            // Each flag is true when the other list is empty. When chosenHorizontal ends true, the
+            // Each flag is true when the other list is empty. When useVertical ends true, the
             // vertical list is used, and the reverse.
-            bool chosenVertical = presetsToVertical.Count == 0;
-            bool chosenHorizontal = presetsToHorizontal.Count == 0;
+            bool useHorizontal = presetsToVertical.Count == 0;
+            bool useVertical = presetsToHorizontal.Count == 0;
 
-            if (!chosenHorizontal && !chosenVertical)
+            if (!useVertical && !useHorizontal)
             {
                 // 0 to 99 above 50 is 49 of 100 values, so this is slightly less than an even
                 // choice.
-                chosenHorizontal = Random.Range(0,100) > 50;
+                useVertical = Random.Range(0,100) > 50;
             }
 
             AvailablePreset presetForInsert; 
-            if (chosenHorizontal)
+            if (useVertical)
             {
                 presetForInsert = GetAvailablePreset(presetsToVertical);
 
@@ -210,7 +210,7 @@ namespace AlvoRo
                 {
                     int horizontalPos = Mathf.Clamp(startPos.X + i, 0, CanvasWidth - 1);
                     int verticalPos = Mathf.Clamp(startPos.Y + j, 0, CanvasHeight - 1);
-                    if (mapPreset.Body[i, j] != 0)
+                    if (mapPreset.Body[i, j] != Preset.EmptyCell)
                     {                       
                         Canvas[horizontalPos, verticalPos] = mapPreset.Body[i, j];
                     }
@@ -243,11 +243,11 @@ namespace AlvoRo
         private void ApplyJoint(Pair<int, int> jointPosition)
         {
             Canvas[jointPosition.X, jointPosition.Y] = 1;
-            if (Canvas[jointPosition.X + 1, jointPosition.Y] == -1)
+            if (Canvas[jointPosition.X + 1, jointPosition.Y] == Preset.JointCell)
             {
                 Canvas[jointPosition.X + 1, jointPosition.Y] = 1;
             }
-            if (Canvas[jointPosition.X, jointPosition.Y + 1] == -1)
+            if (Canvas[jointPosition.X, jointPosition.Y + 1] == Preset.JointCell)
             {
                 Canvas[jointPosition.X, jointPosition.Y + 1] = 1;
             }
@@ -259,9 +259,9 @@ namespace AlvoRo
             {
                 for (int j = 0; j < CanvasWidth; j++)
                 {
-                    if (Canvas[j, i] == -1)
+                    if (Canvas[j, i] == Preset.JointCell)
                     {
-                        Canvas[j, i] = 0;
+                        Canvas[j, i] = Preset.EmptyCell;
                     }
                 }
             }
@@ -296,12 +296,12 @@ namespace AlvoRo
             {
                 for (int j = 0; j < preset.Height; j++)
                 {
-                    if (preset.Body[i, j] != 0)
+                    if (preset.Body[i, j] != Preset.EmptyCell)
                     {
                         int horizontal = insertedPreset.Position.X + (insertedJoint.X - presetJoint.X) + i;
                         int vertical = insertedPreset.Position.Y + (insertedJoint.Y - presetJoint.Y) + j;
 
-                        if(horizontal < 0 || vertical < 0 || horizontal >= CanvasWidth || vertical >= CanvasHeight || Canvas[horizontal, vertical] != 0 && Canvas[horizontal, vertical] != -1)
+                        if(horizontal < 0 || vertical < 0 || horizontal >= CanvasWidth || vertical >= CanvasHeight || Canvas[horizontal, vertical] != Preset.EmptyCell && Canvas[horizontal, vertical] != Preset.JointCell)
                         {
                             return false;
                         }
@@ -321,7 +321,7 @@ namespace AlvoRo
             {
                 for (int j = position.Y - 1; j <= position.Y; j++)
                 {
-                    if (Canvas[i, j] != 0 && Canvas[i, j] != -1)
+                    if (Canvas[i, j] != Preset.EmptyCell && Canvas[i, j] != Preset.JointCell)
                     {
                         return false;
                     }

@@ -70,8 +70,8 @@ namespace AlvoRo
         /// when the roll is 0, and 100 or more always gives one.
         /// </summary>
         private int goldboxChance;
-        public void SetGoldboxChance(int goldbox){
-            goldboxChance = goldbox;
+        public void SetGoldboxChance(int chance){
+            goldboxChance = chance;
         }
 
         private RaidData raidData;
@@ -372,10 +372,10 @@ namespace AlvoRo
                 var currentSlot = rewardSlots[i];
                 if (isClickedThisSlot(currentSlot))
                     continue;
-                var animationDirection = 0f;
+                var targetX = 0f;
 
                 // Only the last started tween is awaited; all of them share the 0.1s duration.
-                tweenerToWait = currentSlot.transform.DOLocalMoveX(animationDirection, 0.1f)
+                tweenerToWait = currentSlot.transform.DOLocalMoveX(targetX, 0.1f)
                     .SetTarget(gameObject);
             }
             if (tweenerToWait!=null)
@@ -387,9 +387,9 @@ namespace AlvoRo
                 if (isClickedThisSlot(currentSlot))
                     continue;
                 // Spreads the slots around the middle one: index 0 goes to +38, 1 to 0, 2 to -38.
-                var animationDirection = -38f*(i-1);
+                var targetX = -38f*(i-1);
 
-                tweenerToWait = currentSlot.transform.DOLocalMoveX(animationDirection, 0.1f)
+                tweenerToWait = currentSlot.transform.DOLocalMoveX(targetX, 0.1f)
                     .SetTarget(gameObject);
             }
             if (tweenerToWait!=null)
@@ -543,24 +543,24 @@ namespace AlvoRo
             // pick order.
             for (int i = 0; i < clickedSlots.Count; i++)
             {
-                var slotMenu = clickedSlots[i];
+                var slot = clickedSlots[i];
                 
                 var finalItem = finalItems[i];
-                Debug.Log("<color=yellow> slot "+slotMenu.name+"</color>");
+                Debug.Log("<color=yellow> slot "+slot.name+"</color>");
                 if (finalItem == IngameItem.ItType.Goldbox) {
                     // Goldboxes go straight into inventory, with no flying animation.
                     ++Singleton<GlobalInventory>.Instance.GoldBoxes;
-                    slotMenu.hideIcon();
+                    slot.hideIcon();
                 } else {
                     continueButton.interactable = false;
                     foreach (var image in (continueButton.GetComponentsInChildren<Image>()))
                     {
                         image.DOFade(0f, 0.25f).SetTarget(gameObject);
                     }
-                    slotMenu.hideIcon();
+                    slot.hideIcon();
                     Vector2 flyingPoint = Vector2.zero;
                     var canvas = SharedPanel.Canvas;
-                    var startPos = (Vector2)canvas.worldCamera.WorldToScreenPoint(slotMenu.transform.position);
+                    var startPos = (Vector2)canvas.worldCamera.WorldToScreenPoint(slot.transform.position);
                     RectTransformUtility.ScreenPointToLocalPointInRectangle(canvas.GetComponent<RectTransform>(), startPos, canvas.worldCamera, out flyingPoint);
 
 

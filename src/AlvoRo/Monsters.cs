@@ -110,8 +110,7 @@ namespace AlvoRo
         public int GetDifficultyByMonsterType(Monster.MnType mType)
         {
             Monster monster = Singleton<Monsters>.Instance.GetMonsterByType(mType);
-            int diff = monster.Health * monster.Damage;
-            return diff;
+            return monster.Health * monster.Damage;
         }
 
         public Monster GetMonsterByType(Monster.MnType mType)
@@ -133,16 +132,16 @@ namespace AlvoRo
         /// Weighted pick by ItemDropChance among unlocked monsters allowed at minLevel and not in
         /// the excluded list; MinLevel below zero always excludes a monster.
         /// </summary>
-        public Monster.MnType GetRandomUnlockedMonsterTypeConsideringWeight(int minLevel = 1, List<Monster.MnType> exсept = null) {
+        public Monster.MnType GetRandomUnlockedMonsterTypeConsideringWeight(int minLevel = 1, List<Monster.MnType> except = null) {
             int sumFrequency = 0;
             SortedList<int, int> limits = new SortedList<int, int>();
             SortedList<int, Monster> limitToMonster = new SortedList<int, Monster>();
             int counter = 0;
             for (int i = 0; i < unlockedMonsters.Count; i++) {
                 Monster.MnType monsterType = unlockedMonsters[i];
-                if (exсept != null)
+                if (except != null)
                 {
-                    if (exсept.Contains(monsterType))
+                    if (except.Contains(monsterType))
                     {
                         continue;
                     }
@@ -198,31 +197,31 @@ namespace AlvoRo
             // header holds the monster stat rows.
             if (currentHeader.Contains("doubleshell"))
             {
-                Monster.MnType spielMonster = (Monster.MnType)System.Enum.Parse(typeof(Monster.MnType), parsed[0]);
+                Monster.MnType monster = (Monster.MnType)System.Enum.Parse(typeof(Monster.MnType), parsed[0]);
                 Monster.MnType doubleMonster = (Monster.MnType)System.Enum.Parse(typeof(Monster.MnType), parsed[1]);
-                doubleShellInfo.Add(spielMonster, doubleMonster);
+                doubleShellInfo.Add(monster, doubleMonster);
             }
             else
             {
                 Monster.MnType type = (Monster.MnType)System.Enum.Parse(typeof(Monster.MnType), parsed[0]);
                 int mHealth = System.Convert.ToInt32(parsed[1]);
                 int mDamage = System.Convert.ToInt32(parsed[2]);
-                int mFrequency = System.Convert.ToInt32(parsed[3]);
-                int mLevel = System.Convert.ToInt32(parsed[4]);
-                List<Monster.AbilityType> mAltAbils = new List<Monster.AbilityType>();
+                int mAbilityChance = System.Convert.ToInt32(parsed[3]);
+                int mDropChance = System.Convert.ToInt32(parsed[4]);
+                List<Monster.AbilityType> mAbilities = new List<Monster.AbilityType>();
                 // Column 5 is a space-separated ability list, or the literal "none" for no
                 // abilities.
                 if (!parsed[5].Equals("none"))
                 {
                     foreach (string abilString in parsed[5].Split(' '))
                     {
-                        mAltAbils.Add((Monster.AbilityType)System.Enum.Parse(typeof(Monster.AbilityType), abilString));
+                        mAbilities.Add((Monster.AbilityType)System.Enum.Parse(typeof(Monster.AbilityType), abilString));
                     }
                 }
-                int mChance = System.Convert.ToInt32(parsed[6]);
-                // The third numeric column is passed as frequency, and column 6 as chance, which
-                // is the weight used for random picks.
-                monsters.Add(new Monster(type, mHealth, mDamage, mFrequency, mLevel, mAltAbils, mChance));
+                int mMinLevel = System.Convert.ToInt32(parsed[6]);
+                // Column 4, the drop chance, is also the weight used for random picks; column 6 is
+                // the minimum level.
+                monsters.Add(new Monster(type, mHealth, mDamage, mAbilityChance, mDropChance, mAbilities, mMinLevel));
             }
         }
 
@@ -234,7 +233,7 @@ namespace AlvoRo
 
         private void SaveViewedMonsters()
         {
-            PlayerPrefs.SetString(PATH_MONSTERS2, B64X.Encrypt(string.Join(" ",
+            PlayerPrefs.SetString(PATH_VIEWED_MONSTERS, B64X.Encrypt(string.Join(" ",
                 viewedMonsters.Select(l => ((int)l).ToString()).ToArray()), EncriptionPassword));
         }
 
@@ -260,13 +259,12 @@ namespace AlvoRo
         public void Load()
         {
             string str = PlayerPrefs.GetString(PATH_MONSTERS, string.Empty);
-            string Passworded = str;
             if (string.IsNullOrEmpty(str))
             {
                 return;
             }
 
-            str = B64X.Decrypt(Passworded, EncriptionPassword);
+            str = B64X.Decrypt(str, EncriptionPassword);
             // The save holds space-separated enum integers; Load appends to the current lists, so
             // it must follow Clear to avoid duplicates.
             unlockedMonsters.AddRange(str.Split(' ').Select(l => (Monster.MnType)System.Convert.ToInt32(l)).ToArray());
@@ -275,7 +273,7 @@ namespace AlvoRo
 
         private void LoadViewedMonsters()
         {
-            string str = PlayerPrefs.GetString(PATH_MONSTERS2, string.Empty);
+            string str = PlayerPrefs.GetString(PATH_VIEWED_MONSTERS, string.Empty);
             if (string.IsNullOrEmpty(str))
             {
                 return;
@@ -314,7 +312,7 @@ namespace AlvoRo
         private List<Monster.MnType> viewedMonsters;
         private Dictionary<Monster.MnType, Monster.MnType> doubleShellInfo;
         private const string PATH_MONSTERS = "Monsters.data";
-        private const string PATH_MONSTERS2 = "Monsters.data2";
+        private const string PATH_VIEWED_MONSTERS = "Monsters.data2";
         private const string EncriptionPassword = "ad!@qDS3DS$#f1@3";
     }
 }

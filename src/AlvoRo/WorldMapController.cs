@@ -181,20 +181,20 @@ namespace AlvoRo
         {
             CurrentPosition = PlayerPrefs.GetInt("WorldMapController.data1", 0);
 
-            var data2 = PlayerPrefs.GetString("WorldMapController.data2", string.Empty);
+            var sectionsData = PlayerPrefs.GetString("WorldMapController.data2", string.Empty);
 
-            if (!string.IsNullOrEmpty(data2))
-                Sections.AddRange(LoadMapSections(data2));
+            if (!string.IsNullOrEmpty(sectionsData))
+                Sections.AddRange(LoadMapSections(sectionsData));
 
-            var data3 = PlayerPrefs.GetString("WorldMapController.data3", string.Empty);
+            var locationsData = PlayerPrefs.GetString("WorldMapController.data3", string.Empty);
 
-            if (!string.IsNullOrEmpty(data3))
-                Locations.AddRange(LoadMapObjects(data3));
+            if (!string.IsNullOrEmpty(locationsData))
+                Locations.AddRange(LoadMapObjects(locationsData));
 
-            var data4 = PlayerPrefs.GetString("WorldMapController.data4", string.Empty);
+            var pointsData = PlayerPrefs.GetString("WorldMapController.data4", string.Empty);
 
-            if (!string.IsNullOrEmpty(data4))
-                Points.AddRange(LoadMapObjects(data4));
+            if (!string.IsNullOrEmpty(pointsData))
+                Points.AddRange(LoadMapObjects(pointsData));
         }
 
         private List<WorldMapObject> LoadMapObjects(string source)
@@ -249,22 +249,22 @@ namespace AlvoRo
 
         private void AddSection()
         {
-            bool largeFinded = false;
+            bool smallFound = false;
 
             foreach (var s in Sections)
             {
-                // Despite its name, the flag is set when a small (width 48) section exists. In
-                // that case the next section is always large.
+                // The flag is set when a small (width 48) section exists. In that case the next
+                // section is always large.
                 if (s.Width < 160)
                 {
-                    largeFinded = true;
+                    smallFound = true;
                     break;
                 }
             }
 
             int probability = 70;
 
-            if (largeFinded)
+            if (smallFound)
                 probability = 100;
 
             int topSectionPos = GetTopSectionPosition();
@@ -354,7 +354,7 @@ namespace AlvoRo
 
         private WorldMapSection GenerateSection(bool small, int position)
         {
-            int backroundId = 0;
+            int backroundId = WorldMapSection.SmallBackgroundId;
             int stationId = 0;
             int width = 48;
 
@@ -363,12 +363,10 @@ namespace AlvoRo
                 width = 160;
 
                 backroundId = UnityEngine.Random.Range(1, WorldMapSection.MaxBackgroundId + 1);
-                stationId = UnityEngine.Random.Range(1, WorldMapSection.MaxStationId + 1);
+                stationId = UnityEngine.Random.Range(WorldMapSection.MinStationId, WorldMapSection.MaxStationId + 1);
             }
 
-            var outSection = new WorldMapSection(backroundId, stationId, width, position);
-
-            return outSection;
+            return new WorldMapSection(backroundId, stationId, width, position);
         }
 
         private void reFillSectionsAndPoints()

@@ -477,11 +477,11 @@ namespace AlvoRo
 
         private void UpdateBackgrounds()
         {
-            for (int s = 0; s < 6; s++)
+            for (int s = 0; s < WorldMapController.SectionsMaxCount; s++)
             {
                 backgrounds[s].Init(worldMapController.Sections[s], worldMapController.CurrentPosition);
             }
-            for (int p = 0; p < 4; p++)
+            for (int p = 0; p < WorldMapController.PointsMaxCount; p++)
             {
                 points[p].sprite = worldMapController.Points[p].Position == 0
                     ? startPointSprite : normalPointSprite;
@@ -492,16 +492,16 @@ namespace AlvoRo
 
         private void RecheckButtons(int currentRaidId)
         {
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < WorldMapController.LocationsMaxCount; i++)
             {
                 var raidWorldObject = worldMapController.Locations[i];
                 // Converts the location offset into a slot index. Even slots sit at x=21 and odd
                 // slots at x=-39, so the route zigzags. The button's raid id is the slot index
                 // plus one.
-                var pos = raidWorldObject.Position / raidWorldObject.Width;
-                buttons[i].transform.localPosition = new Vector3(pos % 2 == 0 ? 21 : -39, raidWorldObject.Position + 39
+                var slot = raidWorldObject.Position / raidWorldObject.Width;
+                buttons[i].transform.localPosition = new Vector3(slot % 2 == 0 ? 21 : -39, raidWorldObject.Position + 39
                      - worldMapController.CurrentPosition, 0f);
-                int raidId = pos + 1;
+                int raidId = slot + 1;
                 buttons[i].Init(raidId, currentRaidId);
             }
             
@@ -558,9 +558,9 @@ namespace AlvoRo
             // invisible until each face-down card reveals one.
             for (int i=cardsIdsCount-1;i>=0;i--)
             {
-               Card cardId = GetMapCard(raidId, i);
-               cardId.transform.localScale = new Vector3(0f, 1f, 1f);
-               tempCards.Add(cardId);
+               Card card = GetMapCard(raidId, i);
+               card.transform.localScale = new Vector3(0f, 1f, 1f);
+               tempCards.Add(card);
             }
 
             tempCards.Sort((Card c1, Card c2)=>
