@@ -45,7 +45,7 @@ namespace AlvoRo
 
 		public static Vector2 defaultResolution;
 
-		private float delimeter = 1.1f;                      // Задержка на загружательной сцене
+		private float divisor = 1.1f;                      // Задержка на загружательной сцене
 		private float additLoadingBonus;                    // Дополнительная задержка, в зависимости от сервисной информации (Сохранялки, инапп покупки)
 		private float _progress;
 		private float firstProgress;           // Предыдущий прогресс загрузки сцены (до 1-го)
@@ -365,7 +365,7 @@ namespace AlvoRo
 			}
 
 			// если последние операции отработали быстрее, чем загрузка сцены, то меняем прогресс согласно мнимому временному "провалу" (вермя работы доп опреаций)
-			progress = (sceneLoading.progress + additLoadingBonus) / delimeter;
+			progress = (sceneLoading.progress + additLoadingBonus) / divisor;
 		}
 
 		private IEnumerator WaitForConnectionAttempted ()
@@ -490,7 +490,7 @@ namespace AlvoRo
 			// Reschedules itself every 0.02–0.1 s and runs until StopAllCoroutines in Check. About
 			// once a second it adds 0.004 to the bonus, so the bar keeps creeping forward during
 			// long waits.
-			progress = (sceneLoading.progress + additLoadingBonus) / delimeter;
+			progress = (sceneLoading.progress + additLoadingBonus) / divisor;
 			StartCoroutine (AnimateLoader ());
 
 	
@@ -527,7 +527,7 @@ namespace AlvoRo
 					startIntro ();
 					yield break;
 				} else {
-					progress = (sceneLoading.progress + additLoadingBonus) / delimeter;
+					progress = (sceneLoading.progress + additLoadingBonus) / divisor;
 				}
 			}
 		
